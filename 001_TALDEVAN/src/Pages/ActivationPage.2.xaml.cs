@@ -1,0 +1,10 @@
+namespace TALDEVAN.Pages
+{
+    public class ActivationPageXaml : BaseContentPage<ActivationViewModel>
+    {
+        public ActivationPageXaml()
+        {
+
+        }
+    }
+}

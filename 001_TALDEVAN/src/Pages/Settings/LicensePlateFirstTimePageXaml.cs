@@ -1,0 +1,13 @@
+using TALDEVAN.Pages.Abstracts;
+using TALDEVAN.Pages.Templates;
+using TALDEVAN.Processing;
+using TALDEVAN.ViewModels.Settings;
+
+namespace TALDEVAN.Pages.Settings
+{
+    /// <summary>
+    /// Non-generic subclass so XAML can name the base page type, since XAML cannot specify the
+    /// generic view-model argument.
+    /// </summary>
+    public class LicensePlateFirstTimePageXaml : BaseContentPage<LicensePlateViewModel> { }
+}

@@ -1,0 +1,112 @@
+using TALDEVAN.Framework;
+using TALDEVAN.Services;
+using TALDEVAN.Services.ServiceBusModels;
+using System;
+using System.Collections.Generic;
+using TALDEVAN.Models.EventModel;
+using Xamarin.Forms;
+
+namespace TALDEVAN.ViewModels.Capture
+{
+    /// <summary>
+    /// Edits the type and number of one container item and writes the result back into the
+    /// container selection list.
+    /// </summary>
+    public class EditContainerNumberViewModel : BaseViewModel
+    {
+        private ContainerSelectionViewModel.ContainerItemViewModel _containerItemVm;
+
+        private string _containerType;
+
+        public string ContainerType
+        {
+            get => _containerType;
+            set => SetPropertyChanged(ref _containerType, value);
+        }
+
+        private string _containerNumber;
+
+        public string ContainerNumber
+        {
+            get => _containerNumber;
+            set
+            {
+                SetPropertyChanged(ref _containerNumber, value);
+                IsErrorVisible = String.IsNullOrEmpty(value);
+            }
+        }
+
+        private bool _isTypeReadonly;
+
+        public bool IsTypeReadonly
+        {
+            get => _isTypeReadonly;
+            set => SetPropertyChanged(ref _isTypeReadonly, value);
+        }
+
+        private bool _isErrorVisible;
+
+        public bool IsErrorVisible
+        {
+            get => _isErrorVisible;
+            set => SetPropertyChanged(ref _isErrorVisible, value);
+        }
+
+        public Command CancelCommand { get; }
+
+        public Command ValidateCommand { get; }
+
+        public EditContainerNumberViewModel()
+        {
+            CancelCommand = new Command(OnCancelExecuted);
+            ValidateCommand = new Command(OnValidateExecuted);
+        }
+
+        public void Init(ContainerSelectionViewModel.ContainerItemViewModel containerItemVm)
+        {
+            _containerItemVm = containerItemVm;
+            ContainerType = _containerItemVm.Container.ContainerType;
+            ContainerNumber = _containerItemVm.Container.Number;
+
+            // A container that already has a type keeps it read-only; the empty-number error shows
+            // only for such containers.
+            var isEditable = !string.IsNullOrEmpty(containerItemVm.Container.ContainerType);
+            IsTypeReadonly = isEditable;
+            IsErrorVisible = isEditable && String.IsNullOrEmpty(containerItemVm.Container.Number);
+        }
+
+        private async void OnValidateExecuted(object obj)
+        {
+            // Values are written to the item before validation, so a blank number still ends up on
+            // the item even when the page stays open.
+            _containerItemVm.IsSelected = true;
+            _containerItemVm.Container.ContainerType = ContainerType;
+            _containerItemVm.Container.Number = ContainerNumber;
+            IsErrorVisible = string.IsNullOrWhiteSpace(ContainerNumber);
+
+            if (IsErrorVisible)
+                return;
+
+            var list = SingletonBase<ViewModelLocator>.Instance.ContainerSelectionViewModel.ContainersList;
+            // Remove and re-insert at the same index raises CollectionChanged so the list row and
+            // the Done command refresh; an item not yet in the list is appended.
+            var existing = list.IndexOf(_containerItemVm);
+            if (existing == -1)
+            {
+                list.Add(_containerItemVm);
+            }
+            else
+            {
+                list.Remove(_containerItemVm);
+                list.Insert(existing, _containerItemVm);
+            }
+
+            await SingletonBase<NavigationService>.Instance.PopModalAsync();
+        }
+
+        private async void OnCancelExecuted(object obj)
+        {
+            await SingletonBase<NavigationService>.Instance.PopModalAsync();
+        }
+    }
+}

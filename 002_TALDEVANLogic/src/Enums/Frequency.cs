@@ -1,0 +1,14 @@
+namespace TALDEVAN.Logic.Enums
+{
+    public enum Frequency
+    {
+        None = 1,
+        Annual,
+        SemiAnnual,
+        Daily,
+        Weekly,
+        Monthly,
+        EveryTwoYears,
+        EveryThreeYears
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace TALDEVAN.Logic.Models
+{
+    public class FunctionName
+    {
+        public int FunctionNameId { get; set; }
+
+        [JsonProperty(PropertyName = "ResDesc")]
+        public int Desctiption { get; set; }
+    }
+}

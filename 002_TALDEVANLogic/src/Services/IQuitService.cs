@@ -1,0 +1,7 @@
+namespace TALDEVAN.Logic.Services
+{
+    public interface IQuitService
+    {
+        void QuitApplication();
+    }
+}
