@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using TALDEVAN.Framework;
 using TALDEVAN.Interfaces;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 using TALDEVAN.Tools;
 using Xamarin.Forms;
 

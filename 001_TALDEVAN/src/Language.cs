@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 
 namespace TALDEVAN
 {

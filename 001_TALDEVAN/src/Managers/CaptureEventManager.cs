@@ -8,7 +8,7 @@ using TALDEVAN.i18n;
 using TALDEVAN.Managers.EventSync;
 using TALDEVAN.Managers.Upload;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Services;
 using TALDEVAN.Tools;

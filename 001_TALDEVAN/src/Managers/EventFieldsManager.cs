@@ -1,6 +1,6 @@
 using TALDEVAN.Framework;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;
 using System;

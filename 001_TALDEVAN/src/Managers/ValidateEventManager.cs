@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using TALDEVAN.Framework;
 using TALDEVAN.Models;
 using TALDEVAN.ViewModels;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 namespace TALDEVAN.Managers
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EventModel;
+using static TALDEVAN.Models.EventModel;
 
 namespace TALDEVAN.Models
 {

@@ -10,9 +10,7 @@ using System.Runtime.Serialization;
 
 namespace TALDEVAN.Models
 {
-    using ESP.Controllers;
     using TALDEVAN.Managers;
-    using ESP.Settings;
     using TALDEVAN.Tools;
 
     using static TALDEVAN.Models.EventModel.AttachmentModel;

@@ -1,4 +1,4 @@
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using TALDEVAN.ViewModels.ProcessDriven.CheckEventsResultViewModel;
+using static TALDEVAN.ViewModels.ProcessDriven.CheckEventsResultViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,7 +2,7 @@ using System;
 using TALDEVAN.Code;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Views;
 using Plugin.Media;

@@ -4,7 +4,7 @@ using ESP.Helpers;
 using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.ComponentModel;

@@ -3,7 +3,7 @@ using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,6 @@
 using TALDEVAN.Interfaces;
 using TALDEVAN.Models;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 using ModernHttpClient;
 using Newtonsoft.Json;
 using System;

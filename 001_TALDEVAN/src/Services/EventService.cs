@@ -1,5 +1,5 @@
 using TALDEVAN.Interfaces;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

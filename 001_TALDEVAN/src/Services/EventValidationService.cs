@@ -1,9 +1,9 @@
 using System;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 
 namespace TALDEVAN.Services
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using PCLStorage;
 using Xamarin.Forms;
 using SkiaSharp;

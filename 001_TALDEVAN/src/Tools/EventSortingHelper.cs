@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 
 namespace TALDEVAN.Tools
 {

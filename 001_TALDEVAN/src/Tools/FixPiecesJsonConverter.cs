@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -7,7 +7,7 @@ using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Managers.Upload;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using TALDEVAN.Framework;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;

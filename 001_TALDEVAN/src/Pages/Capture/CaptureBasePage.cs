@@ -1,6 +1,6 @@
 using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Tools;
 using TALDEVAN.Views;
 using Xamarin.Forms;

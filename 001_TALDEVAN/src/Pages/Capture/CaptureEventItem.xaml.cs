@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 
 namespace TALDEVAN.Pages.Capture
 {

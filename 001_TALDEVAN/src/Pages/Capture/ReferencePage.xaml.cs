@@ -1,6 +1,6 @@
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.ViewModels;
 using TALDEVAN.ViewModels.Capture;

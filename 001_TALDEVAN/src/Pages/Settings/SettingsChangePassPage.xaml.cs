@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using TALDEVAN.i18n;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using ESP.Themes;

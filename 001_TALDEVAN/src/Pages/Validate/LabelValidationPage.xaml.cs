@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using TALDEVAN.Framework;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,7 +3,7 @@ using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 using TALDEVAN.Tools;
 using Newtonsoft.Json;
 using Plugin.Permissions;

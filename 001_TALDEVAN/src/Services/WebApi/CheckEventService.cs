@@ -2,7 +2,7 @@ using TALDEVAN.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Managers;
 using System.Threading.Tasks;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using TALDEVAN.Models;
 using TALDEVAN.Tools;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 
 namespace TALDEVAN.Services.WebApi
 {

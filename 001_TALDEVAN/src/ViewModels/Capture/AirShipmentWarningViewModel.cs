@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Managers;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;

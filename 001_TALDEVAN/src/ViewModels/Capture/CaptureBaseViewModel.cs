@@ -2,7 +2,7 @@ using TALDEVAN.Framework;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Tools;
 using System;

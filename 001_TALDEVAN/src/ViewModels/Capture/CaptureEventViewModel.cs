@@ -13,7 +13,7 @@ using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
 using TALDEVAN.Managers.Upload;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Models.WebApi;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;

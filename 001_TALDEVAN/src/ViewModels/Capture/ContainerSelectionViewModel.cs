@@ -1,7 +1,7 @@
 using TALDEVAN.Framework;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.ServiceBusModels;
 using TALDEVAN.Tools;

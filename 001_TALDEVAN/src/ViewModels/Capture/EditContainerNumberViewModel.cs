@@ -3,7 +3,7 @@ using TALDEVAN.Services;
 using TALDEVAN.Services.ServiceBusModels;
 using System;
 using System.Collections.Generic;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using Xamarin.Forms;
 
 namespace TALDEVAN.ViewModels.Capture

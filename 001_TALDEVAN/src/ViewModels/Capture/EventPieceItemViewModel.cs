@@ -1,8 +1,8 @@
 using TALDEVAN.Framework;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
-using TALDEVAN.Models.EventMandatoryFieldsMatrix;
+using static TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventMandatoryFieldsMatrix;
 using TALDEVAN.Services.ServiceBusModels;
 
 namespace TALDEVAN.ViewModels.Capture

@@ -8,7 +8,7 @@ using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Tools;
 using Xamarin.Forms;

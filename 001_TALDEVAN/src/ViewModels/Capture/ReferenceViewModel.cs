@@ -9,7 +9,7 @@ using TALDEVAN.i18n;
 using TALDEVAN.Managers;
 using TALDEVAN.Managers.EventSync;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;

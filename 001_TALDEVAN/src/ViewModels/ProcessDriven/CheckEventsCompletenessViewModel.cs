@@ -8,7 +8,7 @@ using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
 using static TALDEVAN.Managers.CaptureEventManager;
 using static TALDEVAN.Managers.ScanManager;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Models.PickGood.PickGoodResultModels;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;

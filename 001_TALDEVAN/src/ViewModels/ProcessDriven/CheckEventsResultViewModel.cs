@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using TALDEVAN.Framework;
 using TALDEVAN.Managers;
-using TALDEVAN.Models.EventModel.EventCheckModel;
+using static TALDEVAN.Models.EventModel.EventCheckModel;
 using TALDEVAN.Services;
 using TALDEVAN.Tools;
 using TALDEVAN.ViewModels.Capture;

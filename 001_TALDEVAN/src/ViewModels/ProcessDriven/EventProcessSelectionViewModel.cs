@@ -2,7 +2,7 @@ using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Managers;
 using static TALDEVAN.Managers.CaptureEventManager;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;

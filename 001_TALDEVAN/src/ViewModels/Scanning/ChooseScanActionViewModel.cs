@@ -1,6 +1,6 @@
 using TALDEVAN.Framework;
 using TALDEVAN.Managers;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.ViewModels.Capture;
 using Xamarin.Forms;

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using TALDEVAN.Managers;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services.WebApi;
 
 namespace TALDEVAN.ViewModels.Scanning

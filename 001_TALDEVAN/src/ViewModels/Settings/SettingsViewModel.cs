@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using TALDEVAN.Framework;
 using TALDEVAN.Interfaces;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using Microsoft.AppCenter;

@@ -7,7 +7,7 @@ using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Models.Validate;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi.EspValidate;

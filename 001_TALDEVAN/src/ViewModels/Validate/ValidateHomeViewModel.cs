@@ -2,7 +2,7 @@ using System;
 using TALDEVAN.Framework;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using Xamarin.Forms;
 

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Tools;
 using SkiaSharp;
 using Xamarin.Forms;

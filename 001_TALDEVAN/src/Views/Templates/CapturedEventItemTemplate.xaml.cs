@@ -1,4 +1,4 @@
-using TALDEVAN.Models.EventModel;
+using static TALDEVAN.Models.EventModel;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 
 using TALDEVAN.Framework;
 using TALDEVAN.Models.Validate;
-using TALDEVAN.Models.GenericModel;
+using static TALDEVAN.Models.GenericModel;
 using TALDEVAN.Tools;
 using TALDEVAN.i18n;
 
