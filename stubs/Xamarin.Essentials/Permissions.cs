@@ -1,0 +1,45 @@
+// Stand-in for Xamarin.Essentials.Permissions: the device's user grants what the app asks for.
+using System;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public enum PermissionStatus
+    {
+        Unknown = 0,
+        Denied = 1,
+        Disabled = 2,
+        Granted = 3,
+        Restricted = 4
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message) { }
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+    }
+
+    public static class Permissions
+    {
+        public abstract class BasePermission
+        {
+        }
+
+        public class Camera : BasePermission
+        {
+        }
+
+        public class StorageRead : BasePermission
+        {
+        }
+
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
+            Task.FromResult(PermissionStatus.Granted);
+
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() =>
+            Task.FromResult(PermissionStatus.Granted);
+    }
+}
