@@ -1,6 +1,5 @@
 using TALDEVAN.Managers;
 using TALDEVAN.Pages;
-using TALDEVAN.Pages.Expense;
 using TALDEVAN.Services;
 using System;
 using System.Linq;
@@ -11,15 +10,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TALDEVAN.Resources;
 using TALDEVAN.Pages.Navigation;
-using TALDEVAN.Illustrations;
 using TALDEVAN.Interfaces;
-using TALDEVAN.Services.Data;
 using TALDEVAN.ViewModels;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
-using TALDEVAN.Pages.Transfer;
-using TALDEVAN.Pages.StockAvailability;
 using TALDEVAN.Views.Controls;
 
 namespace TALDEVAN

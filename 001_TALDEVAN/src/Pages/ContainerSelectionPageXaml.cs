@@ -1,4 +1,3 @@
-using TALDEVAN.Controls.Common;
 using TALDEVAN.ViewModels.Capture;
 
 namespace TALDEVAN.Pages

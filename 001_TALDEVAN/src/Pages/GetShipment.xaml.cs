@@ -1,5 +1,4 @@
 using System;
-using TALDEVAN.Code;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Models;
 using static TALDEVAN.Models.EventModel;

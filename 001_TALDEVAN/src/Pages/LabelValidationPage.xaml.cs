@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using ESP.Helpers;
 using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Models;

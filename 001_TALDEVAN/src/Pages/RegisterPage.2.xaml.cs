@@ -1,4 +1,3 @@
-using TALDEVAN.Components;
 using TALDEVAN.ViewModels;
 using TALDEVAN.ViewModels.Authentication;
 

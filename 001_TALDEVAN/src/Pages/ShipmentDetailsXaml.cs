@@ -2,10 +2,8 @@ using System.Reactive;
 using TALDEVAN.Controls;
 using TALDEVAN.Framework;
 using TALDEVAN.Models;
-using TALDEVAN.Models.HistoryEvents;
 using TALDEVAN.Services;
 using TALDEVAN.ViewModels.Scanning;
-using TALDEVAN.Views.Scanning;
 using Xamarin.Forms;
 
 namespace TALDEVAN.Pages

@@ -12,6 +12,10 @@ namespace TALDEVAN.ViewModels
         Filled = 1,
         Ok = 2,
         Warning = 4,
-        Error = 8
+        Error = 8,
+        Hidden = None,
+        Green = Ok,
+        Yellow = Warning,
+        Red = Error
     }
 }

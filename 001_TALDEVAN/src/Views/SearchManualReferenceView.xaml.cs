@@ -1,6 +1,5 @@
 using System;
 using TALDEVAN.ViewModels.Capture;
-using TALDEVAN.ViewModels.Capture.Validation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

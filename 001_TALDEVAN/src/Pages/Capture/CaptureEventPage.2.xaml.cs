@@ -1,5 +1,4 @@
 using TALDEVAN.Services;
-using ESP.Utilities;
 using TALDEVAN.Views.Controls;
 using TALDEVAN.ViewModels;
 using TALDEVAN.Models;

@@ -1,18 +1,10 @@
-using TALDEVAN.Views.Pages;
-using TALDEVAN.Views.Controls.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using TALDEVAN.Models;
-using TALDEVAN.Models.V2;
 using TALDEVAN.Services;
-using ESP.Enums;
-using ESP.EventArgsCustom;
 using TALDEVAN.i18n;
-using TALDEVAN.Models.V2.Incidencias;
-using TALDEVAN.Interfaces.Plugins;
 using TALDEVAN.Pages.Capture;
-using TALDEVAN.Models.V2.Scanner;
 using SkiaSharp;
 namespace TALDEVAN.Pages.Capture
 {

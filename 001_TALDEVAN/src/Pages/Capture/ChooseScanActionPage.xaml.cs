@@ -1,8 +1,6 @@
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Managers;
-using TALDEVAN.Models.Capture;
-using TALDEVAN.Pages.Capture.ViewModels;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

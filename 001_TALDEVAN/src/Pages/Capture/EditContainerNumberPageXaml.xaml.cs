@@ -1,4 +1,3 @@
-using TALDEVAN.ViewModels.Base;
 using TALDEVAN.ViewModels.Capture;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

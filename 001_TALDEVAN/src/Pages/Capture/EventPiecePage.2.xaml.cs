@@ -1,10 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
-using ESP.Enums;
-using ESP.Extensions;
 using TALDEVAN.Models;
-using TALDEVAN.Models.Responses;
 using TALDEVAN.i18n;
-using TALDEVAN.Pages.Base;
 using TALDEVAN.Services;
 using TALDEVAN.Views.Controls;
 using Microsoft.AppCenter.Crashes;

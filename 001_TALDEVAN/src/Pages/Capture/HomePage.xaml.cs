@@ -2,7 +2,6 @@ using TALDEVAN.Framework;
 using TALDEVAN.Managers;
 using TALDEVAN.Tools;
 using TALDEVAN.ViewModels;
-using TALDEVAN.Views.Controls.Chat;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

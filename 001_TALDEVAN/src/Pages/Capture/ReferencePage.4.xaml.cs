@@ -3,7 +3,6 @@ namespace TALDEVAN.Pages.Capture {
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    using ESP.Helpers;
     using TALDEVAN.Models;
     using TALDEVAN.i18n;
     #endregion

@@ -1,4 +1,3 @@
-using ESPContracts;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TALDEVAN.ViewModels.Scanning;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using TALDEVAN.Framework;
-using TALDEVAN.Framework.Interfaces;
 using TALDEVAN.Pages.Capture;
 using TALDEVAN.Pages.Validate;
 using TALDEVAN.Services;

@@ -1,6 +1,3 @@
-using TALDEVAN.Pages.Abstracts;
-using TALDEVAN.Pages.Templates;
-using TALDEVAN.Processing;
 using TALDEVAN.ViewModels.Settings;
 
 namespace TALDEVAN.Pages.Settings

@@ -4,7 +4,6 @@ using TALDEVAN.i18n;
 using static TALDEVAN.Models.GenericModel;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
-using ESP.Themes;
 using TALDEVAN.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
-using TALDEVAN.Pages.About;
 using TALDEVAN.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using ESP.Enums.Validate;
 using TALDEVAN.ViewModels.Validate;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using TALDEVAN.Services;
 using TALDEVAN.ViewModels.Validate;
-using ESP.Enums.Validate;
 using TALDEVAN.Framework;
 
 namespace TALDEVAN.Pages.Validate

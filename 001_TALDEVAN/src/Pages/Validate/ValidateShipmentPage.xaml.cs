@@ -2,7 +2,7 @@ using System;
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Managers;
-using TALDEVAN.Services.WebApi.EspValidate;
+using TALDEVAN.Services.WebApi.TaldevanValidate;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

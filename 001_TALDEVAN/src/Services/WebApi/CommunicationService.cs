@@ -7,8 +7,6 @@ using System.Net.Http.Headers;
 using System.Security;
 using System.Security.Authentication;
 using System.Threading.Tasks;
-using ESP.Constants;
-using ESP.Extensions;
 using TALDEVAN.Framework;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;

@@ -11,7 +11,6 @@ using TALDEVAN.Managers;
 using TALDEVAN.Models;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
-using TALDEVAN.Services.WebApi.ApiCall;
 using TALDEVAN.Tools;
 using TALDEVAN.Views;
 using Plugin.Permissions;

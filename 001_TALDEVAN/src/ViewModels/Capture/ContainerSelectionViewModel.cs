@@ -3,7 +3,6 @@ using TALDEVAN.Managers;
 using TALDEVAN.Models;
 using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
-using TALDEVAN.Services.ServiceBusModels;
 using TALDEVAN.Tools;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using TALDEVAN.Framework;
 using TALDEVAN.Services;
-using TALDEVAN.Services.ServiceBusModels;
 using System;
 using System.Collections.Generic;
 using static TALDEVAN.Models.EventModel;

@@ -3,7 +3,7 @@ using TALDEVAN.Managers;
 using TALDEVAN.Models;
 using static TALDEVAN.Models.EventModel;
 using static TALDEVAN.Models.EventMandatoryFieldsMatrix;
-using TALDEVAN.Services.ServiceBusModels;
+using FieldType = TALDEVAN.Models.EventModel.EventPieceModel.FieldName;
 
 namespace TALDEVAN.ViewModels.Capture
 {

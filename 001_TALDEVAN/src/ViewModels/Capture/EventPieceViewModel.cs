@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using TALDEVAN.Enums;
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Managers;

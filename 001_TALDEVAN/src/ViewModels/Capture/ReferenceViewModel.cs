@@ -16,7 +16,6 @@ using TALDEVAN.Tools;
 using Xamarin.Forms;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Essentials;
-using TALDEVAN.Models.Portable;
 using Attachment = TALDEVAN.Models.EventModel.AttachmentModel;
 
 namespace TALDEVAN.ViewModels.Capture

@@ -1,4 +1,3 @@
-using TALDEVAN.Controls.Messages;
 using TALDEVAN.Framework;
 using TALDEVAN.Services;
 using TALDEVAN.Tools;

@@ -10,7 +10,6 @@ using System.Linq;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Managers;
 using static TALDEVAN.Services.WebApi.AuthenticationService;
-using TALDEVAN.Controls.Messages;
 
 namespace TALDEVAN.ViewModels.Navigation
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ESP.Extensions;
 using TALDEVAN.Framework;
 using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
@@ -9,11 +8,9 @@ using TALDEVAN.Managers;
 using static TALDEVAN.Managers.CaptureEventManager;
 using static TALDEVAN.Managers.ScanManager;
 using static TALDEVAN.Models.EventModel;
-using TALDEVAN.Models.PickGood.PickGoodResultModels;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;
-using TALDEVAN.ViewModels.ProcessDriven.ScanMulti;
 using Xamarin.Forms;
 
 namespace TALDEVAN.ViewModels.ProcessDriven

@@ -9,7 +9,6 @@ using TALDEVAN.Resources;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;
-using TALDEVAN.Views.Settings.SettingsChangePassViews;
 
 
 namespace TALDEVAN.ViewModels.Settings

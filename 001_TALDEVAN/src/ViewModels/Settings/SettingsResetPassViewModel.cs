@@ -10,7 +10,6 @@ using TALDEVAN.Resources;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Tools;
-using TALDEVAN.Views.Settings.SettingsResetPassViews;
 
 
 namespace TALDEVAN.ViewModels.Settings

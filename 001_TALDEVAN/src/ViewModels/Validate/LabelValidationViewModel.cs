@@ -10,7 +10,7 @@ using TALDEVAN.Models;
 using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Models.Validate;
 using TALDEVAN.Services;
-using TALDEVAN.Services.WebApi.EspValidate;
+using TALDEVAN.Services.WebApi.TaldevanValidate;
 using TALDEVAN.Tools;
 using Xamarin.Forms;
 namespace TALDEVAN.ViewModels.Validate
