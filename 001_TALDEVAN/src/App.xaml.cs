@@ -31,6 +31,7 @@ namespace TALDEVAN
         public IHUDProvider Hud => _hud ??= DependencyService.Get<IHUDProvider>();
 
         public static new App Current { get { return (App)Application.Current; } }
+        public static bool IsOnline { get; set; } = Connectivity.NetworkAccess == NetworkAccess.Internet;
         #region Startup
 
         bool _isInitialized;
@@ -98,9 +99,9 @@ namespace TALDEVAN
 
 
             // The registration page is shown only when there has been no login and the activated
-            // module is not TaldevanValidate.
-            if (_auth.AuthenticationStatus == AuthenticationService.LoginStatus.None
-                && _auth.ActivatedModules != AuthenticationService.AppModules.TaldevanValidate)
+            // module is not EspValidate.
+            if (_auth.AuthenticationStatus == AuthenticationService.LoginStatus.Never
+                && _auth.ActivatedModules != AuthenticationService.AppModules.EspValidate)
             {
                 MainPage = new RegisterPage();
             }
@@ -299,6 +300,67 @@ namespace TALDEVAN
                     AppCenterManager.Report(e, AppCenterManager.Severity.Warning);
                 }
             });
+        }
+
+        /// <summary>
+        /// Records the connectivity, tells the view models ("ConnectivityChanged") and, once
+        /// online, uploads the events waiting to be sent.
+        /// </summary>
+        private async Task ManageConnectivity(bool isConnected)
+        {
+            IsOnline = isConnected;
+            MessagingCenter.Send(this, MessageKeys.ConnectivityChanged, isConnected);
+            if (isConnected)
+                await CaptureEventManager.Instance.StartEventSync();
+        }
+
+        /// <summary>
+        /// Online means a network and a server that answers its keepalive.
+        /// </summary>
+        private async Task CheckIsOnline()
+        {
+            if (_isCheckingServerAlive)
+                return;
+            _isCheckingServerAlive = true;
+            try
+            {
+                await ManageConnectivity(IsConnected() && await CommunicationService.Instance.CheckServerIsAlive());
+            }
+            finally
+            {
+                _isCheckingServerAlive = false;
+            }
+        }
+
+        /// <summary>
+        /// The first start of a new app version compacts the store the old version left.
+        /// </summary>
+        private async Task CheckVersionMigration()
+        {
+            if (VersionTracking.IsFirstLaunchForCurrentVersion)
+                await LocalStoreService.Instance.CompactDatabase();
+        }
+
+        /// <summary>
+        /// A forced update sends the user to the store ("NavigateToStore") and blocks the app.
+        /// </summary>
+        private async Task CheckAppVersion()
+        {
+            var check = await _auth.CheckAppVersion();
+            if (check?.ForceUpdate != true)
+                return;
+            ViewModel.UpdateRequiredMessage = check.Message;
+            MessagingCenter.Send(this, MessageKeys.NavigateToStore);
+            ForceUpdate();
+        }
+
+        /// <summary>
+        /// Loads the assemblies the app references, so their first use does not pay for it.
+        /// </summary>
+        private void InitEmbeddedAssemblies()
+        {
+            foreach (var name in typeof(App).Assembly.GetReferencedAssemblies())
+                System.Reflection.Assembly.Load(name);
         }
 
         private void ForceUpdate()

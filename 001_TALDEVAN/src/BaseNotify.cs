@@ -62,10 +62,10 @@ namespace TALDEVAN
             ClearEvents();
         }
 
-        internal bool SetPropertyChanged<T>(ref T currentValue, T newValue, bool updateIsDirty = false, [System.Runtime.CompilerServices.CallerMemberName]string propertyName = "")
+        internal bool SetPropertyChanged<T>(ref T currentValue, T newValue, bool notifyViewModel = false, [System.Runtime.CompilerServices.CallerMemberName]string propertyName = "")
         {
             if (PropertyChanged == null) return false;
-            return System.ComponentModel.BaseNotify.SetProperty(PropertyChanged, this, ref currentValue, newValue, updateIsDirty, LockPropertyChanged, propertyName);
+            return System.ComponentModel.BaseNotify.SetProperty(PropertyChanged, this, ref currentValue, newValue, notifyViewModel, LockPropertyChanged, propertyName);
         }
 
         internal void SetPropertyChanged(string propertyName)

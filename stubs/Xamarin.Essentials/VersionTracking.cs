@@ -14,6 +14,8 @@ namespace Xamarin.Essentials
 
         public static bool IsFirstLaunchEver { get; private set; }
 
+        public static bool IsFirstLaunchForCurrentVersion { get; private set; }
+
         /// <summary>Records this launch's version and build in the device's version history.</summary>
         public static void Track()
         {
@@ -21,6 +23,7 @@ namespace Xamarin.Essentials
             var entry = CurrentVersion + "+" + CurrentBuild;
             var history = File.Exists(file) ? File.ReadAllLines(file) : new string[0];
             IsFirstLaunchEver = history.Length == 0;
+            IsFirstLaunchForCurrentVersion = !history.Any(h => h.StartsWith(CurrentVersion + "+"));
             if (!history.Contains(entry))
                 File.AppendAllLines(file, new[] { entry });
         }

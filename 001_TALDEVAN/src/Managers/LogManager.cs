@@ -20,7 +20,7 @@ namespace TALDEVAN.Managers
         public void TrackEvent<T>(string area, string message, Dictionary<string, T> values, LogLevel logLevel = LogLevel.Info)
             => TrackEvent(area, message, (object)values, LogLevel.Info);
 
-        public void TrackEvent(string area, string message, object obj, LogLevel logLevel = LogLevel.Info, [CallerMemberName] string callerName = null)
+        public void TrackEvent(string area, string message, object obj = null, LogLevel logLevel = LogLevel.Info, [CallerMemberName] string callerName = null)
         {
             try
             {
@@ -93,6 +93,19 @@ namespace TALDEVAN.Managers
             // triggers a push.
             if (QueuedItemsCounter > 50 && _isPushingLog == false)
                 await ProcessQueue();
+        }
+
+        /// <summary>
+        /// Moves the log files left in the cache folder, which the system may clear, into the
+        /// app's data folder.
+        /// </summary>
+        public Task TranferLogFilesFromCacheFolderToPersistantFolder()
+        {
+            return Task.Run(() =>
+            {
+                foreach (var file in System.IO.Directory.GetFiles(Xamarin.Essentials.FileSystem.CacheDirectory, "*.log"))
+                    System.IO.File.Move(file, System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, System.IO.Path.GetFileName(file)), true);
+            });
         }
     }
 }

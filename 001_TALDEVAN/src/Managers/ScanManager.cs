@@ -16,6 +16,7 @@ using TALDEVAN.ViewModels;
 using TALDEVAN.ViewModels.Capture;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using TALDEVAN.Services.WebApi;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

@@ -793,5 +793,37 @@ namespace TALDEVAN.Models
             private string ErrorMessage { get; set; }
         }
 
+        /// <summary>
+        /// A shipment as the platform's IInteractive lookup returns it.
+        /// </summary>
+        public class InteractiveModel
+        {
+            public class Status
+            {
+                public string statusName { get; set; }
+                public string statusLocalDate { get; set; }
+                public string statusGmtDate { get; set; }
+                public string location { get; set; }
+                public string flightNumber { get; set; }
+            }
+            public bool valid { get; set; }
+            public IList<Status> statusses { get; set; }
+            public int shipmentId { get; set; }
+            public string shipmentType { get; set; }
+            public string housebill { get; set; }
+            public string housebillOriginal { get; set; }
+            public string originCode { get; set; }
+            public string originCity { get; set; }
+            public string originCountry { get; set; }
+            public string destinationCode { get; set; }
+            public string destinationCity { get; set; }
+            public string destinationCountry { get; set; }
+            public int totalPieces { get; set; }
+            public double totalWeight { get; set; }
+            public double totalVolume { get; set; }
+            public string latestStatCode { get; set; }
+            public string latestStatDate { get; set; }
+        }
+
     }
 }

@@ -30,7 +30,7 @@ namespace TALDEVAN.Pages
             // not shown.
             await Task.Delay(500);
             TaskHelper.RunSafe(() =>
-                MessagingCenter.Subscribe<AuthenticationService>(this, nameof(Constants.UserAuthenticationProgress),
+                MessagingCenter.Subscribe<AuthenticationService>(this, MessageKeys.UserAuthenticationProgress,
                     vm => ViewModel.LoginProgress = vm.AuthenticationProgress));
         }
 
@@ -40,7 +40,7 @@ namespace TALDEVAN.Pages
 
             // Pairs with the subscription in OnAppearing so a hidden page stops receiving progress
             // updates.
-            MessagingCenter.Unsubscribe<AuthenticationService>(this, nameof(Constants.UserAuthenticationProgress));
+            MessagingCenter.Unsubscribe<AuthenticationService>(this, MessageKeys.UserAuthenticationProgress);
         }
 
         private async void OnResetPasswordClicked(object sender, EventArgs args)

@@ -21,7 +21,7 @@ namespace TALDEVAN.Resources
                 return null;
             }
 
-            return ImageSource.FromResource(Source, null);
+            return ImageSource.FromResource(Source, (System.Reflection.Assembly)null);
         }
     }
 }

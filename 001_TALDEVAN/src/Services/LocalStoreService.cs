@@ -53,8 +53,12 @@ namespace TALDEVAN.Services
 
         #region Methoden
 
+        /// <summary>
+        /// Takes the user store again, so the store works after a Shutdown.
+        /// </summary>
         public void Start()
         {
+            _cache = BlobCache.UserAccount;
         }
 
         public async Task Shutdown()

@@ -13,6 +13,7 @@ using TALDEVAN.ViewModels;
 using TALDEVAN.ViewModels.Authentication;
 using TALDEVAN.ViewModels.Capture;
 using Xamarin.Forms;
+using INavigation = Xamarin.Forms.INavigation;
 
 namespace TALDEVAN.Services
 {

@@ -4,9 +4,9 @@ using Newtonsoft.Json;
 
 namespace TALDEVAN.Tools
 {
-    public class JsonHelper
+    public static class JsonHelper
     {
-        public static T DeserializeObjectSafe<T>(string value)
+        public static T DeserializeObjectSafe<T>(this string value)
         {
             try
             {
@@ -20,7 +20,7 @@ namespace TALDEVAN.Tools
             }
         }
 
-        public static string SerializeObjectSafe<T>(T objectToSerialize)
+        public static string SerializeObjectSafe<T>(this T objectToSerialize)
         {
             try
             {

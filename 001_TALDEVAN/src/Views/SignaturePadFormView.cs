@@ -2,7 +2,6 @@ using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
 using TALDEVAN.Tools;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 using System;
 using System.IO;
 using System.Threading.Tasks;

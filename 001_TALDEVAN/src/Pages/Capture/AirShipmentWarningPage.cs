@@ -3,7 +3,6 @@ namespace TALDEVAN.Pages.Capture
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages\\Capture\\AirShipmentWarningPage.xaml")]
     public partial class AirShipmentWarningPage : AirShipmentWarningPageXaml
     {
         /// <summary>

@@ -8,7 +8,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using TALDEVAN.i18n;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 
 namespace TALDEVAN.Pages.Capture
 {

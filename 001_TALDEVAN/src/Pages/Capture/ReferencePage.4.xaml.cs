@@ -8,7 +8,6 @@ namespace TALDEVAN.Pages.Capture {
     #endregion
     
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReferencePage : ReferencePageXaml {
 
         private object FindStaticResource(string key) {

@@ -61,7 +61,7 @@ namespace TALDEVAN.Pages.Navigation
 
             // Only a successful sign-in with exactly the validate module opens the validate home;
             // any other status or module value opens HomePage.
-            if (status == AuthenticationService.LoginStatus.Success && modules == AuthenticationService.AppModules.EspValidate)
+            if (status == AuthenticationService.LoginStatus.Current && modules == AuthenticationService.AppModules.EspValidate)
             {
                 Detail = new NavigationPage(new ValidateHomePage());
             }

@@ -176,7 +176,7 @@ namespace TALDEVAN.Pages.Validate
 
         private async void TakePictureClicked(object sender, EventArgs e)
         {
-            await ViewModel.TakePicture(overwrite: false);
+            await ViewModel.TakePicture(fromGallery: false);
         }
 
         private async void SubmitClicked(object sender, EventArgs e)

@@ -9,7 +9,7 @@ namespace TALDEVAN.Services.WebApi
     /// <summary>
     /// Provides Web API access for logging app events.
     /// </summary>
-    public class AppLogService : BaseService<AppLogService>
+    public class AppLogService : BaseService<AppLogService>, Framework.ISingletonManageable
     {
         /// <summary>
         /// Access to the core communication service.

@@ -132,6 +132,11 @@ namespace TALDEVAN.Services.WebApi
             return regex.IsMatch(password);
         }
 
+        /// <summary>
+        /// Loads the stored authentication status and activated modules.
+        /// </summary>
+        public Task GetLocalStorageSettings() => InitAuthenticationStatus();
+
         public async Task InitAuthenticationStatus()
         {
             try
@@ -502,7 +507,7 @@ namespace TALDEVAN.Services.WebApi
             try
             {
                 var request = new ActivationCode() { code = activationCode };
-                var payload = _commService.Request("ESPvalidate/Activate", JsonConvert.SerializeObject(request), isAnonymous: true);
+                var payload = _commService.Request("ESPvalidate/Activate", JsonConvert.SerializeObject(request), withoutToken: true);
                 await TaskHelper.RunSafeNet(payload, true);
 
                 if (payload.IsCompleted && !payload.IsFaulted && payload.Result != null)
@@ -533,7 +538,7 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                var getCallTask = _commService.Request("Account/CheckAppVersion", null, isAnonymous: true);
+                var getCallTask = _commService.Request("Account/CheckAppVersion", null, withoutToken: true);
                 await TaskHelper.RunSafeNet(getCallTask, true);
 
                 if (getCallTask.IsCompleted && !getCallTask.IsFaulted && getCallTask.Result != null)

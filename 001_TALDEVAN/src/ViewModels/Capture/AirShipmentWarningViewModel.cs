@@ -510,15 +510,15 @@ namespace TALDEVAN.ViewModels.Capture
                         // appears among the mandatory fields. For example, SignedBy and Driver
                         // required gives the label "signature, identification" in the localized
                         // text.
-                        if ((int)SingletonBase<EventFieldsManager>.Instance.CheckMandatory(_currentEvent, nameof(EventSubmitModel.SignedBy)) > 0 || mandatories.Any(m => m.FieldName == nameof(EventSubmitModel.SignedBy)))
+                        if ((int)SingletonBase<EventFieldsManager>.Instance.CheckMandatory(_currentEvent, EventSubmitModel.FieldName.SignedBy) > 0 || mandatories.Any(m => m.FieldName == EventSubmitModel.FieldName.SignedBy))
                         {
                             toShowRefInformationHeader.Add(ESPResource.airViewOrSecureWarningPageSignedBy);
                         }
-                        if ((int)SingletonBase<EventFieldsManager>.Instance.CheckMandatory(_currentEvent, nameof(EventSubmitModel.GPS)) > 0 || mandatories.Any(m => m.FieldName == nameof(EventSubmitModel.GPS)))
+                        if ((int)SingletonBase<EventFieldsManager>.Instance.CheckMandatory(_currentEvent, EventSubmitModel.FieldName.GPS) > 0 || mandatories.Any(m => m.FieldName == EventSubmitModel.FieldName.GPS))
                         {
                             toShowRefInformationHeader.Add(ESPResource.airViewOrSecureWarningPageGPS);
                         }
-                        if ((int)SingletonBase<EventFieldsManager>.Instance.CheckMandatory(_currentEvent, nameof(EventSubmitModel.Driver)) > 0 || mandatories.Any(m => m.FieldName == nameof(EventSubmitModel.Driver)))
+                        if ((int)SingletonBase<EventFieldsManager>.Instance.CheckMandatory(_currentEvent, EventSubmitModel.FieldName.Driver) > 0 || mandatories.Any(m => m.FieldName == EventSubmitModel.FieldName.Driver))
                         {
                             toShowRefInformationHeader.Add(ESPResource.airViewOrSecureWarningPageIdentification);
                         }

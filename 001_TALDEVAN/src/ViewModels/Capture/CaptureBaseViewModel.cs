@@ -84,7 +84,7 @@ namespace TALDEVAN.ViewModels.Capture
 
         public Dictionary<Guid, Thumbnail> Thumbnails { get; set; } = new Dictionary<Guid, Thumbnail>();
 
-        public async Task AddAttachment(AttachmentModel.AttachmentType attachmentType, bool fromGallery,
+        public async Task AddAttachment(AttachmentModel.AttachmentType attachmentType, bool fromGallery = false,
             IAttachmentContainer attachmentContainer = null)
         {
             try
@@ -118,7 +118,7 @@ namespace TALDEVAN.ViewModels.Capture
                     if (takenPhotoStream != null)
                     {
                         using (takenPhotoStream)
-                        using (var photoOutStream = await _photoHelper.CompressImageAsync(takenPhotoStream))
+                        using (var photoOutStream = await _photoHelper.CompressImageAsync(takenPhotoStream, 0.50f, 2048))
                         {
                             // Leaving here still disposes both streams and Busy, and the finally
                             // block resets _isAttachingPhoto; nothing is added or saved.

@@ -21,6 +21,7 @@ using TALDEVAN.Pages.Capture;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Essentials;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using Xamarin.Forms;
 
 namespace TALDEVAN.ViewModels.Capture
@@ -1314,7 +1315,7 @@ namespace TALDEVAN.ViewModels.Capture
             return await Save(events, callerMemberName);
         }
 
-        public async Task<bool> Submit(Action<EventSync.EventSyncResult> onCompletedCallback = null)
+        public async Task<bool> Submit(Action<Managers.EventSync.EventSyncResult> onCompletedCallback = null)
         {
             try
             {

@@ -51,7 +51,7 @@ namespace TALDEVAN.ViewModels.Navigation
 
         public bool IsCaptureLogoVisible
         {
-            get { return AuthenticationService.Instance.ActivatedModules.HasFlag(AppModules.TaldevanCapture); }
+            get { return AuthenticationService.Instance.ActivatedModules.HasFlag(AppModules.EspCapture); }
         }
 
         void RaisePropertyChanged(string propertyName)

@@ -125,8 +125,8 @@ namespace TALDEVAN.Droid
 
         public override void OnLowMemory()
         {
-            // Logged as an error before collecting, so low memory events show up in the ESP log.
-            SingletonBase<EspLogManager>.Instance.AddToEspLogQueue("Application", "LowMemory", null, LogLevel.Error, "OnLowMemory");
+            // Logged before collecting, so low memory events show up in the app log.
+            SingletonBase<LogManager>.Instance.TrackEvent("Application", "LowMemory", null, LogLevel.Info, "OnLowMemory");
             GC.Collect();
             base.OnLowMemory();
         }

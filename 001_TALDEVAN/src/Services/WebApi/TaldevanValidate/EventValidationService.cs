@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 
 using TALDEVAN.Framework;
 using TALDEVAN.Models.Validate;
+using TaldevanValidateUpload = TALDEVAN.Models.Validate.EspValidateUpload;
 using static TALDEVAN.Models.GenericModel;
 using TALDEVAN.Tools;
 using TALDEVAN.i18n;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using TALDEVAN.Framework;
 using TALDEVAN.Models.Validate;
+using TaldevanValidateUpload = TALDEVAN.Models.Validate.EspValidateUpload;
 using Xamarin.Forms;
 using TALDEVAN.Tools;
 using TALDEVAN.i18n;

@@ -25,7 +25,7 @@ namespace TALDEVAN.Droid.Tools
         {
             try
             {
-                EspLogManager.Instance.AddToEspLogQueue("Application", $"{this.GetType()}.OnStart", null, LogLevel.Information, "OnStartCommand");
+                LogManager.Instance.TrackEvent("Application", $"{this.GetType()}.OnStart", null, LogLevel.Info, "OnStartCommand");
                 // Below API 21 no notification is posted, but the finally block still starts
                 // Process.
                 if ((int)Android.OS.Build.VERSION.SdkInt < 21)
@@ -84,7 +84,7 @@ namespace TALDEVAN.Droid.Tools
         {
             try
             {
-                EspLogManager.Instance.AddToEspLogQueue("Application", $"{this.GetType()}.Completed", null, LogLevel.Information, "StopForeground");
+                LogManager.Instance.TrackEvent("Application", $"{this.GetType()}.Completed", null, LogLevel.Info, "StopForeground");
                 StopSelf();
             }
             catch (Exception e)
