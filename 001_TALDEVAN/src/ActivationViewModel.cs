@@ -45,7 +45,7 @@ namespace TALDEVAN
             // Busy is disposed when the block exits, including when ActivateDevice throws.
             using (new Busy(this))
             {
-                var validate = await AuthenticationService.Instance.ActivateDevice(ActivationCode);
+                var validate = await Services.WebApi.AuthenticationService.Instance.ActivateDeviceForEspValidate(ActivationCode);
                 if (validate.isValid)
                 {
                     // Replaces the whole page tree rather than pushing, so the activation page

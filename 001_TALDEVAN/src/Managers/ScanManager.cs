@@ -625,7 +625,7 @@ namespace TALDEVAN.Managers
             {
                 // Server failures are reported to the app and the unchanged result is returned,
                 // and callers treat it as a rejection.
-                MessagingCenter.Send(Application.Current as App, "Server500ExceptionOccured", new Exception(result?.ServerException.Message));
+                MessagingCenter.Send(Application.Current as App, "Server500ExceptionOccured", new Framework.ServerException(result?.ServerException.Message, System.Net.HttpStatusCode.InternalServerError));
                 return result;
             }
             if (result.ValidationServiceDown)

@@ -52,7 +52,7 @@ namespace TALDEVAN.Pages
                 ESPResource.no);
             if (ret)
             {
-                await NavigationService.Instance.PushModalAsync(nameof(ResetPasswordPage));
+                await NavigationService.Instance.PushModalAsync(NavigationPageKey.ResetPasswordPage);
             }
         }
 

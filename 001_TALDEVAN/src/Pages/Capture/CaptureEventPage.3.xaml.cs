@@ -10,8 +10,11 @@ namespace TALDEVAN.Pages.Capture
 {
     public partial class CaptureEventPage
     {
-        private sealed partial class ry
+        private sealed partial class EventItemTemplateLoader
         {
+            internal object[] parentValues;
+            internal CaptureEventPage root;
+
             /// <summary>
             /// Builds one list row in code. Each call returns a new ViewCell, so no control is
             /// shared between rows.
@@ -19,10 +22,9 @@ namespace TALDEVAN.Pages.Capture
             internal object LoadDataTemplate()
             {
                 var viewCell0 = new ViewCell();
-                var root = FindByName("root");
+                var root = FindByName("root") ?? this.root;
                 // The delete command lives on the page's binding context, not on the row item. The
-                // binding therefore uses the element named "root" as its source. If "root" is not
-                // found, the source is null and the menu item has no command.
+                // binding therefore uses the element named "root", else the page, as its source.
                 var binding1 = new Binding("BindingContext.DeleteReferenceCommand", BindingMode.Default, null, null, null, root);
                 var menuItem0 = new MenuItem();
                 menuItem0.SetBinding(MenuItem.CommandProperty, binding1);
@@ -33,7 +35,7 @@ namespace TALDEVAN.Pages.Capture
                 menuItem0.Text = i18n.ESPResource.captureEventPageDeleteReference;
                 // Setting IsDestructive shows the swipe action with the platform's destructive
                 // styling.
-                menuItem0.IsDestructive = (bool)new BoolTypeConverter().ConvertFromInvariantString("True");
+                menuItem0.IsDestructive = true;
                 viewCell0.ContextActions.Add(menuItem0);
                 var stackLayout0 = new StackLayout();
                 stackLayout0.Orientation = StackOrientation.Horizontal;

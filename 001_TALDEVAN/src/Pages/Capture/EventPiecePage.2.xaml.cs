@@ -13,6 +13,10 @@ namespace TALDEVAN.Pages.Capture
 {
     public partial class EventPiecePage : EventPiecePageXaml
     {
+        private EventPiecePage root;
+        private StackLayout _stackAttachments;
+        private Picker DamagePicker;
+        private ListView CustomReferenceLst;
         /// <summary>
         /// Builds the page in code; the named controls are registered in the name scope and
         /// assigned to the fields, so lookups by name and field access reach the same instances.
@@ -401,12 +405,7 @@ namespace TALDEVAN.Pages.Capture
             customReferenceList.VerticalOptions = LayoutOptions.FillAndExpand;
             customReferenceList.SelectionMode = ListViewSelectionMode.None;
             customReferenceList.Resources = listResources;
-            DataTemplate customReferenceTemplate = null;
-            var templateLoader = new sd();
-            customReferenceTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
-            templateLoader.parentValues = new object[] { customReferenceTemplate, customReferenceList, referenceListStack, contentStack, scrollView, mainStack, this };
-            templateLoader.root = this;
-            customReferenceList.ItemTemplate = customReferenceTemplate;
+            customReferenceList.ItemTemplate = CreateCustomReferenceTemplate();
             referenceListStack.Children.Add(customReferenceList);
 
             contentStack.Children.Add(referenceListStack);

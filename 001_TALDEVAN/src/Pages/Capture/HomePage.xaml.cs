@@ -73,10 +73,5 @@ namespace TALDEVAN.Pages.Capture
             // confirmed.
             return !this.ConfirmAppQuit();
         }
-        
-        private void ChatClicked(object sender, System.EventArgs e)
-        {
-            Navigation.PushAsync(new ChatMessagesList());
-        }
     }
 }

@@ -7,6 +7,11 @@ namespace TALDEVAN.Pages.Capture
 {
     public partial class ReferencePage : ReferencePageXaml
     {
+        private ListView PiecesLstView;
+        private Button btnSubmitPieces;
+        private StackLayout _stackAttachments;
+        private Picker DamagePicker;
+        private ReferencePage root;
         /// <summary>
         /// Initializes the component.
         /// </summary>
@@ -36,7 +41,7 @@ namespace TALDEVAN.Pages.Capture
                 Spacing = 0d
             };
 
-            SetBinding(Page.TitleProperty, "Title");
+            this.SetBinding(Page.TitleProperty, "Title");
 
             var showShipmentItem = new ToolbarItem { Text = ESPResource.captureEventPiecesShowShipToolbarBtn };
             showShipmentItem.Clicked += OnShowShipmentTapped;
@@ -110,10 +115,7 @@ namespace TALDEVAN.Pages.Capture
             listResources.Add(listLabelStyle);
             PiecesLstView.Resources = listResources;
 
-            var pieceTemplateLoader = new PieceCellTemplate { root = this };
-            var pieceTemplate = new DataTemplate(pieceTemplateLoader.LoadDataTemplate);
-            pieceTemplateLoader.parentValues = new object[] { pieceTemplate, PiecesLstView, piecesStack, contentStack, this };
-            PiecesLstView.ItemTemplate = pieceTemplate;
+            PiecesLstView.ItemTemplate = CreatePieceTemplate();
             piecesStack.Children.Add(PiecesLstView);
 
             // Pieces counter

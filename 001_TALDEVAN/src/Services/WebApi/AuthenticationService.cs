@@ -269,7 +269,7 @@ namespace TALDEVAN.Services.WebApi
         }
 
 
-        public async Task<bool> RegisterDeviceForCapture(string password, string accessToken, string phoneNumber)
+        public async Task<bool> RegisterDeviceForCapture(string password, string accessToken, string phoneNumber = null)
         {
             try
             {

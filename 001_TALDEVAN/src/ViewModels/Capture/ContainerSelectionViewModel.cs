@@ -338,7 +338,7 @@ namespace TALDEVAN.ViewModels.Capture
                 // the previous page instead of opening the capture page.
                 if (_navigationSource.SourcePageKey == "HistoryPage")
                 {
-                    await SingletonBase<CaptureEventManager>.Instance.StartEventSync(newEvents, ignoreAutoMode: true);
+                    await SingletonBase<CaptureEventManager>.Instance.StartEventSync(newEvents);
                 }
                 if (_existingEventModel != null)
                     await LocalStoreService.Instance.DeleteRecord(_existingEventModel.GetKey());

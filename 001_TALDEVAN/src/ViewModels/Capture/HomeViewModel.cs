@@ -7,6 +7,7 @@ using TALDEVAN.i18n;
 using TALDEVAN.Managers;
 using TALDEVAN.Models;
 using static TALDEVAN.Models.EventModel;
+using TALDEVAN.Pages;
 using TALDEVAN.Pages.Capture;
 using TALDEVAN.Services;
 using TALDEVAN.Services.WebApi;

@@ -52,8 +52,8 @@ namespace TALDEVAN.ViewModels.Scanning
         public ErrorScanningViewModel()
         {
             // A new scan session drops any errors still queued from the previous one.
-            MessagingCenter.Subscribe<ScanManager, ScanManager.ScanItemError>(this, nameof(ScanManager.ScanStartNewSession), (o, s) => { _errorsQueue.Clear(); });
-            MessagingCenter.Subscribe<ScanManager, ScanManager.ScanItemError>(this, nameof(ScanManager.ScanError), OnScanError);
+            MessagingCenter.Subscribe<ScanManager>(this, MessageKeys.ScanStartNewSession, o => { _errorsQueue.Clear(); });
+            MessagingCenter.Subscribe<ScanManager, ScanManager.ScanItemError>(this, MessageKeys.ScanError, OnScanError);
         }
 
         private async void OnScanError(ScanManager sender, ScanManager.ScanItemError error)

@@ -100,7 +100,7 @@ namespace TALDEVAN.ViewModels.Settings
                             {
                                 await NavigationService.Instance.PopToRootAsync();
                             }
-                            await NavigationService.Instance.PushModalAsync(nameof(CaptureLoginPage), false);
+                            await NavigationService.Instance.PushModalAsync(NavigationPageKey.CaptureLoginPage, false);
 
                             return resultMessage;
 
@@ -115,10 +115,10 @@ namespace TALDEVAN.ViewModels.Settings
                             if (NavigationService.Instance.ModalStack.Count > 0)
                             {
                                 await NavigationService.Instance.PopModalAsync(false);
-                                await NavigationService.Instance.PushModalAsync(nameof(DefinePasswordPage), resetPasswordModel, false);
+                                await NavigationService.Instance.PushModalAsync(NavigationPageKey.DefinePasswordPage, resetPasswordModel, false);
                             }
                             else{
-                                await NavigationService.Instance.PushAsync (nameof(DefinePasswordPage), resetPasswordModel, true);
+                                await NavigationService.Instance.PushAsync (NavigationPageKey.DefinePasswordPage, resetPasswordModel, true);
                             }
 
                         }

@@ -107,7 +107,7 @@ namespace TALDEVAN.ViewModels.Validate
             }
             catch (Exception exception)
             {
-                MessagingCenter.Send((BaseViewModel)this, "ExceptionOccurred", exception);
+                MessagingCenter.Send(exception, "ExceptionOccurred");
             }
         }
 
