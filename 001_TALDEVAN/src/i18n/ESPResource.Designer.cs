@@ -133,6 +133,15 @@ namespace TALDEVAN.i18n {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No Network Available.
+        /// </summary>
+        public static string activationPageNoNetwork {
+            get {
+                return ResourceManager.GetString("activationPageNoNetwork", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Submit.
         /// </summary>
         public static string activationPageSubmitButton {
@@ -1613,6 +1622,24 @@ namespace TALDEVAN.i18n {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Do you use this device for pick-up and delivery with a truck?.
+        /// </summary>
+        public static string firstStartPickDelQuestionMsg {
+            get {
+                return ResourceManager.GetString("firstStartPickDelQuestionMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Pick-up &amp; Delivery.
+        /// </summary>
+        public static string firstStartPickDelQuestionTitle {
+            get {
+                return ResourceManager.GetString("firstStartPickDelQuestionTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Error encountered during process. Client ID not entered.
         ///Please contact support.
         /// </summary>
@@ -1908,6 +1935,60 @@ namespace TALDEVAN.i18n {
         public static string historyPageTitle {
             get {
                 return ResourceManager.GetString("historyPageTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter the license plate of your truck.
+        /// </summary>
+        public static string licensePlateFirstTimePageEnterPlateLbl {
+            get {
+                return ResourceManager.GetString("licensePlateFirstTimePageEnterPlateLbl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License plate.
+        /// </summary>
+        public static string licensePlateFirstTimePageNumberPlaceHolder {
+            get {
+                return ResourceManager.GetString("licensePlateFirstTimePageNumberPlaceHolder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Current plate.
+        /// </summary>
+        public static string licensePlatePageCurrentNumber {
+            get {
+                return ResourceManager.GetString("licensePlatePageCurrentNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New plate.
+        /// </summary>
+        public static string licensePlatePageNewNumber {
+            get {
+                return ResourceManager.GetString("licensePlatePageNewNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use this license plate as the current one?.
+        /// </summary>
+        public static string licensePlatePageNewNumberSetAsCurrent {
+            get {
+                return ResourceManager.GetString("licensePlatePageNewNumberSetAsCurrent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License Plates.
+        /// </summary>
+        public static string licensePlatePageTitle {
+            get {
+                return ResourceManager.GetString("licensePlatePageTitle", resourceCulture);
             }
         }
         
