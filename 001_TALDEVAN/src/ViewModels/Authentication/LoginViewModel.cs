@@ -77,6 +77,7 @@ namespace TALDEVAN.ViewModels.Authentication
         public Command AuthenticateCommand { get; set; }
         public Command ScanQrCodeCommand { get; set; }
 
+        public Command SwitchRemoteUrlCommand => new Command(() => IsRemoteVisible = !IsRemoteVisible);
         public Command RemoteSaveCommand => ViewModelLocator.Instance.SettingsViewModel.RemoteSaveCommand;
         public Command DeleteAppDataCommand => ViewModelLocator.Instance.SettingsViewModel.DeleteAppDataCommand;
         #endregion

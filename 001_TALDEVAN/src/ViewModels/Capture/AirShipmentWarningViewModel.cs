@@ -73,15 +73,17 @@ namespace TALDEVAN.ViewModels.Capture
         private bool _isPiecesInfoRequiredVisible;
         public bool IsPiecesInfoRequiredVisible {
             get { return _isPiecesInfoRequiredVisible; }
-            set { SetPropertyChanged(ref _isPiecesInfoRequiredVisible, value); }
+            set { SetPropertyChanged(ref _isPiecesInfoRequiredVisible, value); SetPropertyChanged(nameof(IsReferenceOrPiecesInfoRequiredVisible)); }
         }
 
         private bool _isReferenceInfoRequiredVisible;
         public bool IsReferenceInfoRequiredVisible
         {
             get { return _isReferenceInfoRequiredVisible; }
-            set { SetPropertyChanged(ref _isReferenceInfoRequiredVisible, value); }
+            set { SetPropertyChanged(ref _isReferenceInfoRequiredVisible, value); SetPropertyChanged(nameof(IsReferenceOrPiecesInfoRequiredVisible)); }
         }
+
+        public bool IsReferenceOrPiecesInfoRequiredVisible => IsReferenceInfoRequiredVisible || IsPiecesInfoRequiredVisible;
 
         private string _lblPiecesInfoRequired;
         public string LblPiecesInfoRequired {
