@@ -181,7 +181,7 @@ namespace TALDEVAN.Services.WebApi
                 // SyncTimeStampOffset change only once the server's answer is known.
                 var eventCopy = JsonHelper.Clone(eventToSubmit);
                 eventCopy.SyncTimeStampOffset = DateTimeOffset.Now;
-                foreach (var piece in eventToSubmit.Pieces)
+                foreach (var piece in eventCopy.Pieces)
                     piece.SyncTimeStampOffset = DateTimeOffset.Now;
 
                 var task = _commService.Request("Event/Transmit", JsonHelper.SerializeObjectSafe(eventCopy));
