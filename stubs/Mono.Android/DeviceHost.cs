@@ -73,10 +73,16 @@ namespace Android.Runtime
                 Console.WriteLine(text);
         }
 
+        /// <summary>Queues work for the main thread; once the device is off, the work is dropped.</summary>
         public static void Post(Action action)
         {
-            if (!_queue.IsAddingCompleted)
+            try
+            {
                 _queue.Add(action);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         /// <summary>A file of the app: next to its assembly, or in its project folder above.</summary>
