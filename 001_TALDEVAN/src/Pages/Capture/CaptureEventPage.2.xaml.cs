@@ -1,5 +1,4 @@
 using TALDEVAN.Services;
-using ESP.Utilities;
 using TALDEVAN.Views.Controls;
 using TALDEVAN.ViewModels;
 using TALDEVAN.Models;
@@ -9,7 +8,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using TALDEVAN.i18n;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 
 namespace TALDEVAN.Pages.Capture
 {

@@ -2,7 +2,6 @@ using TALDEVAN.Framework;
 using TALDEVAN.Managers;
 using TALDEVAN.Tools;
 using TALDEVAN.ViewModels;
-using TALDEVAN.Views.Controls.Chat;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -73,11 +72,6 @@ namespace TALDEVAN.Pages.Capture
             // Returning true cancels the back press, so back is consumed whenever quitting is not
             // confirmed.
             return !this.ConfirmAppQuit();
-        }
-        
-        private void ChatClicked(object sender, System.EventArgs e)
-        {
-            Navigation.PushAsync(new ChatMessagesList());
         }
     }
 }

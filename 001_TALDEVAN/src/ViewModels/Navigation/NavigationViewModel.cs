@@ -10,7 +10,6 @@ using System.Linq;
 using TALDEVAN.Services.WebApi;
 using TALDEVAN.Managers;
 using static TALDEVAN.Services.WebApi.AuthenticationService;
-using TALDEVAN.Controls.Messages;
 
 namespace TALDEVAN.ViewModels.Navigation
 {
@@ -52,7 +51,7 @@ namespace TALDEVAN.ViewModels.Navigation
 
         public bool IsCaptureLogoVisible
         {
-            get { return AuthenticationService.Instance.ActivatedModules.HasFlag(AppModules.TaldevanCapture); }
+            get { return AuthenticationService.Instance.ActivatedModules.HasFlag(AppModules.EspCapture); }
         }
 
         void RaisePropertyChanged(string propertyName)
