@@ -61,6 +61,8 @@ namespace TALDEVAN
             //Init view model locator
             ViewModelLocator = ViewModelLocator.Instance;
 
+            IsZebraHardware = DependencyService.Get<IEmdkScanner>()?.IsZebraHardware == true;
+
             // Each startup step below blocks for at most one second and then carries on, even if
             // the step has not finished.
             _ = Task.Run(async () =>

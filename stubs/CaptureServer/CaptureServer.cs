@@ -66,6 +66,8 @@ namespace TALDEVAN.Stubs
             var app = builder.Build();
             new CaptureServer(store, app.Services.GetRequiredService<IHubContext<AccountHub>>()).Map(app);
             app.MapHub<AccountHub>("/mobile/accountHub");
+            var apk = Path.Combine(stateDir, "ESPCapture.apk");
+            app.MapGet("/ESPCapture.apk", () => File.Exists(apk) ? Results.File(apk, "application/vnd.android.package-archive") : Results.NotFound());
             await app.StartAsync();
             return app;
         }

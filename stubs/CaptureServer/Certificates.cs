@@ -13,8 +13,8 @@ namespace TALDEVAN.Stubs
     {
         const string CaName = "CN=TALDEVAN capture server stand-in CA";
 
-        // localhost and the names of Constants.Remotes that are not IP addresses.
-        static readonly string[] Hosts = { "localhost", "api.esp.example", "api.esp-uat.example", "api.esp2.example", "api.esp260.example", "api.esp261.example", "devserver.example" };
+        // localhost, the names of Constants.Remotes that are not IP addresses, and the app updater's host.
+        static readonly string[] Hosts = { "localhost", "api.esp.example", "api.esp-uat.example", "api.esp2.example", "api.esp260.example", "api.esp261.example", "devserver.example", "esp.dravario.com" };
 
         public static X509Certificate2 ServerCertificate(string stateDir)
         {
@@ -23,7 +23,7 @@ namespace TALDEVAN.Stubs
             if (!fresh && File.Exists(path))
             {
                 var old = X509CertificateLoader.LoadPkcs12FromFile(path, null);
-                if (old.NotAfter > DateTime.Now.AddDays(7))
+                if (old.NotAfter > DateTime.Now.AddDays(7) && Hosts.All(h => old.MatchesHostname(h)))
                     return old;
             }
             using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);

@@ -72,7 +72,7 @@ namespace Android.Content
             ComponentType = type;
         }
 
-        public Intent(string action, Android.Net.Uri uri)
+        public Intent(string action, Android.Net.Uri uri = null)
         {
             Action = action;
             Data = uri;
@@ -80,11 +80,20 @@ namespace Android.Content
 
         public string Action { get; }
 
-        public Android.Net.Uri Data { get; }
+        public Android.Net.Uri Data { get; private set; }
+
+        public string Type { get; private set; }
+
+        public Intent SetDataAndType(Android.Net.Uri data, string type)
+        {
+            Data = data;
+            Type = type;
+            return this;
+        }
 
         internal Type ComponentType { get; }
 
-        public override string ToString() => $"Intent {{ act={Action} dat={Data} cmp={ComponentType?.FullName} }}";
+        public override string ToString() => $"Intent {{ act={Action} dat={Data} typ={Type} cmp={ComponentType?.FullName} }}";
     }
 
     public class ComponentName : Java.Lang.Object

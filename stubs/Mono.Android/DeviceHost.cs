@@ -220,6 +220,12 @@ namespace Android.Runtime
             if (intent.ComponentType == null)
             {
                 var scheme = intent.Data?.Scheme;
+                if (intent.Action == Intent.ActionView && scheme == "file" && intent.Type == "application/vnd.android.package-archive")
+                {
+                    var file = new FileInfo(new Uri(intent.Data.ToString()).LocalPath);
+                    Print($"[installer] installs {file.FullName} ({(file.Exists ? file.Length : 0)} bytes)");
+                    return;
+                }
                 if (intent.Action != Intent.ActionView || scheme != "http" && scheme != "https")
                     throw new ActivityNotFoundException("No Activity found to handle " + intent);
                 Print("[browser] opens " + intent.Data);

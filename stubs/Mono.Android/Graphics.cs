@@ -167,11 +167,35 @@ namespace Android.Graphics
         internal readonly SKPath Sk = new SKPath();
 
         public bool IsEmpty => Sk.IsEmpty;
+
+        public void MoveTo(float x, float y) => Sk.MoveTo(x, y);
+
+        public void LineTo(float x, float y) => Sk.LineTo(x, y);
     }
 
     public class Paint : Java.Lang.Object
     {
         internal readonly SKPaint Sk = new SKPaint { IsAntialias = true };
+
+        public enum Style
+        {
+            Fill,
+            Stroke
+        }
+
+        public Color Color
+        {
+            get => new Color(Sk.Color.Red, Sk.Color.Green, Sk.Color.Blue, Sk.Color.Alpha);
+            set => Sk.Color = value.ToSk();
+        }
+
+        public float StrokeWidth
+        {
+            get => Sk.StrokeWidth;
+            set => Sk.StrokeWidth = value;
+        }
+
+        public void SetStyle(Style style) => Sk.Style = style == Style.Stroke ? SKPaintStyle.Stroke : SKPaintStyle.Fill;
     }
 
     public class Rect : Java.Lang.Object

@@ -116,6 +116,10 @@ namespace Android.Views
         {
         }
 
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+
+        internal bool TakesTouch => GetType().GetMethod(nameof(OnTouchEvent)).DeclaringType != typeof(View);
+
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
         }
@@ -131,6 +135,33 @@ namespace Android.Views
         internal void FinishInflate() => OnFinishInflate();
 
         internal void DetachFromWindow() => OnDetachedFromWindow();
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2
+    }
+
+    /// <summary>A touch on the screen (the console's `sign` command makes them).</summary>
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        readonly float _x;
+        readonly float _y;
+
+        internal MotionEvent(MotionEventActions action, float x, float y)
+        {
+            Action = action;
+            _x = x;
+            _y = y;
+        }
+
+        public MotionEventActions Action { get; }
+
+        public float GetX() => _x;
+
+        public float GetY() => _y;
     }
 
     public class ViewGroup : View

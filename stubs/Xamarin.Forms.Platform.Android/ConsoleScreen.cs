@@ -3,6 +3,7 @@
 // out the user's commands (tap, type, pick, toggle, select, menu; back, scan, sleep, resume, quit go to the device).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -10,6 +11,8 @@ using Xamarin.Forms.Internals;
 using Activity = Android.App.Activity;
 using AButton = Android.Widget.Button;
 using AImageView = Android.Widget.ImageView;
+using MotionEvent = Android.Views.MotionEvent;
+using MotionEventActions = Android.Views.MotionEventActions;
 using ATextView = Android.Widget.TextView;
 using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
@@ -20,7 +23,7 @@ namespace Xamarin.Forms.Platform.Android
 {
     static class ConsoleScreen
     {
-        const string Usage = "tap N | type N text | pick N i | toggle N | select N | menu | back | scan CODE [symbology] | sleep | resume | quit";
+        const string Usage = "tap N | type N text | pick N i | toggle N | select N | sign N x1,y1 x2,y2 ... | menu | back | scan CODE [symbology] | sleep | resume | quit";
 
         static readonly Dictionary<int, object> _targets = new Dictionary<int, object>();
         static readonly Queue<Dialog> _dialogs = new Queue<Dialog>();
@@ -363,6 +366,8 @@ namespace Xamarin.Forms.Platform.Android
             if (view == null || view.Visibility != AViewStates.Visible)
                 return "";
             var tappable = view.Clickable ? " (tappable)" : "";
+            if (view.TakesTouch)
+                Line(indent, view, "drawing area: sign N x1,y1 x2,y2 ... draws a stroke");
             switch (view)
             {
                 case AButton button:
@@ -414,7 +419,7 @@ namespace Xamarin.Forms.Platform.Android
                 DeviceHost.Print(Usage);
                 return true;
             }
-            if (!new[] { "tap", "type", "pick", "toggle", "select" }.Contains(words[0]))
+            if (!new[] { "tap", "type", "pick", "toggle", "select", "sign" }.Contains(words[0]))
                 return false;
             if (words.Length < 2 || !int.TryParse(words[1], out var n) || !_targets.TryGetValue(n, out var target))
             {
@@ -433,6 +438,7 @@ namespace Xamarin.Forms.Platform.Android
                 "type" => Type(target, argument),
                 "pick" => target is Picker picker && int.TryParse(argument, out var i) && i >= 0 && i <= picker.Items.Count && Run(() => picker.SelectedIndex = i - 1),
                 "toggle" => Toggle(target),
+                "sign" => target is AView pad && Sign(pad, argument),
                 _ => target is Row row && Select(row)
             };
             if (!done)
@@ -482,6 +488,23 @@ namespace Xamarin.Forms.Platform.Android
             Row row when row.Cell is EntryCell cell => Run(() => cell.Text = text),
             _ => false
         };
+
+        /// <summary>One stroke through the points (pixels of the view): down, moves, up.</summary>
+        static bool Sign(AView view, string argument)
+        {
+            var points = new List<(float x, float y)>();
+            foreach (var p in argument.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',')))
+            {
+                if (p.Length != 2 || !float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) || !float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y))
+                    return false;
+                points.Add((x, y));
+            }
+            if (points.Count < 2)
+                return false;
+            for (var i = 0; i < points.Count; i++)
+                view.OnTouchEvent(new MotionEvent(i == 0 ? MotionEventActions.Down : i == points.Count - 1 ? MotionEventActions.Up : MotionEventActions.Move, points[i].x, points[i].y));
+            return true;
+        }
 
         static bool Toggle(object target) => target switch
         {

@@ -31,7 +31,7 @@ namespace TALDEVAN.Interfaces
         /// Stop is asynchronous while Pause and Resume are not, so callers should await it before
         /// reusing the scanner.
         /// </summary>
-        Task Stop();
+        Task Stop(bool fromBackButton = false);
         void Pause();
         void Resume();
     }

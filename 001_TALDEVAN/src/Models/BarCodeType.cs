@@ -79,6 +79,12 @@ namespace TALDEVAN.Models
         Maxicode = 0x4000,
 
         /// <summary>
+        /// Code 93 and MicroPDF417 barcodes, which both scanners of the Android head read.
+        /// </summary>
+        Code93 = 0x8000,
+        MicroPdf417 = 0x10000,
+
+        /// <summary>
         /// -1 sets every bit, so All covers any symbology added later without changes here.
         /// </summary>
         All = -1,

@@ -11,7 +11,8 @@ using Android.OS;
 using Android.Runtime;
 using Java.Util;
 using Xamarin.Forms;
-using App = ESP.App;
+using App = TALDEVAN.App;
+using Application = Android.App.Application;
 using LogLevel = TALDEVAN.Managers.LogLevel;
 using Uri = Android.Net.Uri;
 

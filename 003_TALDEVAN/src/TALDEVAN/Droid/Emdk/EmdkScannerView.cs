@@ -15,9 +15,8 @@ using TALDEVAN.Managers;
 using TALDEVAN.Models;
 using TALDEVAN.Services;
 using TALDEVAN.Tools;
-using Symbol.XamarinEMDK.Barcode.ScanDataCollection;
+using static Symbol.XamarinEMDK.Barcode.ScanDataCollection;
 using Xamarin.Forms.Platform.Android;
-using Color = TALDEVAN.Models.Color;
 using LabelType = Symbol.XamarinEMDK.Barcode.ScanDataCollection.LabelType;
 using TALDEVAN.Framework;
 
@@ -181,13 +180,13 @@ namespace TALDEVAN.Droid.Emdk
             switch (currentScanType)
             {
                 case ScanType.Both:
-                    currentScanType = is1D ? ScanType.Matrix : ScanType.Barcode;
+                    currentScanType = is1D ? ScanType.Code2D : ScanType.Code1D;
                     break;
-                case ScanType.Matrix:
-                    currentScanType = is1D ? ScanType.Both : ScanType.Barcode;
+                case ScanType.Code2D:
+                    currentScanType = is1D ? ScanType.Both : ScanType.Code1D;
                     break;
-                case ScanType.Barcode:
-                    currentScanType = is1D ? ScanType.Matrix : ScanType.Both;
+                case ScanType.Code1D:
+                    currentScanType = is1D ? ScanType.Code2D : ScanType.Both;
                     break;
             }
 
@@ -208,8 +207,8 @@ namespace TALDEVAN.Droid.Emdk
         private void Apply1D2DStyles()
         {
             var scanType = _wrapper.Config.CrossConfig.SelectedScanType;
-            var enabled1D = scanType.HasFlag(ScanType.Barcode);
-            var enabled2D = scanType.HasFlag(ScanType.Matrix);
+            var enabled1D = scanType.HasFlag(ScanType.Code1D);
+            var enabled2D = scanType.HasFlag(ScanType.Code2D);
 
             _btn1dCircle.Alpha = enabled1D ? 1f : .5f;
             _btn1dCircle.SetTextColor(enabled1D ? Android.Graphics.Color.Rgb(204, 255, 102) : Android.Graphics.Color.Rgb(255, 102, 102));

@@ -7,7 +7,8 @@ using Symbol.XamarinEMDK;
 using Symbol.XamarinEMDK.Barcode;
 using TALDEVAN.Interfaces;
 using TALDEVAN.Managers;
-using Symbol.XamarinEMDK.Barcode.ScanDataCollection;
+using TALDEVAN.Models;
+using static Symbol.XamarinEMDK.Barcode.ScanDataCollection;
 
 namespace TALDEVAN.Droid.Emdk
 {
@@ -237,8 +238,8 @@ namespace TALDEVAN.Droid.Emdk
                 _scannerConfig.ScanParams.DecodeHapticFeedback = config.CrossConfig.VibrateEnabled;
 
             //Determines if custom scan type has been selected
-            var enable1D = config.CrossConfig.SelectedScanType.HasFlag(ScanType.Barcode);
-            var enable2D = config.CrossConfig.SelectedScanType.HasFlag(ScanType.Matrix);
+            var enable1D = config.CrossConfig.SelectedScanType.HasFlag(ScanType.Code1D);
+            var enable2D = config.CrossConfig.SelectedScanType.HasFlag(ScanType.Code2D);
 
             #region 1D
 
@@ -288,7 +289,7 @@ namespace TALDEVAN.Droid.Emdk
 
             //Enable CODABAR
             if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.CodaBar.Enabled)}"))
-                _scannerConfig.DecoderParams.CodaBar.Enabled = config.CrossConfig.SelectedScanType.HasFlag(ScanType.Barcode) && config.AllowedLabelTypes.Contains(LabelType.Codabar);
+                _scannerConfig.DecoderParams.CodaBar.Enabled = config.CrossConfig.SelectedScanType.HasFlag(ScanType.Code1D) && config.AllowedLabelTypes.Contains(LabelType.Codabar);
 
             #endregion
 

@@ -6,6 +6,8 @@ using TALDEVAN.Managers;
 using Android.OS;
 using TALDEVAN.i18n;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Providers.DeviceInfo_Android))]
+
 namespace TALDEVAN.Droid.Providers
 {
     /// <summary>

@@ -5,6 +5,8 @@ using TALDEVAN.Interfaces;
 using TALDEVAN.Tools;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Providers.HUDProvider_Android))]
+
 namespace TALDEVAN.Droid.Providers
 {
     /// <summary>

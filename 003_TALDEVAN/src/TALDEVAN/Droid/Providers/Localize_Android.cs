@@ -2,6 +2,8 @@ using System;
 using TALDEVAN.Interfaces;
 using System.Globalization;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Providers.Localize_Android))]
+
 namespace TALDEVAN.Droid.Providers
 {
     /// <summary>

@@ -2,6 +2,8 @@ using TALDEVAN.Interfaces;
 using Android.Content.PM;
 using TALDEVAN.Framework;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Providers.OrientationService))]
+
 namespace TALDEVAN.Droid.Providers
 {
     /// <summary>

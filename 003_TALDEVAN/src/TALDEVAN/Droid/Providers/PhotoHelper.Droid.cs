@@ -5,6 +5,8 @@ using Android.Graphics;
 using Xamarin.Forms;
 using TALDEVAN.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Providers.PhotoHelper_Droid))]
+
 namespace TALDEVAN.Droid.Providers
 {
     /// <summary>

@@ -2,6 +2,8 @@ using TALDEVAN.Interfaces;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Providers.ToastNotifierAndroid))]
+
 namespace TALDEVAN.Droid.Providers
 {
 	public class ToastNotifierAndroid : IToastNotifier

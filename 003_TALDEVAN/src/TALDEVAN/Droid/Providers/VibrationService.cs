@@ -4,6 +4,8 @@ using Android.Media;
 using System.Threading.Tasks;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Providers.VibrationService))]
+
 namespace TALDEVAN.Droid.Providers
 {
     public class VibrationService : IVibrationService

@@ -19,9 +19,9 @@ using Xamarin.Forms.Platform.Android;
 using System.Threading.Tasks;
 using TALDEVAN.Tools;
 using TALDEVAN.Managers;
-using ESP.OfflineForms.Droid.Services;
-using static TALDEVAN.Models.EspAppMetadata;
 using TALDEVAN.Models;
+
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Renderer.EmdkScanner_Droid))]
 
 namespace TALDEVAN.Droid.Renderer
 {

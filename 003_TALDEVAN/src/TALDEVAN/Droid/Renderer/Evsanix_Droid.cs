@@ -9,6 +9,8 @@ using TALDEVAN.Tools;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Renderer.Evsanix_Droid))]
+
 namespace TALDEVAN.Droid.Renderer
 {
     public class Evsanix_Droid : IEvsanix

@@ -12,6 +12,7 @@ using SignaturePad;
 using Android.Graphics;
 using Android.Util;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TALDEVAN.Views.SignaturePadFormView), typeof(TALDEVAN.Droid.Renderer.SignaturePadViewDroid))]
 
 namespace TALDEVAN.Droid.Renderer
 {

@@ -3,6 +3,8 @@ using TALDEVAN.Interfaces;
 using Xamarin.Essentials;
 using static Xamarin.Essentials.Permissions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALDEVAN.Droid.Tools.ApkUpdater))]
+
 namespace TALDEVAN.Droid.Tools {
     public class ApkUpdater : AsyncTask, IAppUpdater {
         public async System.Threading.Tasks.Task<bool> UpdateApp() {
@@ -20,8 +22,28 @@ namespace TALDEVAN.Droid.Tools {
             return true;
         }
 
+        /// <summary>
+        /// Downloads the package at the given address into the cache folder and hands it to the
+        /// package installer; a failed download is reported and installs nothing.
+        /// </summary>
         protected override Java.Lang.Object DoInBackground(params Java.Lang.Object[] args) {
-            return null;
+            try {
+                var url = (string)args[0];
+                var path = System.IO.Path.Combine(FileSystem.CacheDirectory, System.IO.Path.GetFileName(new System.Uri(url).LocalPath));
+                using (var client = new System.Net.Http.HttpClient())
+                using (var response = client.GetAsync(url).Result.EnsureSuccessStatusCode())
+                using (var file = System.IO.File.Create(path)) {
+                    response.Content.CopyToAsync(file).Wait();
+                }
+                var intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
+                intent.SetDataAndType(Android.Net.Uri.Parse("file://" + path), "application/vnd.android.package-archive");
+                MainActivity.Instance.StartActivity(intent);
+                return path;
+            }
+            catch (System.Exception e) {
+                TALDEVAN.Managers.AppCenterManager.Report(e);
+                return null;
+            }
         }
     }
 }

@@ -366,17 +366,17 @@ namespace TALDEVAN.Droid.Providers.Scanner
             {
                 case ScanType.Both:
                     _currentScanType = is1d
-                        ? ScanType.QrCode
-                        : ScanType.Barcode;
+                        ? ScanType.Code2D
+                        : ScanType.Code1D;
                     break;
-                case ScanType.QrCode:
+                case ScanType.Code2D:
                     _currentScanType = is1d
                        ? ScanType.Both
-                        : ScanType.Barcode;
+                        : ScanType.Code1D;
                     break;
-                case ScanType.Barcode:
+                case ScanType.Code1D:
                     _currentScanType = is1d
-                        ? ScanType.QrCode
+                        ? ScanType.Code2D
                         : ScanType.Both;
                     break;
             }
@@ -392,8 +392,8 @@ namespace TALDEVAN.Droid.Providers.Scanner
         private void ApplyScanSettings()
         {
             // The scan type is a flag set: Both holds Barcode and QrCode.
-            var allowBarcodes = _currentScanType.HasFlag(ScanType.Barcode);
-            var allowQr = _currentScanType.HasFlag(ScanType.QrCode);
+            var allowBarcodes = _currentScanType.HasFlag(ScanType.Code1D);
+            var allowQr = _currentScanType.HasFlag(ScanType.Code2D);
 
             OverlayView.SetVibrateEnabled(Config.VibrateEnabled);
             OverlayView.SetBeepEnabled(Config.BeepEnabled);
@@ -410,8 +410,8 @@ namespace TALDEVAN.Droid.Providers.Scanner
 
             var settings = ScanSettings.Create();
 
-            settings.SetSymbologyEnabled(Barcode.SymbologyCode39, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.CODE39));
-            settings.SetSymbologyEnabled(Barcode.SymbologyCode128, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.CODE128));
+            settings.SetSymbologyEnabled(Barcode.SymbologyCode39, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Code39));
+            settings.SetSymbologyEnabled(Barcode.SymbologyCode128, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Code128));
             
             // An all-bits value of -1 means every code type is allowed, giving Code 128 symbol
             // counts 5 to 69; otherwise they are 8 to 42.
@@ -426,7 +426,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
             settings.GetSymbologySettings(Barcode.SymbologyCode128).SetActiveSymbolCounts(counts);
 
             settings.SetSymbologyEnabled(Barcode.SymbologyQr, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.QR));
-            settings.SetSymbologyEnabled(Barcode.SymbologyDataMatrix, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.DATAMATRIX));
+            settings.SetSymbologyEnabled(Barcode.SymbologyDataMatrix, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.Datamatrix));
 
             // The 2D mode reads through the middle 40% of the height; the 1D mode only through a
             // thin band across the centre, from 48% to 52%.
@@ -443,25 +443,25 @@ namespace TALDEVAN.Droid.Providers.Scanner
             }
 
             #region Barcode
-            settings.SetSymbologyEnabled(Barcode.SymbologyCode39, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.CODE39));
-            settings.SetSymbologyEnabled(Barcode.SymbologyCode128, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.CODE128));
+            settings.SetSymbologyEnabled(Barcode.SymbologyCode39, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Code39));
+            settings.SetSymbologyEnabled(Barcode.SymbologyCode128, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Code128));
 
-            settings.SetSymbologyEnabled(Barcode.SymbologyEan13, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.EAN13));
-            settings.SetSymbologyEnabled(Barcode.SymbologyEan8, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.EAN8));
-            settings.SetSymbologyEnabled(Barcode.SymbologyUpca, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.UPCA));
-            settings.SetSymbologyEnabled(Barcode.SymbologyUpce, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.UPCE));
-            settings.SetSymbologyEnabled(Barcode.SymbologyGs1Databar, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.GS1DATABAR));
-            settings.SetSymbologyEnabled(Barcode.SymbologyCodabar, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.CODABAR));
-            settings.SetSymbologyEnabled(Barcode.SymbologyCode93, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.CODE93));
+            settings.SetSymbologyEnabled(Barcode.SymbologyEan13, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Ean13));
+            settings.SetSymbologyEnabled(Barcode.SymbologyEan8, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Ean8));
+            settings.SetSymbologyEnabled(Barcode.SymbologyUpca, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Upca));
+            settings.SetSymbologyEnabled(Barcode.SymbologyUpce, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Upce));
+            settings.SetSymbologyEnabled(Barcode.SymbologyGs1Databar, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Gs1Databar));
+            settings.SetSymbologyEnabled(Barcode.SymbologyCodabar, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Codabar));
+            settings.SetSymbologyEnabled(Barcode.SymbologyCode93, allowBarcodes && _allowedCodeTypes.HasFlag(BarCodeType.Code93));
             #endregion
 
             #region 2d Barcode
             settings.SetSymbologyEnabled(Barcode.SymbologyQr, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.QR));
-            settings.SetSymbologyEnabled(Barcode.SymbologyDataMatrix, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.DATAMATRIX));
-            settings.SetSymbologyEnabled(Barcode.SymbologyPdf417, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.PDF417));
-            settings.SetSymbologyEnabled(Barcode.SymbologyMicroPdf417, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.MICRO_PDF417));
-            settings.SetSymbologyEnabled(Barcode.SymbologyAztec, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.AZTEC));
-            settings.SetSymbologyEnabled(Barcode.SymbologyMaxicode, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.MAXI_CODE));
+            settings.SetSymbologyEnabled(Barcode.SymbologyDataMatrix, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.Datamatrix));
+            settings.SetSymbologyEnabled(Barcode.SymbologyPdf417, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.Pdf417));
+            settings.SetSymbologyEnabled(Barcode.SymbologyMicroPdf417, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.MicroPdf417));
+            settings.SetSymbologyEnabled(Barcode.SymbologyAztec, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.Aztec));
+            settings.SetSymbologyEnabled(Barcode.SymbologyMaxicode, allowQr && _allowedCodeTypes.HasFlag(BarCodeType.Maxicode));
             #endregion
             // Every symbology must be set before this call; later changes to the settings object
             // are not applied here.
