@@ -13,7 +13,7 @@ namespace TALDEVAN.ViewModels
     public class CalendarPageViewModel : ViewModelBase
     {
         /// <summary>
-        /// Entries from every loaded day accumulate here; this class only adds to it.
+        /// The loaded day's entries; each load replaces them.
         /// </summary>
         public CalendarEventCollection Functions { get; } = new CalendarEventCollection();
         private readonly IBookingService _bookingService;
@@ -83,6 +83,7 @@ namespace TALDEVAN.ViewModels
                 return;
             }
             
+            Functions.Clear();
             foreach (var i in result)
             {
                 // Both times are added to the midnight of StartDate, e.g. StartTime 18:30 on 5 May

@@ -43,9 +43,13 @@ namespace TALDEVAN.ViewModels
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
-            // Both ids arrive as strings; int.Parse throws on a missing or non-numeric value.
-            _bookingId = int.Parse(parameters["bookingId"] as string);
-            _functionId = int.Parse(parameters["functionId"] as string);
+            // Coming back to this page brings no ids: the function shown stays.
+            if (!parameters.ContainsKey("functionId"))
+            {
+                return;
+            }
+            _bookingId = Convert.ToInt32(parameters["bookingId"]);
+            _functionId = Convert.ToInt32(parameters["functionId"]);
             UserDialogs.Instance.ShowLoading("loading function data...");
 
             var function = await _bookingService.GetFunction(_bookingId, _functionId);

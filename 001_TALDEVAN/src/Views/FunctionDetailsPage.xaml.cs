@@ -29,7 +29,7 @@ namespace TALDEVAN.Views
             }
         }
 
-        private async void OnSwipeEnded(object sender, SwipeEndedEventArgs e)
+        private async void OnSwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
         {
             await Task.Delay(500);
         }

@@ -6,7 +6,6 @@ using Xamarin.Forms.Internals;
 
 namespace TALDEVAN.Views
 {
-    [XamlFilePath("Views/SchedulePage.xaml")]
     public partial class SchedulePage : ContentPage
     {
         public SchedulePage()

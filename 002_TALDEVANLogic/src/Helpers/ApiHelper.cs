@@ -6,11 +6,17 @@ namespace TALDEVAN.Logic.Helpers
     {
         #region Fields
 
-        public static string BaseUrl => "http://backend.example/mobile_api/";
+        public static string BaseUrl { get; set; } = Setting("http://backend.example/mobile_api/");
 
-        public static string AzureBackendUrl => "https://reserve.example/api";
+        public static string AzureBackendUrl { get; set; } = Setting("https://reserve.example/api");
 
-        public static string BackendUrl => "http://203.0.113.10:83/api";
+        public static string BackendUrl { get; set; } = Setting("http://203.0.113.10:83/api");
+
+        public static string CustomersUrl { get; set; } = Setting("http://bookings.example/api/");
+
+        /// <summary>The BOOKINGS_SERVER setting (scheme://host:port), where set, stands in for each address's host.</summary>
+        static string Setting(string url) =>
+            Environment.GetEnvironmentVariable("BOOKINGS_SERVER") is string server && server != "" ? server.TrimEnd('/') + new Uri(url).AbsolutePath : url;
 
         public static string MakeReserveUrl(string url)
         {

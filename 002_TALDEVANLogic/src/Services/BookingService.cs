@@ -39,7 +39,7 @@ namespace TALDEVAN.Logic.Services
 
                     var responseString = await httpClient.GetStringAsync(url);
 
-                    return JsonConvert.DeserializeObject<Booking>(responseString, _jsonSettings);
+                    return JsonConvert.DeserializeObject<Booking>(RepairDates(responseString), _jsonSettings);
                 }
             }
             catch (TaskCanceledException)
@@ -69,7 +69,7 @@ namespace TALDEVAN.Logic.Services
 
                     var responseString = await httpClient.GetStringAsync(url);
 
-                    return JsonConvert.DeserializeObject<Function>(responseString, _jsonSettings);
+                    return JsonConvert.DeserializeObject<Function>(RepairDates(responseString), _jsonSettings);
                 }
             }
             catch (TaskCanceledException)
@@ -99,7 +99,7 @@ namespace TALDEVAN.Logic.Services
 
                     var responseString = await httpClient.GetStringAsync(url);
 
-                    return JsonConvert.DeserializeObject<List<BookingListItem>>(responseString, _jsonSettings);
+                    return JsonConvert.DeserializeObject<List<BookingListItem>>(RepairDates(responseString), _jsonSettings);
                 }
             }
             catch (TaskCanceledException)
@@ -129,7 +129,7 @@ namespace TALDEVAN.Logic.Services
 
                     var responseString = await httpClient.GetStringAsync(url);
 
-                    return JsonConvert.DeserializeObject<List<FunctionListItem>>(responseString, _jsonSettings);
+                    return JsonConvert.DeserializeObject<List<FunctionListItem>>(RepairDates(responseString), _jsonSettings);
                 }
             }
             catch (TaskCanceledException)
@@ -159,7 +159,7 @@ namespace TALDEVAN.Logic.Services
 
                     var responseString = await httpClient.GetStringAsync(url);
 
-                    return JsonConvert.DeserializeObject<List<FunctionListItem>>(responseString, _jsonSettings);
+                    return JsonConvert.DeserializeObject<List<FunctionListItem>>(RepairDates(responseString), _jsonSettings);
                 }
             }
             catch (TaskCanceledException)
@@ -189,7 +189,7 @@ namespace TALDEVAN.Logic.Services
 
                     var responseString = await httpClient.GetStringAsync(url);
 
-                    return JsonConvert.DeserializeObject<Dictionary<DateTime, int>>(responseString, _jsonSettings);
+                    return JsonConvert.DeserializeObject<Dictionary<DateTime, int>>(RepairDates(responseString), _jsonSettings);
                 }
             }
             catch (TaskCanceledException)

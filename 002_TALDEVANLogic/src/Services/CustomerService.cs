@@ -1,3 +1,4 @@
+using TALDEVAN.Logic.Helpers;
 using TALDEVAN.Logic.Models;
 using Newtonsoft.Json;
 using System;
@@ -19,7 +20,7 @@ namespace TALDEVAN.Logic.Services
             using (var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(30) })
             {
                 name = Uri.EscapeDataString(name);
-                var url = $"http://bookings.example/api/CustomerSearch.php?NoFilter=1&CustName={name}";
+                var url = $"{ApiHelper.CustomersUrl}CustomerSearch.php?NoFilter=1&CustName={name}";
                 var responseString = await httpClient.GetStringAsync(url);
 
                 return JsonConvert.DeserializeObject<IEnumerable<Customer>>(responseString);
@@ -30,7 +31,7 @@ namespace TALDEVAN.Logic.Services
         {
             using (var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(30) })
             {
-                var url = $"http://bookings.example/api/CustomerSearch.php?NoFilter=1";
+                var url = $"{ApiHelper.CustomersUrl}CustomerSearch.php?NoFilter=1";
                 var responseString = await httpClient.GetStringAsync(url);
 
                 return JsonConvert.DeserializeObject<IEnumerable<Customer>>(responseString);
