@@ -92,7 +92,7 @@ namespace Syncfusion.SfCalendar.XForms
             var selected = NullableSelectedDate?.Date;
             _days.SelectedItem = days.FirstOrDefault(d => d.Date == selected);
             _events.Children.Clear();
-            foreach (var e in events.Where(e => ShowInlineEvents && e.StartTime.Date == selected))
+            foreach (var e in events.Where(e => ShowInlineEvents && e.StartTime.Date == selected).OrderBy(e => e.StartTime))
             {
                 _events.Children.Add(new Label { Text = $"{e.StartTime:HH:mm}-{e.EndTime:HH:mm} {e.Subject}" });
             }
