@@ -16,6 +16,7 @@ using TALDEVAN.ViewModels;
 using TALDEVAN.ViewModels.Capture;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 using TALDEVAN.Services.WebApi;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -624,7 +625,7 @@ namespace TALDEVAN.Managers
             {
                 // Server failures are reported to the app and the unchanged result is returned,
                 // and callers treat it as a rejection.
-                MessagingCenter.Send(Application.Current as App, "Server500ExceptionOccured", new Exception(result?.ServerException.Message));
+                MessagingCenter.Send(Application.Current as App, "Server500ExceptionOccured", new Framework.ServerException(result?.ServerException.Message, System.Net.HttpStatusCode.InternalServerError));
                 return result;
             }
             if (result.ValidationServiceDown)

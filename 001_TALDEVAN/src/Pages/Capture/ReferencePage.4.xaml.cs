@@ -3,13 +3,11 @@ namespace TALDEVAN.Pages.Capture {
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    using ESP.Helpers;
     using TALDEVAN.Models;
     using TALDEVAN.i18n;
     #endregion
     
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReferencePage : ReferencePageXaml {
 
         private object FindStaticResource(string key) {

@@ -3,7 +3,6 @@ using TALDEVAN.Managers;
 using TALDEVAN.Models;
 using static TALDEVAN.Models.EventModel;
 using TALDEVAN.Services;
-using TALDEVAN.Services.ServiceBusModels;
 using TALDEVAN.Tools;
 using System;
 using System.Collections.Generic;
@@ -339,7 +338,7 @@ namespace TALDEVAN.ViewModels.Capture
                 // the previous page instead of opening the capture page.
                 if (_navigationSource.SourcePageKey == "HistoryPage")
                 {
-                    await SingletonBase<CaptureEventManager>.Instance.StartEventSync(newEvents, ignoreAutoMode: true);
+                    await SingletonBase<CaptureEventManager>.Instance.StartEventSync(newEvents);
                 }
                 if (_existingEventModel != null)
                     await LocalStoreService.Instance.DeleteRecord(_existingEventModel.GetKey());
