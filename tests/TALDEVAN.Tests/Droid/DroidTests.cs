@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using Android.OS;
+using Android.Runtime;
+using SkiaSharp;
+using TALDEVAN.Droid;
+using TALDEVAN.Droid.Tools;
+using TALDEVAN.Managers;
+using TALDEVAN.Managers.EventSync;
+using TALDEVAN.Models;
+using TALDEVAN.Pages;
+using TALDEVAN.Views;
+using Xamarin.Forms;
+using Xunit;
+using static TALDEVAN.Models.EventModel;
+
+namespace TALDEVAN.Tests.Droid
+{
+    [Collection("Phone")]
+    public class DroidTests
+    {
+        readonly Phone _phone;
+
+        public DroidTests(Phone phone) => _phone = phone;
+
+        [Fact]
+        public void StartsThroughTheSplashOnTheRegisterPage()
+        {
+            Assert.IsType<MainActivity>(DeviceHost.TopActivity);
+            Assert.IsType<RegisterPage>(Application.Current.MainPage);
+            Assert.StartsWith($"== {Application.Current.MainPage.Title} ==", _phone.FirstScreen);
+        }
+
+        /// <summary>The Zebra's imager, then the camera picker (the device taken for a phone).</summary>
+        [Theory]
+        [InlineData(true, "JJD0099", "qrcode", BarCodeType.QR)]
+        [InlineData(false, "MIL40021357", "data-matrix", BarCodeType.Datamatrix)]
+        public void ScanReachesScanManager(bool zebra, string code, string symbology, BarCodeType type)
+        {
+            Build.Manufacturer = zebra ? "Zebra Technologies" : "Google";
+            Build.Model = zebra ? "TC57" : "Pixel 7";
+            BarcodeScannerResultModel scanned = null;
+            _phone.OnMain(() => ScanManager.Instance.BeginSingleScanning(r => scanned = r));
+            Phone.Until(() => DeviceHost.Scanner != null);
+            _phone.Type($"scan {code} {symbology}");
+            Phone.Until(() => scanned != null);
+            Assert.Equal((code, type), (scanned.Data, scanned.Symbology));
+            Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0);
+        }
+
+        [Fact]
+        public void DrawnSignatureComesBackAsPng()
+        {
+            byte[] png = null;
+            _phone.OnMain(() =>
+            {
+                var pad = new SignaturePadFormView();
+                pad.SignatureValidated += (s, signature) => png = signature;
+                pad.SetSignatureMode(null);
+                Application.Current.MainPage.Navigation.PushModalAsync(new ContentPage { Content = pad });
+            });
+            _phone.Type($"sign {_phone.Number("drawing area")} 40,40 200,160 320,60");
+            Phone.Until(() => DeviceHost.ScreenText.Contains("Clear (tappable)"));
+            _phone.Type($"tap {_phone.Number("button: " + i18n.ESPResource.ok)}");
+            Phone.Until(() => png != null);
+            using (var bitmap = SKBitmap.Decode(png))
+                Assert.Contains(bitmap.Pixels, p => p.Alpha > 0);
+        }
+
+        [Fact]
+        public void SyncMessageRunsTheSyncService()
+        {
+            EventSyncResult result = null;
+            var item = new EventSyncItem(new EventSubmitModel { RefType = "HBN", RefNumber = "H-2", Status = EventStatus.Transmited });
+            EventSyncTaskManager.Instance.AddToQueue(new EventSyncTaskMessage(new List<EventSyncItem> { item }, false, r => result = r));
+            Phone.Until(() => result != null);
+            Assert.True(item.Done && result.IsSyncSuccessful);
+            Assert.Contains($"{i18n.ESPResource.notificationSyncTitle}: {i18n.ESPResource.notificationSyncEventsMsg}", _phone.Output);
+            Phone.Until(() => !MainActivity.Instance.IsServiceRunning(MainActivity.Instance, typeof(EventSyncService)));
+        }
+    }
+}
