@@ -1,4 +1,4 @@
-// Stand-in for Android.Views and Android.Widget of Mono.Android: a view tree the console screen shows;
+// Stand-in for Android.Views and Android.Widget of Mono.Android: a view tree the console screen shows (touches come from its `sign` command);
 // LayoutInflater builds it from the app's Resources/layout/*.xml with the ids of its Resource class.
 using System;
 using System.Collections.Generic;

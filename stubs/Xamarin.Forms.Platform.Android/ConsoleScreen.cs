@@ -1,6 +1,6 @@
 // Stand-in for the Android renderer of Xamarin.Forms: the device's screen is the console. It prints the page
 // in front with numbered elements whenever it changes, shows alerts, action sheets and prompts, and carries
-// out the user's commands (tap, type, pick, toggle, select, menu; back, scan, sleep, resume, quit go to the device).
+// out the user's commands (tap, type, pick, toggle, select, sign, menu; back, scan, sleep, resume, quit go to the device).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
