@@ -138,10 +138,10 @@ namespace TALDEVAN
             {
                 return;
             }
-            LogManager.Instance.TrackEvent("Application", "OnResume");
-
             //In order to start the store immediately
             LocalStoreService.Instance.Start();
+
+            LogManager.Instance.TrackEvent("Application", "OnResume");
 
 
             // Restore LogManager session

@@ -217,12 +217,19 @@ namespace Xamarin.Forms.Platform.Android
 
         static string OnOff(bool on) => on ? "on" : "off";
 
-        static string LabelText(Label label) => label.FormattedText == null ? label.Text : string.Concat(label.FormattedText.Spans.Select(s => s.Text));
+        static string LabelText(Label label) => Glyphs(label.FormattedText == null ? label.Text : string.Concat(label.FormattedText.Spans.Select(s => s.Text)));
+
+        /// <summary>Icon-font glyphs (private-use characters) print as their code, e.g. [f030].</summary>
+        static string Glyphs(string text) => text == null ? null
+            : string.Concat(text.Select(c => c >= '\uE000' && c <= '\uF8FF' ? $"[{(int)c:x4}]" : c.ToString()));
+
+        /// <summary>Hidden, or drawn fully transparent.</summary>
+        static bool Unseen(VisualElement v) => !v.IsVisible || v.Opacity == 0;
 
         /// <summary>The labels' texts under an element, as one line.</summary>
         static string Texts(Element element)
         {
-            if (element is VisualElement v && !v.IsVisible)
+            if (element is VisualElement v && Unseen(v))
                 return "";
             if (element is Label label)
                 return LabelText(label);
@@ -234,7 +241,7 @@ namespace Xamarin.Forms.Platform.Android
             if (element is VisualElement visual)
             {
                 visual.IsPlatformEnabled = true;
-                if (!visual.IsVisible)
+                if (Unseen(visual))
                     return;
             }
             if (element is View view && Renderer(view) is IVisualElementRenderer renderer)
@@ -250,7 +257,7 @@ namespace Xamarin.Forms.Platform.Android
                 Entry entry => $"entry \"{entry.Placeholder}\": {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}",
                 Editor editor => $"editor \"{editor.Placeholder}\": {editor.Text}",
                 SearchBar search => $"search \"{search.Placeholder}\": {search.Text}",
-                Button button => "button: " + button.Text,
+                Button button => "button: " + Glyphs(button.Text),
                 ImageButton _ => "button: [image]",
                 Switch toggle => "switch: " + OnOff(toggle.IsToggled),
                 CheckBox check => "checkbox: " + OnOff(check.IsChecked),
@@ -371,10 +378,10 @@ namespace Xamarin.Forms.Platform.Android
             switch (view)
             {
                 case AButton button:
-                    Line(indent, view, "button: " + button.Text);
+                    Line(indent, view, "button: " + Glyphs(button.Text));
                     break;
                 case ATextView text:
-                    Line(indent, view, "text: " + text.Text + tappable);
+                    Line(indent, view, "text: " + Glyphs(text.Text) + tappable);
                     break;
                 case AImageView _:
                     Line(indent, view, "[image]" + tappable);
