@@ -77,5 +77,23 @@ namespace TALDEVAN.Tests.Droid
             Assert.Contains($"{i18n.ESPResource.notificationSyncTitle}: {i18n.ESPResource.notificationSyncEventsMsg}", _phone.Output);
             Phone.Until(() => !MainActivity.Instance.IsServiceRunning(MainActivity.Instance, typeof(EventSyncService)));
         }
+
+        /// <summary>Resume starts the store again before the app logs to it; on this unregistered device it then
+        /// asks for the login (the Capture module is on and there is no token).</summary>
+        [Fact]
+        public void AfterSleepAndResumeTheStoreKeepsWorking()
+        {
+            LogManager.Instance.LogLevel = LogLevel.Info;
+            _phone.Type("sleep");
+            Phone.Until(() => DeviceHost.Sleeping);
+            _phone.Type("resume");
+            Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 1);
+            LogManager.Instance.LogLevel = LogLevel.None;
+            _phone.OnMain(async () => await Services.LocalStoreService.Instance.PutRecord("ResumeCheck", "kept"));
+            Phone.Until(() => Services.LocalStoreService.Instance.GetRecordOrDefault<string>("ResumeCheck").Result == "kept");
+            Assert.DoesNotContain("cache was shut down", _phone.Output);
+            _phone.OnMain(async () => await Application.Current.MainPage.Navigation.PopModalAsync());
+            Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0);
+        }
     }
 }
