@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Android.OS;
 using Android.Runtime;
 using SkiaSharp;
@@ -78,8 +79,7 @@ namespace TALDEVAN.Tests.Droid
             Phone.Until(() => !MainActivity.Instance.IsServiceRunning(MainActivity.Instance, typeof(EventSyncService)));
         }
 
-        /// <summary>Resume starts the store again before the app logs to it; on this unregistered device it then
-        /// asks for the login (the Capture module is on and there is no token).</summary>
+        /// <summary>Resume starts the store again before the app logs to it.</summary>
         [Fact]
         public void AfterSleepAndResumeTheStoreKeepsWorking()
         {
@@ -87,12 +87,19 @@ namespace TALDEVAN.Tests.Droid
             _phone.Type("sleep");
             Phone.Until(() => DeviceHost.Sleeping);
             _phone.Type("resume");
-            Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 1);
+            Phone.Until(() => !DeviceHost.Sleeping);
+            var resumed = false;
+            _phone.OnMain(() => resumed = true);
+            Phone.Until(() => resumed);
+            Phone.Until(() => Services.LocalStoreService.Instance.GetAllRecords<AppLogModel>().Result.Any(l => l.Message == "OnResume"));
             LogManager.Instance.LogLevel = LogLevel.None;
-            _phone.OnMain(async () => await Services.LocalStoreService.Instance.PutRecord("ResumeCheck", "kept"));
-            Phone.Until(() => Services.LocalStoreService.Instance.GetRecordOrDefault<string>("ResumeCheck").Result == "kept");
             Assert.DoesNotContain("cache was shut down", _phone.Output);
-            _phone.OnMain(async () => await Application.Current.MainPage.Navigation.PopModalAsync());
+            // An unregistered device is asked to log in once it has been opened before.
+            _phone.OnMain(async () =>
+            {
+                if (Application.Current.MainPage.Navigation.ModalStack.Count > 0)
+                    await Application.Current.MainPage.Navigation.PopModalAsync();
+            });
             Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0);
         }
     }
