@@ -31,10 +31,12 @@ namespace TALDEVAN.Tests.Bookings
         static BookingsHost()
         {
             Server = BookingsServer.BookingsServer.Start("http://127.0.0.1:0").Urls.First();
-            Environment.SetEnvironmentVariable("DEVICE_HOME", Directory.CreateTempSubdirectory().FullName);
             DependencyService.Register<ISystemResourcesProvider, Platform>();
             MessagingCenter.Subscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName, (page, alert) =>
             {
+                // Only the viewer's alerts: the capture app on the device runner answers its own.
+                if (!(Application.Current is BookingsApp))
+                    return;
                 Alerts.Add($"{alert.Title}: {alert.Message}");
                 alert.Result.TrySetResult(false);
             });

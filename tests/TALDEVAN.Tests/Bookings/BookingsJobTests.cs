@@ -101,6 +101,8 @@ namespace TALDEVAN.Tests.Bookings
             ((HomePageViewModel)Top(app).BindingContext).NavigateToPageCommand.Execute("FunctionDetailsPage?bookingId=1&functionId=101");
             await Until(() => Top(app) is FunctionDetailsPage && ((FunctionDetailsPageViewModel)Top(app).BindingContext).Function != null);
             var page = Top(app);
+            // The views are filled on the thread that set Function, after it is set.
+            await Until(() => All(page).OfType<ServiceItemViewer>().Count() == 2);
             Assert.Equal("Tom", All(page).OfType<SalesPersonViewer>().Single().SalesPerson.FirstName);
             Assert.Equal("Nordic Events", All(page).OfType<CustomerViewer>().Single().Customer.Name);
             Assert.Equal(new[] { "Lars", "Ingrid" }, All(page).OfType<ContactViewer>().Select(v => v.Contact.FirstName));

@@ -27,8 +27,8 @@ namespace TALDEVAN.Tests.Droid
         public void StartsThroughTheSplashOnTheRegisterPage()
         {
             Assert.IsType<MainActivity>(DeviceHost.TopActivity);
-            Assert.IsType<RegisterPage>(Application.Current.MainPage);
-            Assert.StartsWith($"== {Application.Current.MainPage.Title} ==", _phone.FirstScreen);
+            Assert.IsType<RegisterPage>(_phone.FirstPage);
+            Assert.StartsWith($"== {_phone.FirstPage.Title} ==", _phone.FirstScreen);
         }
 
         /// <summary>The Zebra's imager, then the camera picker (the device taken for a phone).</summary>
@@ -46,6 +46,7 @@ namespace TALDEVAN.Tests.Droid
             Phone.Until(() => scanned != null);
             Assert.Equal((code, type), (scanned.Data, scanned.Symbology));
             Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0);
+            (Build.Manufacturer, Build.Model) = ("Zebra Technologies", "TC57");
         }
 
         [Fact]
@@ -84,6 +85,7 @@ namespace TALDEVAN.Tests.Droid
         public void AfterSleepAndResumeTheStoreKeepsWorking()
         {
             LogManager.Instance.LogLevel = LogLevel.Info;
+            var mark = _phone.Output.Length;
             _phone.Type("sleep");
             Phone.Until(() => DeviceHost.Sleeping);
             _phone.Type("resume");
@@ -91,7 +93,9 @@ namespace TALDEVAN.Tests.Droid
             var resumed = false;
             _phone.OnMain(() => resumed = true);
             Phone.Until(() => resumed);
-            Phone.Until(() => Services.LocalStoreService.Instance.GetAllRecords<AppLogModel>().Result.Any(l => l.Message == "OnResume"));
+            // Logged, or already sent on to the server with a batch.
+            Phone.Until(() => Services.LocalStoreService.Instance.GetAllRecords<AppLogModel>().Result.Any(l => l.Message == "OnResume")
+                || _phone.Output.IndexOf("] OnResume", mark, System.StringComparison.Ordinal) >= 0);
             LogManager.Instance.LogLevel = LogLevel.None;
             Assert.DoesNotContain("cache was shut down", _phone.Output);
             // An unregistered device is asked to log in once it has been opened before.

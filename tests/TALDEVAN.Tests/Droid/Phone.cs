@@ -39,9 +39,12 @@ namespace TALDEVAN.Tests.Droid
             _device.Start();
             Until(() => DeviceHost.ScreenText.StartsWith("== "));
             FirstScreen = DeviceHost.ScreenText;
+            FirstPage = Xamarin.Forms.Application.Current.MainPage;
         }
 
         public string FirstScreen { get; }
+
+        public Xamarin.Forms.Page FirstPage { get; }
 
         public string Output
         {
