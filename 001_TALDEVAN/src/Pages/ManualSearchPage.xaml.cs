@@ -3,9 +3,11 @@ using TALDEVAN.Framework;
 using TALDEVAN.Managers;
 using TALDEVAN.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace TALDEVAN.Pages
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ManualSearchPage : ManualSearchPageXaml
     {
         public ManualSearchPage()

@@ -242,6 +242,22 @@ namespace TALDEVAN.Tests.CaptureJobs
         }
 
         [Fact]
+        public async Task ManualSearchFromHomeShowsTheErrorOrOpensTheActionChoice()
+        {
+            await Home();
+            Tap("tappable: OR");
+            _phone.Type($"pick {_phone.Number("picker \"Reference Type\"")} 1");
+            Fill("picker \"Reference Type\"", "MIL99999999", ": MIL99999999");
+            Tap("button: SEARCH");
+            Phone.Until(() => DeviceHost.ScreenText.Contains("label: HBN MIL99999999 is not a known reference."));
+            Fill("picker \"Reference Type\"", "MIL40021357", ": MIL40021357");
+            Tap("button: SEARCH");
+            Phone.Until(() => DeviceHost.ScreenText.StartsWith("== Select Action ==") && DeviceHost.ScreenText.Contains("HBN / MIL40021357"));
+            _phone.Type("back");
+            Phone.Until(() => DeviceHost.ScreenText.StartsWith("== Capture an Event =="));
+        }
+
+        [Fact]
         public async Task CapturedEventWithSignatureReachesTheServer()
         {
             await Home();
