@@ -15,7 +15,7 @@ namespace TALDEVAN.Managers
     public class EventFieldsManager : SingletonBase<EventFieldsManager>, ISingletonManageable
     {
         private EventMandatoryFieldsMatrix _mandatoryFieldsFieldsMatrix;
-        private ClaimListModel _claims;
+        private ClaimListModel _claims => AuthenticationService.Instance.Claims;
 
         public void Start()
         {
@@ -30,7 +30,6 @@ namespace TALDEVAN.Managers
         private async void OnEventListsLoaded(object obj = null)
         {
             _mandatoryFieldsFieldsMatrix = await EventListService.Instance.GetEventMandatoryFields();
-            _claims = AuthenticationService.Instance.Claims;
         }
 
         public List<MandatoryField> GetAllMandatoryFields(EventSubmitModel evtModel, Level? level = null)

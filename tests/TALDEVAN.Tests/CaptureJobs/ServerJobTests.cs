@@ -128,7 +128,7 @@ namespace TALDEVAN.Tests.CaptureJobs
         }
 
         [Fact]
-        public async Task RegisterPageRegistersTheDevice()
+        public async Task RegisterPageRegistersTheDeviceWithItsTokensClaimsInForce()
         {
             await _server.Value;
             await PopModals();
@@ -148,6 +148,9 @@ namespace TALDEVAN.Tests.CaptureJobs
             _phone.Type("scan ACME-DRV-7Q4K-2291 qrcode");
             Phone.Until(() => DeviceHost.ScreenText.StartsWith("== Capture an Event =="));
             Assert.True(Server(s => s.Devices[Auth.UserName].PhoneNumber == "+39 347 123 4567"));
+            // The token's App_GUI_GPS_Force makes a position mandatory in this same session.
+            var pickup = new EventSubmitModel { RefType = "HBN", EventType = "PUP", ValidationModel = new ShipmentValidationModel() };
+            Phone.Until(() => EventFieldsManager.Instance.CheckMandatory(pickup, "GPS") == MandatoryFieldsStatus.MissingHardMandatory);
         }
 
         [Fact]
