@@ -1,6 +1,10 @@
 // Stand-in for FormsApplicationActivity of Xamarin.Forms.Platform.Android: hosts the Forms application;
 // the activity's start, pause and resume become the app's start, sleep and resume.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Android.App;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -14,6 +18,12 @@ namespace Xamarin.Forms.Platform.Android
         {
             _application = application;
             Xamarin.Forms.Application.SetCurrentApplication(application);
+            // As Android's platform does, a new main page starts a new navigation: the old one's modals go.
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
+                    ModalStack(application).Clear();
+            };
             ConsoleScreen.Activity = this;
             if (_started)
                 application.SendStart();
@@ -41,6 +51,11 @@ namespace Xamarin.Forms.Platform.Android
             _sleeping = true;
             base.OnPause();
         }
+
+        /// <summary>The modals Forms keeps for an application without a platform.</summary>
+        static List<Page> ModalStack(Xamarin.Forms.Application application) =>
+            ((Lazy<List<Page>>)typeof(NavigationProxy).GetField("_modalStack", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(application.NavigationProxy)).Value;
 
         public override void OnBackPressed()
         {

@@ -154,6 +154,24 @@ namespace TALDEVAN.Tests.CaptureJobs
         }
 
         [Fact]
+        public async Task AlreadyRegisteredUserSignsTheDeviceInFromTheLoginPage()
+        {
+            await _server.Value;
+            await PopModals();
+            await Run(async () => ViewModelLocator.Instance.SettingsViewModel.DeleteAppDataCommand.Execute(null));
+            Phone.Until(() => DeviceHost.ScreenText.StartsWith("== Create Account =="));
+            if (DeviceHost.ScreenText.Contains("[f0c8] | I Agree"))
+                Tap("I Agree");
+            Tap("tappable: Already registered ?");
+            _phone.Type($"type {_phone.Number("entry \"Password\"")} {_password}");
+            Phone.Until(() => DeviceHost.ScreenText.Contains("button: Scan the code below to continue.\n"));
+            Tap("button: Scan the code");
+            Phone.Until(() => DeviceHost.Scanner != null);
+            _phone.Type("scan ACME-DRV-7Q4K-2291 qrcode");
+            Phone.Until(() => DeviceHost.ScreenText.StartsWith("== Capture an Event =="));
+        }
+
+        [Fact]
         public async Task LoginRefusesAWrongPasswordAndLogsInWithTheRightOne()
         {
             await Home();

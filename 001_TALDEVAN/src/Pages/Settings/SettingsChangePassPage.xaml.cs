@@ -117,8 +117,8 @@ namespace TALDEVAN.Pages.Settings
                             {
                                 await DisplayAlert(i18n.ESPResource.settingsPagePasswordResetTitle, result.Replace("\"", ""), i18n.ESPResource.ok);
                             }
-                            // Closes a modal if one is open, otherwise returns to the root, before
-                            // the login page is pushed as a modal.
+                            // Closing the modal shows the login page it was opened from; otherwise
+                            // the login page is pushed as a modal over the root.
                             if (NavigationService.Instance.ModalStack.Count > 0)
                             {
                                 await NavigationService.Instance.PopModalAsync(false);
@@ -126,8 +126,8 @@ namespace TALDEVAN.Pages.Settings
                             else
                             {
                                 await NavigationService.Instance.PopToRootAsync();
+                                await NavigationService.Instance.PushModalAsync("CaptureLoginPage", false);
                             }
-                            await NavigationService.Instance.PushModalAsync("CaptureLoginPage", false);
 
                         }
                     }

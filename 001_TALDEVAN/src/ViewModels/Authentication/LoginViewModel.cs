@@ -20,6 +20,7 @@ namespace TALDEVAN.ViewModels.Authentication
     {
         #region Members
         private string _lblButton;
+        private string _password;
         private string _loginProgress;
         private bool _isRegisterOldUser;
         private string _errorMessage;
@@ -37,7 +38,15 @@ namespace TALDEVAN.ViewModels.Authentication
             get => _lblButton;
             set => SetPropertyChanged(ref _lblButton, value);
         }
-        public string Password { get; set; }
+        public string Password
+        {
+            get => _password;
+            set
+            {
+                SetPropertyChanged(ref _password, value);
+                IsScanButtonEnabled = IsOnline && !string.IsNullOrEmpty(value);
+            }
+        }
         public string LoginProgress
         {
             get => _loginProgress;
@@ -132,8 +141,6 @@ namespace TALDEVAN.ViewModels.Authentication
                         else
                         {
                             LblButton = TALDEVANResource.loginPagebtnAuthenticateLabel2;
-                            // Password raises no change notification, so a bound entry field may
-                            // keep showing the old text.
                             Password = "";
                         }
                     }

@@ -99,8 +99,8 @@ namespace TALDEVAN.ViewModels.Settings
                             else
                             {
                                 await NavigationService.Instance.PopToRootAsync();
+                                await NavigationService.Instance.PushModalAsync(NavigationPageKey.CaptureLoginPage, false);
                             }
-                            await NavigationService.Instance.PushModalAsync(NavigationPageKey.CaptureLoginPage, false);
 
                             return resultMessage;
 
