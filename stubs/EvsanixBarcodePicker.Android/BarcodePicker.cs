@@ -1,13 +1,11 @@
 // Stand-in for the Evsanix barcode picker SDK for Android (not served): the camera picker is a view whose
-// overlay (what the app adds) shows on the console screen; while it scans, the console's `scan CODE
-// [symbology]` is the code in front of the camera. It is no licensed product: it checks no licence key.
+// overlay (what the app adds) shows on the console screen. It checks the licence key the app set; no key has
+// been issued for this app, so none is valid: the picker refuses to start, shows why on its camera line and
+// reads no code.
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
 using EvsanixBarcodePicker.Android.Recognition;
 using AContext = global::Android.Content.Context;
-using DeviceHost = global::Android.Runtime.DeviceHost;
 using RelativeLayout = global::Android.Widget.RelativeLayout;
 using TextView = global::Android.Widget.TextView;
 
@@ -48,14 +46,9 @@ namespace EvsanixBarcodePicker.Android
     public class BarcodePicker : RelativeLayout
     {
         readonly TextView _camera;
-        readonly Action<string, string> _recognize;
-        readonly HashSet<string> _seen = new HashSet<string>();
-        ScanSettings _settings = ScanSettings.Create();
-        bool _scanning;
 
         public BarcodePicker(AContext context) : base(context)
         {
-            _recognize = Recognize;
             _camera = new TextView(context);
             AddView(_camera);
             AddView(OverlayView = new ScanOverlay(context));
@@ -64,67 +57,31 @@ namespace EvsanixBarcodePicker.Android
 
         public ScanOverlay OverlayView { get; }
 
-        public event EventHandler<ScanEventArgs> Scan;
-
-        public void ApplyScanSettings(ScanSettings settings) => _settings = settings;
-
-        public virtual void StartScanning(bool startPaused)
+        /// <summary>Never raised: the picker reads no code without a valid key.</summary>
+        public event EventHandler<ScanEventArgs> Scan
         {
-            _scanning = true;
-            _seen.Clear();
-            if (startPaused)
-                PauseScanning();
-            else
-                ResumeScanning();
+            add { }
+            remove { }
         }
 
-        public void StopScanning()
+        public void ApplyScanSettings(ScanSettings settings)
         {
-            _scanning = false;
-            Look(false);
-            Show("off");
         }
+
+        /// <summary>No licence key is valid (none has been issued), so scanning never starts and no Scan is raised.</summary>
+        public virtual void StartScanning(bool startPaused) => Show(string.IsNullOrEmpty(EvsanixLicense.AppKey) ? "no licence key" : "licence key not valid");
+
+        public void StopScanning() => Show("off");
 
         public void PauseScanning()
         {
-            Look(false);
-            Show("paused");
         }
 
         public void ResumeScanning()
         {
-            if (!_scanning)
-                return;
-            Look(true);
-            Show("scanning (scan CODE [symbology])");
         }
 
         void Show(string state) => _camera.Text = "camera: " + state;
-
-        void Look(bool on)
-        {
-            if (on)
-                DeviceHost.Scanner = _recognize;
-            else if (DeviceHost.Scanner == _recognize)
-                DeviceHost.Scanner = null;
-        }
-
-        /// <summary>A code of an enabled symbology (code128 when none is named) is recognized and reported on
-        /// the picker's thread; with the duplicate filter at -1 a code is reported once per start.</summary>
-        void Recognize(string code, string symbology)
-        {
-            var name = (symbology ?? "code128").Replace("-", "").ToLowerInvariant();
-            var index = Array.FindIndex(Barcode.Names, n => n.Replace("-", "") == name);
-            if (index < 0 || !_settings.Enabled.Contains(index))
-            {
-                DeviceHost.Print($"(the camera does not read {symbology} codes now)");
-                return;
-            }
-            if (_settings.CodeDuplicateFilter < 0 && !_seen.Add(index + ":" + code))
-                return;
-            var session = new ScanSession(this, new Barcode(index, code));
-            Task.Run(() => Scan?.Invoke(this, new ScanEventArgs(session)));
-        }
     }
 }
 
@@ -148,35 +105,23 @@ namespace EvsanixBarcodePicker.Android.Recognition
         public const int SymbologyAztec = 13;
         public const int SymbologyMaxicode = 14;
 
-        internal static readonly string[] Names =
-        {
-            "code39", "code128", "qr", "data-matrix", "ean13", "ean8", "upca", "upce", "gs1-databar", "codabar", "code93", "pdf417", "micro-pdf417", "aztec", "maxicode"
-        };
-
-        internal Barcode(int symbology, string data)
-        {
-            SymbologyName = Names[symbology];
-            Data = data;
-        }
-
         public string SymbologyName { get; }
 
         public string Data { get; }
     }
 
+    /// <summary>The picker refuses to scan, so no session is made.</summary>
     public class ScanSession : Java.Lang.Object
     {
-        readonly BarcodePicker _picker;
-
-        internal ScanSession(BarcodePicker picker, Barcode code)
+        internal ScanSession()
         {
-            _picker = picker;
-            NewlyRecognizedCodes = new List<Barcode> { code };
         }
 
         public IList<Barcode> NewlyRecognizedCodes { get; }
 
-        public void PauseScanning() => DeviceHost.Post(_picker.PauseScanning);
+        public void PauseScanning()
+        {
+        }
     }
 
     public class SymbologySettings : Java.Lang.Object
@@ -188,23 +133,15 @@ namespace EvsanixBarcodePicker.Android.Recognition
 
     public class ScanSettings : Java.Lang.Object
     {
-        internal readonly HashSet<int> Enabled = new HashSet<int>();
-        readonly Dictionary<int, SymbologySettings> _symbologies = new Dictionary<int, SymbologySettings>();
-
         public static ScanSettings Create() => new ScanSettings();
 
-        /// <summary>Milliseconds before the same code is reported again; -1 reports it once.</summary>
         public int CodeDuplicateFilter { get; set; }
 
         public void SetSymbologyEnabled(int symbology, bool enabled)
         {
-            if (enabled)
-                Enabled.Add(symbology);
-            else
-                Enabled.Remove(symbology);
         }
 
-        public SymbologySettings GetSymbologySettings(int symbology) => _symbologies.TryGetValue(symbology, out var s) ? s : _symbologies[symbology] = new SymbologySettings();
+        public SymbologySettings GetSymbologySettings(int symbology) => new SymbologySettings();
 
         public void SetActiveScanningArea(int orientation, global::Android.Graphics.RectF area)
         {

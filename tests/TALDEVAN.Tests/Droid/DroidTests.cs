@@ -31,20 +31,32 @@ namespace TALDEVAN.Tests.Droid
             Assert.StartsWith($"== {_phone.FirstPage.Title} ==", _phone.FirstScreen);
         }
 
-        /// <summary>The Zebra's imager, then the camera picker (the device taken for a phone).</summary>
-        [Theory]
-        [InlineData(true, "JJD0099", "qrcode", BarCodeType.QR)]
-        [InlineData(false, "MIL40021357", "data-matrix", BarCodeType.Datamatrix)]
-        public void ScanReachesScanManager(bool zebra, string code, string symbology, BarCodeType type)
+        /// <summary>The Zebra's imager.</summary>
+        [Fact]
+        public void ScanReachesScanManager()
         {
-            Build.Manufacturer = zebra ? "Zebra Technologies" : "Google";
-            Build.Model = zebra ? "TC57" : "Pixel 7";
             BarcodeScannerResultModel scanned = null;
             _phone.OnMain(() => ScanManager.Instance.BeginSingleScanning(r => scanned = r));
             Phone.Until(() => DeviceHost.Scanner != null);
-            _phone.Type($"scan {code} {symbology}");
+            _phone.Type("scan JJD0099 qrcode");
             Phone.Until(() => scanned != null);
-            Assert.Equal((code, type), (scanned.Data, scanned.Symbology));
+            Assert.Equal(("JJD0099", BarCodeType.QR), (scanned.Data, scanned.Symbology));
+            Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0);
+        }
+
+        /// <summary>On a phone the camera picker checks the key the app set, which is not valid: it reads nothing.</summary>
+        [Fact]
+        public void CameraPickerRefusesTheAppsKey()
+        {
+            (Build.Manufacturer, Build.Model) = ("Google", "Pixel 7");
+            BarcodeScannerResultModel scanned = null;
+            _phone.OnMain(() => ScanManager.Instance.BeginSingleScanning(r => scanned = r));
+            Phone.Until(() => DeviceHost.ScreenText.Contains("camera: licence key not valid"));
+            var mark = _phone.Output.Length;
+            _phone.Type("scan MIL40021357");
+            Phone.Until(() => _phone.Output.IndexOf("(no scanner is reading)", mark, System.StringComparison.Ordinal) >= 0);
+            Assert.Null(scanned);
+            _phone.Type($"tap {_phone.Number("button: Done")}");
             Phone.Until(() => Application.Current.MainPage.Navigation.ModalStack.Count == 0);
             (Build.Manufacturer, Build.Model) = ("Zebra Technologies", "TC57");
         }
