@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.AppCenter.AppCenter (not served here): starts the given services, keeps
-// the user id and a per-install id, and keeps each log entry (memory, appcenter.log, console).
+// the user id and a per-install id, and keeps each log entry (appcenter.log, console).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +11,7 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        static readonly List<string> _entries = new List<string>();
+        static readonly object _lock = new object();
         static string _userId;
 
         public static void Start(string appSecret, params Type[] services)
@@ -27,7 +27,7 @@ namespace Microsoft.AppCenter
         public static Task<Guid?> GetInstallIdAsync()
         {
             var file = Path.Combine(FileSystem.AppDataDirectory, "appcenter.installid");
-            lock (_entries)
+            lock (_lock)
             {
                 if (!File.Exists(file))
                     File.WriteAllText(file, Guid.NewGuid().ToString());
@@ -39,9 +39,8 @@ namespace Microsoft.AppCenter
         {
             var entry = $"{DateTimeOffset.Now:O} [{kind}] user={_userId} {text}"
                 + (properties == null ? "" : " {" + string.Join(", ", properties.Select(p => p.Key + "=" + p.Value)) + "}");
-            lock (_entries)
+            lock (_lock)
             {
-                _entries.Add(entry);
                 File.AppendAllText(Path.Combine(FileSystem.AppDataDirectory, "appcenter.log"), entry + Environment.NewLine);
             }
             Console.WriteLine("[AppCenter] " + entry);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -34,7 +35,7 @@ namespace Android.App
 
         public ConfigChanges ConfigurationChanges { get; set; }
 
-        public ScreenOrientation ScreenOrientation { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; } = ScreenOrientation.Unspecified;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -105,6 +106,7 @@ namespace Android.App
         }
 
         State _state;
+        ScreenOrientation _orientation;
 
         public Intent Intent { get; set; }
 
@@ -114,13 +116,24 @@ namespace Android.App
 
         public ActionBar ActionBar { get; } = new ActionBar();
 
-        public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+        /// <summary>The manifest's orientation at first; a change turns the screen and the console tells the orientation it now shows.</summary>
+        public ScreenOrientation RequestedOrientation
+        {
+            get => _orientation;
+            set
+            {
+                if (value != _orientation)
+                    DeviceHost.Print("[screen] " + value.ToString().ToLowerInvariant());
+                _orientation = value;
+            }
+        }
 
         public bool IsFinishing { get; private set; }
 
         public Activity()
         {
             Window = new Window(this);
+            _orientation = GetType().GetCustomAttribute<ActivityAttribute>()?.ScreenOrientation ?? ScreenOrientation.Unspecified;
         }
 
         public void Finish()
@@ -152,8 +165,6 @@ namespace Android.App
         protected virtual void OnDestroy() => Dispatch(c => c.OnActivityDestroyed(this));
 
         void Dispatch(Action<Application.IActivityLifecycleCallbacks> call) => Application?.Dispatch(call);
-
-        internal bool IsResumed => _state == State.Resumed;
 
         internal void PerformCreate(Bundle bundle)
         {

@@ -182,14 +182,11 @@ namespace Android.Content.PM
 
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        None = 0
     }
 
     public class PackageManager : Java.Lang.Object
@@ -207,7 +204,6 @@ namespace Android.Content.Res
 {
     public enum Orientation
     {
-        Undefined = 0,
         Portrait = 1,
         Landscape = 2
     }
@@ -220,8 +216,6 @@ namespace Android.Content.Res
     public class Resources : Java.Lang.Object
     {
         public DisplayMetrics DisplayMetrics { get; } = DisplayMetrics.FromDevice();
-
-        public Configuration Configuration { get; } = new Configuration();
     }
 
     public class AssetManager : Java.Lang.Object

@@ -1,5 +1,5 @@
 // Stand-in for the Android device itself (no Android here): its main-thread loop, its console, the
-// scanner hook, and the activity and service lifecycles that Android runs for an app.
+// scanner hook, the network switch, and the activity and service lifecycles that Android runs for an app.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -178,6 +178,13 @@ namespace Android.Runtime
                         Print("(no scanner is reading)");
                     else
                         Scanner(words[1], words.ElementAtOrDefault(2));
+                    break;
+                case "network" when words.Length == 2 && (words[1] == "off" || words[1] == "on"):
+                    var connectivity = Type.GetType("Xamarin.Essentials.Connectivity, Xamarin.Essentials");
+                    if (connectivity == null)
+                        Print("(the app has no network to switch)");
+                    else
+                        Post(() => connectivity.GetMethod("SetNetworkAccess").Invoke(null, new object[] { words[1] == "on" }));
                     break;
                 case "sleep" when !Sleeping:
                     Sleeping = true;

@@ -49,10 +49,6 @@ namespace Android.Graphics
 
         internal Bitmap(SKBitmap sk) => Sk = sk;
 
-        public int Width => Sk.Width;
-
-        public int Height => Sk.Height;
-
         public static Bitmap CreateBitmap(int width, int height, Config config)
         {
             if (width <= 0 || height <= 0)
@@ -100,8 +96,6 @@ namespace Android.Graphics
 
             public int OutHeight { get; set; }
         }
-
-        public static Task<Bitmap> DecodeStreamAsync(Stream stream) => DecodeStreamAsync(stream, null, null);
 
         public static Task<Bitmap> DecodeStreamAsync(Stream stream, Rect outPadding, Options opts)
         {
@@ -179,7 +173,6 @@ namespace Android.Graphics
 
         public enum Style
         {
-            Fill,
             Stroke
         }
 
@@ -211,10 +204,7 @@ namespace Android.Graphics
 
     public enum TypefaceStyle
     {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        BoldItalic = 3
+        Normal = 0
     }
 
     public class Typeface : Java.Lang.Object

@@ -12,10 +12,7 @@ namespace Java.Lang
 
         public Object(IntPtr handle, JniHandleOwnership transfer)
         {
-            Handle = handle;
         }
-
-        public IntPtr Handle { get; }
 
         public void Dispose()
         {
@@ -88,15 +85,5 @@ namespace Java.Util
         public string Country { get; }
 
         public override string ToString() => Country.Length == 0 ? Language : Language + "_" + Country;
-    }
-}
-
-namespace Java.IO
-{
-    public class IOException : Java.Lang.Exception
-    {
-        public IOException(string message = null) : base(message)
-        {
-        }
     }
 }

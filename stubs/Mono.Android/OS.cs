@@ -86,9 +86,7 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
+        DoNotTransfer = 0
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -112,10 +110,9 @@ namespace Android.Runtime
 
 namespace Android.Hardware
 {
+    /// <summary>Here for the namespace, which a binding's `using Android.Hardware;` names.</summary>
     public enum CameraFacing
     {
-        Back = 0,
-        Front = 1
     }
 }
 
@@ -175,16 +172,10 @@ namespace Android.Util
 {
     public enum DisplayMetricsDensity
     {
-        Default = 160,
-        Medium = 160,
-        High = 240,
-        Xhigh = 320,
-        Xxhigh = 480
     }
 
     public enum ComplexUnitType
     {
-        Px = 0,
         Dip = 1,
         Sp = 2
     }

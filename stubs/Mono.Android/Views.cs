@@ -24,7 +24,6 @@ namespace Android.Views
 
     public enum TextAlignment
     {
-        Inherit = 0,
         Center = 4
     }
 
@@ -39,15 +38,12 @@ namespace Android.Views
             Context = context;
         }
 
-        /// <summary>As Android's, this reads android:id and android:visibility of an inflated view.</summary>
+        /// <summary>As Android's, this reads android:id of an inflated view.</summary>
         public View(Context context, IAttributeSet attrs) : this(context)
         {
             var id = attrs?.GetAttributeValue(LayoutInflater.AndroidNs, "id");
             if (id != null)
                 Id = LayoutInflater.ResourceId("Id", id.Substring(id.IndexOf('/') + 1));
-            var visibility = attrs?.GetAttributeValue(LayoutInflater.AndroidNs, "visibility");
-            if (visibility != null)
-                Visibility = (ViewStates)Enum.Parse(typeof(ViewStates), visibility, true);
         }
 
         public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs)
@@ -324,15 +320,6 @@ namespace Android.Views
 
         internal static int ResourceId(string kind, string name) => AppResource(kind)?.GetField(name)?.GetValue(null) as int? ?? -1;
 
-        /// <summary>A literal, or "@string/name" from Resources/values/strings.xml.</summary>
-        internal static string ResourceText(string value)
-        {
-            if (value == null || !value.StartsWith("@string/"))
-                return value;
-            var file = DeviceHost.FindAppFile(System.IO.Path.Combine("Resources", "values", "strings.xml"));
-            return file == null ? value : XDocument.Load(file).Root.Elements("string").FirstOrDefault(e => (string)e.Attribute("name") == value.Substring(8))?.Value ?? value;
-        }
-
         sealed class XmlAttributeSet : IAttributeSet
         {
             readonly XElement _element;
@@ -350,8 +337,7 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short = 0,
-        Long = 1
+        Short = 0
     }
 
     public class Toast : Java.Lang.Object
@@ -371,11 +357,7 @@ namespace Android.Widget
 
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            Text = LayoutInflater.ResourceText(attrs?.GetAttributeValue(LayoutInflater.AndroidNs, "text"));
-        }
-
-        public TextView(Context context, IAttributeSet attrs, int defStyle) : this(context, attrs)
-        {
+            Text = attrs?.GetAttributeValue(LayoutInflater.AndroidNs, "text");
         }
 
         public string Text { get; set; }
@@ -452,10 +434,6 @@ namespace Android.Widget
         }
 
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public RelativeLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs)
         {
         }
 

@@ -67,8 +67,7 @@ namespace Symbol.XamarinEMDK
     {
         public enum PROFILE_FLAG
         {
-            Set,
-            Get
+            Set
         }
 
         /// <summary>Applies a profile: each non-empty extra data is XML that must parse.</summary>
@@ -97,8 +96,7 @@ namespace Symbol.XamarinEMDK.Barcode
 {
     public enum ScannerResults
     {
-        Success,
-        Failure
+        Success
     }
 
     public class ScannerException : Java.Lang.Exception
@@ -139,8 +137,7 @@ namespace Symbol.XamarinEMDK.Barcode
 
         public enum TriggerTypes
         {
-            Hard,
-            Soft
+            Hard
         }
 
         public class DataEventArgs : EventArgs
@@ -186,7 +183,7 @@ namespace Symbol.XamarinEMDK.Barcode
         public void SetConfig(ScannerConfig config) => _config = config;
 
         /// <summary>The trigger: a code of an enabled symbology (by name or its start; Code 128 when none is named) ends the read
-        /// and comes with the Data event on the scanner's thread.</summary>
+        /// with the beep and vibration the config asks for, and comes with the Data event on the scanner's thread.</summary>
         void Decode(string code, string symbology)
         {
             var name = (symbology ?? "code128").Replace("-", "").Replace("_", "").ToUpperInvariant();
@@ -198,6 +195,10 @@ namespace Symbol.XamarinEMDK.Barcode
                 return;
             }
             CancelRead();
+            if (_config.ScanParams.DecodeAudioFeedbackUri != null)
+                DeviceHost.Print($"[emdk] beeps ({_config.ScanParams.DecodeAudioFeedbackUri})");
+            if (_config.ScanParams.DecodeHapticFeedback)
+                DeviceHost.Print("[emdk] vibrates");
             var data = new ScanDataCollection { Result = ScannerResults.Success, Items = { new ScanDataCollection.ScanData { Data = code, LabelType = label } } };
             Task.Run(() => Data?.Invoke(this, new DataEventArgs(data)));
         }
@@ -262,16 +263,12 @@ namespace Symbol.XamarinEMDK.Barcode
     {
         public enum SkipOnUnSupported
         {
-            None,
-            Param,
-            All
+            None
         }
 
         public enum PicklistEx
         {
-            Disabled,
-            Hardware,
-            Software
+            Hardware
         }
 
         public SkipOnUnSupported SkipOnUnsupported { get; set; }

@@ -11,7 +11,6 @@ namespace Syncfusion.SfChart.XForms
 {
     public enum DateTimeIntervalType
     {
-        Auto,
         Days
     }
 

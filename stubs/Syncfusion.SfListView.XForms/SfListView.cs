@@ -10,7 +10,6 @@ namespace Syncfusion.ListView.XForms
 {
     public enum AutoFitMode
     {
-        None,
         Height
     }
 

@@ -27,7 +27,6 @@ namespace Syncfusion.SfSchedule.XForms
     public class CellTappedEventArgs : EventArgs
     {
         public object Appointment { get; set; }
-        public DateTime Datetime { get; set; }
     }
 
     public class VisibleDatesChangedEventArgs : EventArgs
@@ -59,7 +58,7 @@ namespace Syncfusion.SfSchedule.XForms
                 {
                     _appointments.SelectedItem = null;
                     SelectedDate = appointment.StartTime;
-                    CellTapped?.Invoke(this, new CellTappedEventArgs { Appointment = appointment, Datetime = appointment.StartTime });
+                    CellTapped?.Invoke(this, new CellTappedEventArgs { Appointment = appointment });
                 }
             };
             var previous = new Button { Text = "<" };

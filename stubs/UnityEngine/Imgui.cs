@@ -133,8 +133,8 @@ namespace UnityEngine
 
         public static float HorizontalSlider(float value, float leftValue, float rightValue)
         {
-            if (Imgui.Act(out int number, out string typed))
-                value = Math.Clamp(float.Parse(typed, System.Globalization.CultureInfo.InvariantCulture), leftValue, rightValue);
+            if (Imgui.Act(out int number, out string typed) && float.TryParse(typed, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float slid))
+                value = Math.Clamp(slid, leftValue, rightValue);
             Imgui.Print(FormattableString.Invariant($"[{number}] slider {value:0.##} ({leftValue}..{rightValue})"));
             return value;
         }

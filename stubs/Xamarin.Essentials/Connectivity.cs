@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials.Connectivity: reads this machine's network interfaces; the
-// device runner can switch the device's network off and on with SetNetworkAccess.
+// device runner's `network off|on` switches the device's network with SetNetworkAccess.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,17 +9,13 @@ namespace Xamarin.Essentials
 {
     public enum NetworkAccess
     {
-        Unknown = 0,
         None = 1,
-        Local = 2,
-        ConstrainedInternet = 3,
         Internet = 4
     }
 
     public enum ConnectionProfile
     {
         Unknown = 0,
-        Bluetooth = 1,
         Cellular = 2,
         Ethernet = 3,
         WiFi = 4

@@ -6,11 +6,7 @@ namespace Xamarin.Essentials
 {
     public enum PermissionStatus
     {
-        Unknown = 0,
-        Denied = 1,
-        Disabled = 2,
-        Granted = 3,
-        Restricted = 4
+        Granted = 3
     }
 
     public class PermissionException : UnauthorizedAccessException

@@ -12,8 +12,6 @@ namespace Xamarin.Essentials
 
         public static string CurrentBuild => Environment.GetEnvironmentVariable("DEVICE_APP_BUILD") ?? "1";
 
-        public static bool IsFirstLaunchEver { get; private set; }
-
         public static bool IsFirstLaunchForCurrentVersion { get; private set; }
 
         /// <summary>Records this launch's version and build in the device's version history.</summary>
@@ -22,7 +20,6 @@ namespace Xamarin.Essentials
             var file = DeviceHome.Path("versiontracking.txt");
             var entry = CurrentVersion + "+" + CurrentBuild;
             var history = File.Exists(file) ? File.ReadAllLines(file) : new string[0];
-            IsFirstLaunchEver = history.Length == 0;
             IsFirstLaunchForCurrentVersion = !history.Any(h => h.StartsWith(CurrentVersion + "+"));
             if (!history.Contains(entry))
                 File.AppendAllLines(file, new[] { entry });

@@ -1,6 +1,6 @@
 // Stand-in for the Android renderer of Xamarin.Forms: the device's screen is the console. It prints the page
-// in front with numbered elements whenever it changes, shows alerts, action sheets and prompts, and carries
-// out the user's commands (tap, type, pick, toggle, select, sign, menu; back, scan, sleep, resume, quit go to the device).
+// in front with numbered elements whenever it changes, shows alerts and action sheets, and carries
+// out the user's commands (tap, type, pick, toggle, select, sign, menu; back, scan, network, sleep, resume, quit go to the device).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,13 +23,12 @@ namespace Xamarin.Forms.Platform.Android
 {
     static class ConsoleScreen
     {
-        const string Usage = "tap N | type N text | pick N i | toggle N | select N | sign N x1,y1 x2,y2 ... | menu | back | scan CODE [symbology] | sleep | resume | quit";
+        const string Usage = "tap N | type N text | pick N i | toggle N | select N | sign N x1,y1 x2,y2 ... | menu | back | scan CODE [symbology] | network off|on | sleep | resume | quit";
 
         static readonly Dictionary<int, object> _targets = new Dictionary<int, object>();
         static readonly Queue<Dialog> _dialogs = new Queue<Dialog>();
         static readonly HashSet<Page> _appeared = new HashSet<Page>();
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
-        static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         static HashSet<IVisualElementRenderer> _shownRenderers = new HashSet<IVisualElementRenderer>();
         static StringBuilder _text;
         static string _shown;
@@ -37,14 +36,13 @@ namespace Xamarin.Forms.Platform.Android
 
         public static Activity Activity { get; set; }
 
-        /// <summary>A list row: its list, group (-1 ungrouped), index and cell; or an item of a CollectionView.</summary>
+        /// <summary>A list row: its list, group (-1 ungrouped), index and cell.</summary>
         sealed class Row
         {
             public ListView List;
             public int Group;
             public int Index;
             public Cell Cell;
-            public ItemsView Items;
             public object Item;
         }
 
@@ -63,12 +61,6 @@ namespace Xamarin.Forms.Platform.Android
                 var options = a.Buttons.Append(a.Destruction).Append(a.Cancel).Where(o => o != null).ToArray();
                 Show(new Dialog { Text = a.Title, Options = options, Answer = i => a.SetResult(options[i]), Cancel = () => a.SetResult(a.Cancel) });
             });
-            MessagingCenter.Subscribe<Page, PromptArguments>(owner, Page.PromptSignalName, (_, a) => Show(new Dialog
-            {
-                Text = $"{a.Title}\n{a.Message}\n(placeholder \"{a.Placeholder}\", now \"{a.InitialValue}\") type the answer for {a.Accept}; an empty line is {a.Cancel}",
-                Prompt = line => a.SetResult(line.Length == 0 ? null : line),
-                Cancel = () => a.SetResult(null)
-            }));
             DeviceHost.Idle = Refresh;
             DeviceHost.Command = Command;
             DeviceHost.Print("(console screen: " + Usage + ")");
@@ -79,11 +71,10 @@ namespace Xamarin.Forms.Platform.Android
             public string Text;
             public string[] Options;
             public Action<int> Answer;
-            public Action<string> Prompt;
             public Action Cancel;
 
             public override string ToString() => "+-- " + Text.Replace("\n", "\n| ")
-                + (Options == null ? "" : "\n| " + string.Join("   ", Options.Select((o, i) => $"{i + 1} = {o}")));
+                + "\n| " + string.Join("   ", Options.Select((o, i) => $"{i + 1} = {o}"));
         }
 
         static void Show(Dialog dialog) => DeviceHost.Post(() => _dialogs.Enqueue(dialog));
@@ -95,8 +86,6 @@ namespace Xamarin.Forms.Platform.Android
                 return false;
             if (line == "back")
                 dialog.Cancel();
-            else if (dialog.Prompt != null)
-                dialog.Prompt(line);
             else if (int.TryParse(line, out var n) && n >= 1 && n <= dialog.Options.Length)
                 dialog.Answer(n - 1);
             else
@@ -137,7 +126,6 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     NavigationPage n => n.CurrentPage,
                     FlyoutPage f => f.IsPresented ? f.Flyout : f.Detail,
-                    TabbedPage t => t.CurrentPage,
                     _ => null
                 };
             }
@@ -255,21 +243,15 @@ namespace Xamarin.Forms.Platform.Android
                 NativeViewWrapper wrapper => Native(wrapper.NativeView, indent),
                 Label label => labelsShown || tappable ? null : "label: " + LabelText(label),
                 Entry entry => $"entry \"{entry.Placeholder}\": {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}",
-                Editor editor => $"editor \"{editor.Placeholder}\": {editor.Text}",
-                SearchBar search => $"search \"{search.Placeholder}\": {search.Text}",
                 Button button => "button: " + Glyphs(button.Text),
-                ImageButton _ => "button: [image]",
                 Switch toggle => "switch: " + OnOff(toggle.IsToggled),
-                CheckBox check => "checkbox: " + OnOff(check.IsChecked),
                 Picker picker => $"picker \"{picker.Title}\": {(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "-")}   ("
                     + string.Join("  ", picker.Items.Select((item, i) => $"{i + 1}={item}")) + ")",
                 DatePicker date => $"date: {date.Date:d}",
                 TimePicker time => $"time: {time.Time}",
                 Image _ => "[image]",
                 ActivityIndicator spinner => spinner.IsRunning ? "(working...)" : null,
-                ProgressBar bar => $"progress: {bar.Progress:P0}",
                 ListView list => ListRows(list, indent),
-                ItemsView items => ItemRows(items, indent),
                 _ => null
             };
             if (tappable)
@@ -309,8 +291,6 @@ namespace Xamarin.Forms.Platform.Android
         static string CellText(Cell cell) => cell switch
         {
             TextCell text => string.Join(" | ", new[] { text.Text, text.Detail }.Where(t => !string.IsNullOrEmpty(t))),
-            SwitchCell toggle => $"{toggle.Text}: {OnOff(toggle.On)}",
-            EntryCell entry => $"{entry.Label}: {entry.Text}",
             ViewCell view => view.View == null ? "" : Texts(view.View),
             _ => cell.BindingContext?.ToString()
         };
@@ -325,30 +305,6 @@ namespace Xamarin.Forms.Platform.Android
                 Line(indent + "    ", action, "action: " + action.Text);
         }
 
-        /// <summary>A CollectionView's items, each built once from the item template.</summary>
-        static string ItemRows(ItemsView items, string indent)
-        {
-            var views = _itemViews.GetOrCreateValue(items);
-            var source = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-            if (source.Count == 0)
-                _text.AppendLine(indent + (items.EmptyView as string ?? "(empty list)"));
-            foreach (var item in source)
-            {
-                if (!views.TryGetValue(item, out var view))
-                {
-                    var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
-                    views[item] = view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
-                    view.BindingContext = item;
-                    view.Parent = items;
-                }
-                var selectable = items as SelectableItemsView;
-                var selected = selectable != null && (Equals(selectable.SelectedItem, item) || selectable.SelectedItems?.Contains(item) == true) ? " (selected)" : "";
-                Line(indent, new Row { Items = items, Item = item }, "* " + Texts(view) + selected);
-                Walk(view, indent + "    ", true);
-            }
-            return "";
-        }
-
         static IVisualElementRenderer Renderer(View view)
         {
             if (!_renderers.TryGetValue(view, out var renderer))
@@ -356,9 +312,7 @@ namespace Xamarin.Forms.Platform.Android
                 var type = Registrar.Registered.GetHandlerType(view.GetType());
                 if (type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type))
                     return null;
-                renderer = (IVisualElementRenderer)(type.GetConstructor(new[] { typeof(global::Android.Content.Context) }) != null
-                    ? Activator.CreateInstance(type, Activity)
-                    : Activator.CreateInstance(type));
+                renderer = (IVisualElementRenderer)Activator.CreateInstance(type, Activity);
                 renderer.SetElement(view);
                 renderer.ViewGroup.Layout(0, 0, DeviceHost.ScreenWidth, DeviceHost.ScreenHeight);
                 _renderers.Add(view, renderer);
@@ -446,7 +400,7 @@ namespace Xamarin.Forms.Platform.Android
                 "pick" => target is Picker picker && int.TryParse(argument, out var i) && i >= 0 && i <= picker.Items.Count && Run(() => picker.SelectedIndex = i - 1),
                 "toggle" => Toggle(target),
                 "sign" => target is AView pad && Sign(pad, argument),
-                _ => target is Row row && Select(row)
+                _ => target is Row row && Run(() => row.List.SelectedItem = row.Item)
             };
             if (!done)
                 DeviceHost.Print($"(element {n} cannot do '{words[0]}')");
@@ -474,10 +428,8 @@ namespace Xamarin.Forms.Platform.Android
             }),
             MenuItem item => Run(((IMenuItemController)item).Activate),
             Entry entry => Run(((IEntryController)entry).SendCompleted),
-            SearchBar search => Run(((ISearchBarController)search).OnSearchButtonPressed),
-            Row row when row.List != null && row.Group < 0 => Run(() => row.List.NotifyRowTapped(row.Index, row.Cell)),
-            Row row when row.List != null => Run(() => row.List.NotifyRowTapped(row.Group, row.Index, row.Cell)),
-            Row row => Select(row),
+            Row row when row.Group < 0 => Run(() => row.List.NotifyRowTapped(row.Index, row.Cell)),
+            Row row => Run(() => row.List.NotifyRowTapped(row.Group, row.Index, row.Cell)),
             AView native => native.PerformClick(),
             _ => false
         };
@@ -492,7 +444,6 @@ namespace Xamarin.Forms.Platform.Android
             }),
             DatePicker date when DateTime.TryParse(text, out var day) => Run(() => date.Date = day),
             TimePicker time when TimeSpan.TryParse(text, out var clock) => Run(() => time.Time = clock),
-            Row row when row.Cell is EntryCell cell => Run(() => cell.Text = text),
             _ => false
         };
 
@@ -516,26 +467,8 @@ namespace Xamarin.Forms.Platform.Android
         static bool Toggle(object target) => target switch
         {
             Switch toggle => Run(() => toggle.IsToggled = !toggle.IsToggled),
-            CheckBox check => Run(() => check.IsChecked = !check.IsChecked),
-            Row row when row.Cell is SwitchCell cell => Run(() => cell.On = !cell.On),
             _ => false
         };
-
-        static bool Select(Row row)
-        {
-            if (row.List != null)
-            {
-                row.List.SelectedItem = row.Item;
-                return true;
-            }
-            if (!(row.Items is SelectableItemsView items) || items.SelectionMode == SelectionMode.None)
-                return false;
-            if (items.SelectionMode == SelectionMode.Single)
-                items.SelectedItem = row.Item;
-            else if (!items.SelectedItems.Remove(row.Item))
-                items.SelectedItems.Add(row.Item);
-            return true;
-        }
 
         #endregion
     }

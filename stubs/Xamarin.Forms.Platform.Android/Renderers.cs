@@ -36,11 +36,6 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        [Obsolete("This constructor is obsolete as of version 2.5. Please use ViewRenderer(Context) instead.")]
-        protected ViewRenderer() : base(Forms.Context)
-        {
-        }
-
         public TView Element { get; private set; }
 
         public TNativeView Control { get; private set; }
