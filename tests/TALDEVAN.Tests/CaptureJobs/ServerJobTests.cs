@@ -141,7 +141,12 @@ namespace TALDEVAN.Tests.CaptureJobs
             if (DeviceHost.ScreenText.Contains("[f0c8] | I Agree"))
                 Tap("I Agree");
             Fill("label: Phone number", "+393471234567", "+39 347 123 4567");
-            Fill("label: Password", _password, "\": ***");
+            // Each warning shows its own text: the policy under the password, the mismatch under the confirmation.
+            Fill("label: Password", "weak", "\": ***");
+            _phone.Type($"type {_phone.Number("label: Confirm password") + 1} weak");
+            Phone.Until(() => DeviceHost.ScreenText.Contains("at least 7 characters") && !DeviceHost.ScreenText.Contains("does not match"));
+            Fill("label: Password", _password, "does not match");
+            Assert.DoesNotContain("at least 7 characters", DeviceHost.ScreenText);
             Fill("label: Confirm password", _password, "continue.\n");
             Tap("button: Scan the code");
             Phone.Until(() => DeviceHost.Scanner != null);
@@ -205,7 +210,7 @@ namespace TALDEVAN.Tests.CaptureJobs
                 await Auth.LoginCapture("Changed#42");
             });
             _password = "Changed#42";
-            Assert.Equal((false, true, LoginStatus.Current), (wrong.isValid, right.isValid, Auth.AuthenticationStatus));
+            Assert.Equal((false, "\nIncorrect password.", true, LoginStatus.Current), (wrong.isValid, wrong.Message, right.isValid, Auth.AuthenticationStatus));
         }
 
         [Fact]

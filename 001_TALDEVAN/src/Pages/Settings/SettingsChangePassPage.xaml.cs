@@ -41,7 +41,7 @@ namespace TALDEVAN.Pages.Settings
             // reject them.
             if (InputPassword1.Text != InputPassword2.Text)
             {
-                ViewModel.Password2Status = ESPResource.registerPageErrorPassword2;
+                ViewModel.Password2Status = ESPResource.registerPageErrorPassword1;
                 lblError2.IsVisible = true;
             }
             else
@@ -51,7 +51,7 @@ namespace TALDEVAN.Pages.Settings
 
             if (!bp1s)
             {
-                ViewModel.Password1Status = ESPResource.registerPageErrorPassword1;
+                ViewModel.Password1Status = ESPResource.registerPageErrorPassword2;
                 lblError1.IsVisible = true;
             }
             else

@@ -308,8 +308,8 @@ namespace TALDEVAN.Services.WebApi
 						}
 
 						// 3 => Unsuccessful requests:
-						// exception in the app that must be reported
-						if ((int) wearesponseMessage.StatusCode >= 400)
+						// exception in the app that must be reported (a 400 goes on to a caller that asked for the error message)
+						if ((int) wearesponseMessage.StatusCode >= 400 && !(returnErrorMessage && wearesponseMessage.StatusCode == HttpStatusCode.BadRequest))
 						{
 							throw new ServerException($"Exception occured for " +
 							                          $"{route}" +
