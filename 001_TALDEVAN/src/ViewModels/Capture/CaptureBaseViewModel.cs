@@ -118,7 +118,7 @@ namespace TALDEVAN.ViewModels.Capture
                     if (takenPhotoStream != null)
                     {
                         using (takenPhotoStream)
-                        using (var photoOutStream = await _photoHelper.CompressImageAsync(takenPhotoStream, 0.50f, 2048))
+                        using (var photoOutStream = await _photoHelper.CompressImageAsync(takenPhotoStream, Constants.AttachmentQuality, Constants.DefaultImageMaxPixelsCapturing))
                         {
                             // Leaving here still disposes both streams and Busy, and the finally
                             // block resets _isAttachingPhoto; nothing is added or saved.

@@ -391,7 +391,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
 
         private void ApplyScanSettings()
         {
-            // The scan type is a flag set: Both holds Barcode and QrCode.
+            // The scan type is a flag set: Both holds Code1D and Code2D.
             var allowBarcodes = _currentScanType.HasFlag(ScanType.Code1D);
             var allowQr = _currentScanType.HasFlag(ScanType.Code2D);
 
