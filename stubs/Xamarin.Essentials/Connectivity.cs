@@ -1,8 +1,10 @@
 // Stand-in for Xamarin.Essentials.Connectivity: reads this machine's network interfaces; the
-// device runner's `network off|on` switches the device's network with SetNetworkAccess.
+// device runner's `network off|on` switches the device's network (and its requests) with SetNetworkAccess.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Net.NetworkInformation;
 
 namespace Xamarin.Essentials
@@ -37,6 +39,7 @@ namespace Xamarin.Essentials
     public static class Connectivity
     {
         static bool _switchedOff;
+        static readonly IWebProxy _proxy = HttpClient.DefaultProxy;
 
         static Connectivity()
         {
@@ -61,6 +64,8 @@ namespace Xamarin.Essentials
         public static void SetNetworkAccess(bool on)
         {
             _switchedOff = !on;
+            // Switched off, the app's requests fail as with no network: their proxy host never resolves.
+            HttpClient.DefaultProxy = on ? _proxy : new WebProxy("http://network-off.invalid");
             RaiseChanged();
         }
 
