@@ -63,19 +63,19 @@ namespace TALDEVAN
 
             IsZebraHardware = DependencyService.Get<IEmdkScanner>()?.IsZebraHardware == true;
 
-            // Each startup step below blocks for at most one second and then carries on, even if
-            // the step has not finished.
+            // Each startup step below, except loading the authentication settings, blocks for at
+            // most one second and then carries on, even if the step has not finished.
             _ = Task.Run(async () =>
             {
                 await LogManager.Instance.TranferLogFilesFromCacheFolderToPersistantFolder();
             }).Wait(1000);
 
-            _ = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 // Authentication status and modules must be loaded here, because choosing the
                 // first page below depends on them.
                 await _auth.GetLocalStorageSettings();
-            }).Wait(1000); //in case the instance is not fully loaded when Launching because constructor is heavy, we wait for settings before going any further.
+            }).Wait(); //in case the instance is not fully loaded when Launching because constructor is heavy, we wait for settings before going any further.
 
             _ = Task.Run(async () =>
             {
