@@ -145,7 +145,12 @@ namespace TALDEVAN
 
             var result = base.OnBackButtonPressed();
 
-            DetachPage();
+            // A page leaves on back when its modal closes or the stack below it is popped; a root
+            // page that nothing pops stays on screen with its bindings.
+            if (result || Navigation.NavigationStack.Count > 1 || Navigation.ModalStack.Count > 0)
+            {
+                DetachPage();
+            }
 
             return result;
         }
