@@ -167,9 +167,9 @@ namespace TALDEVAN.Managers
 
                     foreach (var e in evtsToDelete)
                     {
-                        // evtsToDelete is passed as allEvents, so attachments are kept only when
-                        // events outside this deletion set still use them.
-                        await DeleteEvent(e, evtsToDelete, attachments);
+                        // All loaded events are passed as allEvents, so attachments are kept while
+                        // any other event still uses them.
+                        await DeleteEvent(e, events, attachments);
                     }
 
 
@@ -739,11 +739,11 @@ namespace TALDEVAN.Managers
                 if (!App.IsOnline)
                 {
                     // Offline, notify request
-                    events.ForEach(async evt =>
+                    foreach (var evt in events)
                     {
                         evt.Status = EventStatus.Offline;
                         await LocalStoreService.Instance.PutRecord(evt.GetKey(), evt);
-                    });
+                    }
 
                     if (!comingFromSyncEventsToServer)
                     {
