@@ -72,17 +72,24 @@ namespace TALDEVAN.Managers
         }
 
         /// <summary>
-        /// Async void, so callers cannot await the store write or the push, and failures here never
-        /// reach the try in AddToEspLogQueue.
+        /// Async void, so callers cannot await the store write or the push; failures are reported
+        /// here, since they never reach the try in AddToEspLogQueue.
         /// </summary>
         private async void AddLogToQueue(AppLogModel applog)
         {
-            await LocalStoreService.Instance.PutRecord(applog.Id, applog);
-            QueuedItemsCounter++;
+            try
+            {
+                await LocalStoreService.Instance.PutRecord(applog.Id, applog);
+                QueuedItemsCounter++;
 
-            // More than 50 queued entries trigger a push, unless one is already running.
-            if (QueuedItemsCounter > 50 && !_isPushingLog)
-                await ProcessEspLogQueue();
+                // More than 50 queued entries trigger a push, unless one is already running.
+                if (QueuedItemsCounter > 50 && !_isPushingLog)
+                    await ProcessEspLogQueue();
+            }
+            catch (Exception ex)
+            {
+                AppCenterManager.Report(ex, AppCenterManager.Severity.Error);
+            }
         }
     }
 }
