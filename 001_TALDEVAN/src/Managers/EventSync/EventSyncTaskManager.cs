@@ -103,20 +103,15 @@ namespace TALDEVAN.Managers.EventSync
         /// Workers exit as soon as the queue is empty rather than blocking, so messages added later
         /// need another wake-up call.
         /// </summary>
-        private async void ProcessEvent(int taskId)
+        private async Task ProcessEvent(int taskId)
         {
             try
             {
-                while (_messageQueue.TryTake(out var syncTask))
+                // take sync item message and add it to processing list in one step
+                while (TryTakeMessage(out var syncTask))
                 {
                     try
                     {
-                        // add sync item message to processing list
-                        lock (_processingSyncMessages)
-                        {
-                            _processingSyncMessages.Add(syncTask);
-                        }
-
                         // process sync events messages
                         List<EventSyncItem> processingEventIds;
                         lock (_processingEventIds)
@@ -124,10 +119,9 @@ namespace TALDEVAN.Managers.EventSync
                             // Skips events another worker already holds; the check and the add sit
                             // under one lock so two workers cannot claim the same event.
                             processingEventIds = syncTask.SyncItems.Where(i => _processingEventIds.All(p => p != null && p.EventId != i.EventId)).ToList();
-                            // When every event is already in progress the message is dropped here,
-                            // without counting toward group completion below.
-                            if (processingEventIds.Count == 0) continue;
-                            _processingEventIds.AddRange(processingEventIds);
+                            // When every event is already in progress nothing is claimed here, but
+                            // the message still counts toward group completion below.
+                            if (processingEventIds.Count != 0) _processingEventIds.AddRange(processingEventIds);
                         }
 
                         foreach (var syncItem in processingEventIds)
@@ -239,11 +233,10 @@ namespace TALDEVAN.Managers.EventSync
                             // still queued; zero left means this worker finished the last one of
                             // the batch.
                             leftMessages += _processingSyncMessages.Count(m => m != null && m.SyncGroupId == syncTask.SyncGroupId);
+                            // The queue count is taken under the same lock as taking a message, so
+                            // only one worker can see zero for a group.
+                            leftMessages += _messageQueue.Count(m => m != null && m.SyncGroupId == syncTask.SyncGroupId);
                         }
-                        
-                        // The queue count is taken outside the lock, so two workers finishing
-                        // together may both see zero and both report completion.
-                        leftMessages += _messageQueue.Count(m => m != null && m.SyncGroupId == syncTask.SyncGroupId);
 
                         if (leftMessages == 0)
                         {
@@ -268,6 +261,16 @@ namespace TALDEVAN.Managers.EventSync
             {
                 // Frees the slot for WakeUpProcessingTasks even if the loop throws.
                 _runningTasks[taskId] = null;
+            }
+        }
+
+        private bool TryTakeMessage(out EventSyncTaskMessage syncTask)
+        {
+            lock (_processingSyncMessages)
+            {
+                if (!_messageQueue.TryTake(out syncTask)) return false;
+                _processingSyncMessages.Add(syncTask);
+                return true;
             }
         }
 
