@@ -81,18 +81,25 @@ namespace TALDEVAN.Managers
         }
 
         /// <summary>
-        /// Fire-and-forget: callers do not wait for the write, and errors here are not caught by
-        /// TrackEvent.
+        /// Fire-and-forget: callers do not wait for the write; errors are dropped here, where
+        /// TrackEvent cannot catch them.
         /// </summary>
         private async void AddLogToQueue(AppLogModel applog)
         {
-            await LocalStoreService.Instance.PutRecord(applog.Id, applog);
+            try
+            {
+                await LocalStoreService.Instance.PutRecord(applog.Id, applog);
 
-            QueuedItemsCounter++;
-            // Uploads in batches: with the counter starting at zero, the 51st queued entry
-            // triggers a push.
-            if (QueuedItemsCounter > 50 && _isPushingLog == false)
-                await ProcessQueue();
+                QueuedItemsCounter++;
+                // Uploads in batches: with the counter starting at zero, the 51st queued entry
+                // triggers a push.
+                if (QueuedItemsCounter > 50 && _isPushingLog == false)
+                    await ProcessQueue();
+            }
+            catch (System.Exception)
+            {
+                // We don't want to crash or interrupt the execution by dealing with logging
+            }
         }
 
         /// <summary>
