@@ -20,7 +20,7 @@ namespace TALDEVAN.Managers
             TruckingModel = await LocalStoreService.Instance.GetRecordOrDefault<TruckingModel>("Trucking");
 
             var plateNumber = "";
-            if (TruckingModel.IsTrucking)
+            if (TruckingModel?.IsTrucking == true)
             {
                 plateNumber = TruckingModel.SelectedPlateNumber;
 
