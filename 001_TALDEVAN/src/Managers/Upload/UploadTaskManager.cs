@@ -29,6 +29,7 @@ namespace TALDEVAN.Managers.Upload
         private readonly Task[] _runningTasks = new Task[RunningTasksCount];
         private readonly Guid[] _runningTasksAttachment = new Guid[RunningTasksCount];
         private readonly BlockingCollection<Guid> _uploadQueue = new BlockingCollection<Guid>();
+        private readonly ConcurrentDictionary<Guid, bool> _iOsTransfers = new ConcurrentDictionary<Guid, bool>();
 
         public UploadTaskManager()
         {
@@ -76,12 +77,11 @@ namespace TALDEVAN.Managers.Upload
                 foreach (var evt in evtList)
                 {
                     // An event counts as complete when none of its own or its pieces' attachments
-                    // appear in the server's missing lists. The null-conditional calls above
-                    // tolerate null lists, but this check does not, so a null list raises an
-                    // exception that is reported below.
+                    // appear in the server's missing lists. A null list counts as having no
+                    // missing attachments.
                     if (evt != null
-                        && evt.AttachmentLst.All(a => !missingAttachments.EventAttachments.Contains(a))
-                        && evt.Pieces.All(p => p.AttachmentLst.All(a => !missingAttachments.PieceAttachments.Contains(a))))
+                        && evt.AttachmentLst.All(a => missingAttachments.EventAttachments?.Contains(a) != true)
+                        && evt.Pieces.All(p => p.AttachmentLst.All(a => missingAttachments.PieceAttachments?.Contains(a) != true)))
                     {
                         LogManager.Instance.TrackEvent("EventSyncTaskManager", $"No missing attachments for event {evt.Id}, set status to Transmitted", evt, LogLevel.Info, "QueueEventAndPiecesAttachments");
 
@@ -129,11 +129,10 @@ namespace TALDEVAN.Managers.Upload
         }
 
         /// <summary>
-        /// async void run through Task.Run: the Task stored in _runningTasks finishes at the first
-        /// await, not when the loop ends, so completion is really tracked through the null set in
-        /// finally.
+        /// Run through Task.Run, which unwraps the returned Task, so the Task stored in
+        /// _runningTasks finishes when the loop ends; the finally also resets the slot to null.
         /// </summary>
-        private async void ProcessUpload(int taskId)
+        private async Task ProcessUpload(int taskId)
         {
             try
              {
@@ -146,7 +145,7 @@ namespace TALDEVAN.Managers.Upload
                     // Skips an id that another task is already uploading, including iOS transfers
                     // still awaiting their finish message. The skipped id is dropped from the
                     // queue rather than put back, so it is only retried once it is queued again.
-                    if (_runningTasksAttachment.Any(a => a == attachmentId))
+                    if (_runningTasksAttachment.Any(a => a == attachmentId) || _iOsTransfers.ContainsKey(attachmentId))
                         continue;
 
                     // Each task owns exactly one slot, indexed by taskId, so the five tasks never
@@ -264,6 +263,7 @@ namespace TALDEVAN.Managers.Upload
                                         // JsonLoad; on failure OniOsTransferFinished resets it to
                                         // null.
                                         attachment.SyncTimeStampOffset = DateTimeOffset.Now;
+                                        _iOsTransfers[attachmentId] = true;
                                         // Blocks on .Result inside an async method; the whole
                                         // upload for this item waits for the base URI.
                                         var baseUri = CommunicationService.Instance.GetBaseUri().Result;
@@ -337,8 +337,10 @@ namespace TALDEVAN.Managers.Upload
             foreach (var id in allAttachments)
             {
                 var a = await LocalStoreService.Instance.GetRecord<AttachmentModel>(BaseModel<AttachmentModel>.GetKey(id));
-                // Assumes every listed attachment exists in the local store; a missing record
-                // throws here and aborts the whole status update.
+                // A listed attachment missing from the local store has nothing to upload and is
+                // left out of the status check.
+                if (a == null)
+                    continue;
                 allAttachmentIsSubmitted.Add(new Tuple<Guid, bool>(a.Id, a.IsSubmitted));
             }
 
@@ -409,8 +411,13 @@ namespace TALDEVAN.Managers.Upload
                     await CheckAndUpdateEventStatus(attachment);
                 }
             }
+            catch (Exception ex)
+            {
+                AppCenterManager.Report(ex, AppCenterManager.Severity.Error);
+            }
             finally
             {
+                _iOsTransfers.TryRemove(message.ObjectId, out _);
                 // Runs even when the record is missing or the update throws, so the slot is always
                 // freed and the id can be uploaded again.
                 var index = _runningTasksAttachment.IndexOf(message.ObjectId);
@@ -451,6 +458,7 @@ namespace TALDEVAN.Managers.Upload
                 _runningTasks[i] = null;
                 _runningTasksAttachment[i] = Guid.Empty;
             }
+            _iOsTransfers.Clear();
         }
     }
 }
