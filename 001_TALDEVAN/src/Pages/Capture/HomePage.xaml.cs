@@ -36,16 +36,14 @@ namespace TALDEVAN.Pages.Capture
         /// Constructor to launch scan barcode screen directly after homepage appears
         /// </summary>
         /// <param name="directScan"></param>
-        public HomePage(bool directScan)
+        public HomePage(bool directScan) : this()
         {
-            // This runs before InitializeComponent, so the scan command executes while the page's
-            // controls are not yet created.
+            // This runs after the default constructor, so the page's controls and the tap
+            // recognizer exist before the scan command executes.
             if (directScan)
             {
                 ViewModel.ScanBarcodeCommand.Execute(null);
             }
-            
-            InitializeComponent();
         }
 
         protected override async void OnAppearing()
