@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using TALDEVAN.Framework;
 using TALDEVAN.Interfaces;
@@ -140,7 +141,10 @@ namespace TALDEVAN.Pages.Validate
 
             var maxSize = Device.RuntimePlatform == "Android" ? 80 : 200;
             var thumnailaImage = await _photoHelper.LoadThumbnailBitmapAsync(ViewModel.PhotoMiniature, maxSize);
-            ImgPhotoMiniature.Source = ImageSource.FromStream(() => thumnailaImage.Stream);
+            var thumbnailBuffer = new MemoryStream();
+            thumnailaImage.Stream.CopyTo(thumbnailBuffer);
+            var thumbnailBytes = thumbnailBuffer.ToArray();
+            ImgPhotoMiniature.Source = ImageSource.FromStream(() => new MemoryStream(thumbnailBytes));
             // The width is scaled so the thumbnail keeps its aspect ratio at a height of 80. With
             // integer math, 4000x3000 gives 80*4000/3000 = 106.
             WidthRequest = 80 * thumnailaImage.Width / thumnailaImage.Height;
