@@ -67,7 +67,7 @@ namespace TALDEVAN.Services
                     return new ValidMessageResponse
                     {
                         isValid = false,
-                        Message = authenticationTask.Result?.Message ?? authenticationTask.Exception?.ToString()
+                        Message = (authenticationTask.Status == TaskStatus.RanToCompletion ? authenticationTask.Result?.Message : null) ?? authenticationTask.Exception?.ToString()
                     };
 
                 var result = JsonConvert.DeserializeObject<ValidMessageResponse>(authenticationTask.Result.Message);
