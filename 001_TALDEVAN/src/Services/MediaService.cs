@@ -124,6 +124,7 @@ namespace TALDEVAN.Services
 
 							mediaFile.Dispose();
 
+							memoryStream.Position = 0;
 							return memoryStream;
 						}
 					}
