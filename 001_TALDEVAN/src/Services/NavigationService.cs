@@ -275,14 +275,19 @@ namespace TALDEVAN.Services
                 _isNavigating = true;
             }
 
-            await TaskHelper.RunOnMainThread(async () => {
-                var page = await Navigation.PopModalAsync(animated);
-                if (page is MainBaseContentPage contentPage)
-                    contentPage.DetachPage();
-            });
-            // The flag is cleared only after a normal return; if the pop throws, it stays true and
-            // every later wait loop on _isNavigating spins forever.
-            _isNavigating = false;
+            try
+            {
+                await TaskHelper.RunOnMainThread(async () => {
+                    var page = await Navigation.PopModalAsync(animated);
+                    if (page is MainBaseContentPage contentPage)
+                        contentPage.DetachPage();
+                });
+            }
+            finally
+            {
+                // The flag is cleared whether the pop returns normally or throws.
+                _isNavigating = false;
+            }
         }
 
         public async Task PopAsync()
@@ -302,12 +307,18 @@ namespace TALDEVAN.Services
                 _isNavigating = true;
             }
 
-            await TaskHelper.RunOnMainThread(async () => {
-                var page = await Navigation.PopAsync(true);
-                if (page is MainBaseContentPage contentPage)
-                    contentPage.DetachPage();
-            });
-            _isNavigating = false;
+            try
+            {
+                await TaskHelper.RunOnMainThread(async () => {
+                    var page = await Navigation.PopAsync(true);
+                    if (page is MainBaseContentPage contentPage)
+                        contentPage.DetachPage();
+                });
+            }
+            finally
+            {
+                _isNavigating = false;
+            }
         }
 
         private Page GetPage(string pageKey)
@@ -461,8 +472,14 @@ namespace TALDEVAN.Services
                 }
                 _isNavigating = true;
             }
-            await TaskHelper.RunOnMainThread(async () => await Navigation.PopToRootAsync());
-            _isNavigating = false;
+            try
+            {
+                await TaskHelper.RunOnMainThread(async () => await Navigation.PopToRootAsync());
+            }
+            finally
+            {
+                _isNavigating = false;
+            }
         }
 
         /// <summary>
