@@ -61,7 +61,7 @@ namespace TALDEVAN.Services.SignalR
         public virtual async Task DisconnectAsync()
         {
 
-            if (!IsConnected)
+            if (_hubConnection == null)
             {
                 return;
             }
@@ -97,7 +97,13 @@ namespace TALDEVAN.Services.SignalR
                 // Retry to connect in 5 seconds
                 await Task.Delay(5000);
 
-                await ConnectAsync();
+                if (!_isInitialized)
+                {
+                    return;
+                }
+
+                await _hubConnection.StartAsync();
+                IsConnected = true;
             }
             catch (Exception)
             {
