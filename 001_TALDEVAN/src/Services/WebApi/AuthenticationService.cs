@@ -448,7 +448,7 @@ namespace TALDEVAN.Services.WebApi
                 if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result.IsSuccessStatus && getClaimsTask.Result.IsValidResponse)
                     return getClaimsTask.Result.Response;
                 else
-                    return new ValidMessageResponse() { isValid = false, Message = getClaimsTask.Result?.Exception?.Message ?? "Unknown error" };
+                    return new ValidMessageResponse() { isValid = false, Message = (getClaimsTask.Status == TaskStatus.RanToCompletion ? getClaimsTask.Result?.Exception?.Message : getClaimsTask.Exception?.Message) ?? "Unknown error" };
             }
             catch (Exception e)
             {
@@ -523,7 +523,7 @@ namespace TALDEVAN.Services.WebApi
                     return resp;
                 }
                 else
-                    return new ValidMessageResponse() { isValid = false, Message = payload.Result ?? payload.Exception?.ToString() };
+                    return new ValidMessageResponse() { isValid = false, Message = (payload.Status == TaskStatus.RanToCompletion ? payload.Result : null) ?? payload.Exception?.ToString() };
             }
             catch (Exception e)
             {
