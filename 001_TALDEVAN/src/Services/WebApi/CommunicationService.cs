@@ -369,6 +369,8 @@ namespace TALDEVAN.Services.WebApi
 		{
 			// With MaxRetry = 3 this makes four attempts. Only a thrown exception causes a retry;
 			// a non-success reply sets ApiError and returns at once.
+			Exception lastError = null;
+
 			for (var n = 0; n < Math.Max(MaxRetry + 1, 1); n++)
 			{
 				try
@@ -442,6 +444,7 @@ namespace TALDEVAN.Services.WebApi
 				}
 				catch (Exception x)
 				{
+					lastError = x;
 					// continue
 				}
 
@@ -451,6 +454,9 @@ namespace TALDEVAN.Services.WebApi
 				var ms = 3000 * (int) Math.Pow(n + 1, 2.5);
 				await Task.Delay(ms);
 			}
+
+			throw new InvalidOperationException(
+				$"Token request failed\nApp version: 2.2.96\nMessage: {lastError?.Message}", lastError);
 		}
 
 		/// <summary>
