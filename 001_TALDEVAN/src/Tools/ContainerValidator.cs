@@ -12,7 +12,7 @@ namespace TALDEVAN.Tools
 
         public static bool IsValid(string containerCode)
         {
-            containerCode = containerCode.ToUpper().Trim().Replace(" ", String.Empty);
+            containerCode = containerCode?.ToUpper().Trim().Replace(" ", String.Empty);
 
             if (String.IsNullOrEmpty(containerCode) || containerCode.Length != 11)
                 return false;
