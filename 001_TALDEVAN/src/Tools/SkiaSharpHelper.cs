@@ -140,7 +140,7 @@ namespace TALDEVAN.Tools
                         var wmList = watermark.Split('\n');
                         for (int i = 0; i < wmList.Length; i++)
                         {
-                            canvas.DrawText(wmList[i], offsetX, (float)(imageSize.Height - paint.TextSize * (i + 1)), paint);
+                            canvas.DrawText(wmList[i], offsetX, (float)(imageSize.Height - paint.TextSize * (wmList.Length - i)), paint);
                         }
                     }
                 }
