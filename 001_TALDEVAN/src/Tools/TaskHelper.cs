@@ -39,6 +39,7 @@ namespace TALDEVAN.Tools
                         }
 
                         AppCenterManager.Report(realExp, AppCenterManager.Severity.Warning);
+                        onExceptionOccured?.Invoke(e);
 
                         // A server error is reported twice, once as a warning and once wrapped as
                         // an error, and gets no toast; the UI layer hears of it through the
@@ -100,7 +101,7 @@ namespace TALDEVAN.Tools
 
         /// <summary>
         /// Waits by polling every 100 ms, so it returns up to 100 ms after the work ends. If the
-        /// work throws, the flag is never set and this call never returns.
+        /// work throws, the error is reported and this call still returns.
         /// </summary>
         public static async Task RunOnMainThread(Func<Task> t)
         {
@@ -111,11 +112,14 @@ namespace TALDEVAN.Tools
                 try
                 {
                     await t();
-                    executionDone = true;
                 }
                 catch (Exception exp)
                 {
                     AppCenterManager.Report(exp, AppCenterManager.Severity.Critical);
+                }
+                finally
+                {
+                    executionDone = true;
                 }
             });
 
@@ -123,8 +127,7 @@ namespace TALDEVAN.Tools
         }
 
         /// <summary>
-        /// Same rule as the async overload: the error is reported but the caller keeps waiting
-        /// forever.
+        /// Same rule as the async overload: the error is reported and the caller stops waiting.
         /// </summary>
         public static async Task RunOnMainThread(Action a)
         {
@@ -135,11 +138,14 @@ namespace TALDEVAN.Tools
                 try
                 {
                     a();
-                    executionDone = true;
                 }
                 catch (Exception exp)
                 {
                     AppCenterManager.Report(exp, AppCenterManager.Severity.Critical);
+                }
+                finally
+                {
+                    executionDone = true;
                 }
             });
 
