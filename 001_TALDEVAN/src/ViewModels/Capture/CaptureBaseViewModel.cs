@@ -195,7 +195,7 @@ namespace TALDEVAN.ViewModels.Capture
                 await LoadThumbnail(newAttachment);
 
 
-                _allEventAttachments.Add(newAttachment);
+                _allEventAttachments.Add(attachmentModel);
                 Attachments.Insert(index, attachmentModel);
 
                 IsDirty = true;
