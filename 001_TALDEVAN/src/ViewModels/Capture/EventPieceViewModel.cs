@@ -319,7 +319,14 @@ namespace TALDEVAN.ViewModels.Capture
                         SelectedEvent = @event,
                         SelectedPiece = piece
                     };
-                    await Init(eventPiecePageNavigation, true);
+                    try
+                    {
+                        await Init(eventPiecePageNavigation, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        AsyncErrorHandler.HandleException(ex);
+                    }
                 }
             }
 			catch (Exception ex)
@@ -343,71 +350,75 @@ namespace TALDEVAN.ViewModels.Capture
             {
                 // Populate model
                 _isPopulatingVm = true;
-
-                // Get fields
-                var piece = init.SelectedPiece;
-
-                if (piece == null || @event == null)
-                    throw new Exception("Piece and selectedEvent must be filled");
-
-                // Set title and header
-                Title = $"{@event.RefType} - {@event.RefNumber} - {string.Format(TALDEVANResource.eventPiecePageTitle, piece.PieceNumber)}";
-
-                // Get damages
-                if (Damages == null)
-                    Damages = await EventListService.Instance.GetDamages();
-
-                // Set properties
-                PieceNumber = piece.PieceNumber?.ToString();
-                Weight = piece.Weight?.ToString();
-                WeightUnit = piece.WeightUnit;
-                CustomReferenceToAdd = null;
-                CustomReferences = new ObservableCollection<string>(piece.CustomReferences);
-                // A piece number can be edited only when the piece has none yet or was numbered by
-                // hand.
-                CanChangePieceNumber = PieceNumber == null || piece.IsManualPieceNumber();
-                // The resume-scanning button is shown only when the page was opened from the air
-                // shipment warning page and that page asked for it.
-                IsResumeScanningVisible = init.SourceNavigationPageKey == "AirShipmentWarningPage" && init.IsResumeScanningVisible;
-
-                // Mandatory fields
-                WeightMandatoryStatus = MandatoryFieldsStatus.MandatoryOk;
-                CargoPictureMandatoryStatus = MandatoryFieldsStatus.MandatoryOk;
-
-                // Must run after _currentNavigation is replaced, because it reads the selected
-                // piece and sorted pieces from the new navigation.
-                RefreshNavigationPart();
-
-                SelectedDamage = Damages.FirstOrDefault(d => d.Key == piece.DamageKey);
-                HasDamage = SelectedDamage != null;
-                // HasPhoto depends on Attachments, which are not reloaded yet at this point;
-                // CheckMandatoryFields at the end of Init computes this value again.
-                IsDamagePhotoRequiredVisible = HasDamage && !HasPhoto;
-                SealReference = piece.SealReference;
-                HasSeal = SealReference != null;
-
-                // Load attachments
-                await LoadAttachments(fromAnotherPiece);
-
-                // The claim value sets the picture limit per piece. A missing or non-numeric claim
-                // falls back to 6, so a count of 6 or more disables adding pictures.
-                var claimMax = _claims?.FirstOrDefault(x => x.ClaimType == "ImageMaxCountPiece")?.ClaimValue;
-                if (double.TryParse(claimMax, out var max))
+                try
                 {
-                    CanAddPicture = Attachments.Count < max;
+                    // Get fields
+                    var piece = init.SelectedPiece;
+
+                    if (piece == null || @event == null)
+                        throw new Exception("Piece and selectedEvent must be filled");
+
+                    // Set title and header
+                    Title = $"{@event.RefType} - {@event.RefNumber} - {string.Format(TALDEVANResource.eventPiecePageTitle, piece.PieceNumber)}";
+
+                    // Get damages
+                    if (Damages == null)
+                        Damages = await EventListService.Instance.GetDamages();
+
+                    // Set properties
+                    PieceNumber = piece.PieceNumber?.ToString();
+                    Weight = piece.Weight?.ToString();
+                    WeightUnit = piece.WeightUnit;
+                    CustomReferenceToAdd = null;
+                    CustomReferences = new ObservableCollection<string>(piece.CustomReferences);
+                    // A piece number can be edited only when the piece has none yet or was numbered by
+                    // hand.
+                    CanChangePieceNumber = PieceNumber == null || piece.IsManualPieceNumber();
+                    // The resume-scanning button is shown only when the page was opened from the air
+                    // shipment warning page and that page asked for it.
+                    IsResumeScanningVisible = init.SourceNavigationPageKey == "AirShipmentWarningPage" && init.IsResumeScanningVisible;
+
+                    // Mandatory fields
+                    WeightMandatoryStatus = MandatoryFieldsStatus.MandatoryOk;
+                    CargoPictureMandatoryStatus = MandatoryFieldsStatus.MandatoryOk;
+
+                    // Must run after _currentNavigation is replaced, because it reads the selected
+                    // piece and sorted pieces from the new navigation.
+                    RefreshNavigationPart();
+
+                    SelectedDamage = Damages.FirstOrDefault(d => d.Key == piece.DamageKey);
+                    HasDamage = SelectedDamage != null;
+                    // HasPhoto depends on Attachments, which are not reloaded yet at this point;
+                    // CheckMandatoryFields at the end of Init computes this value again.
+                    IsDamagePhotoRequiredVisible = HasDamage && !HasPhoto;
+                    SealReference = piece.SealReference;
+                    HasSeal = SealReference != null;
+
+                    // Load attachments
+                    await LoadAttachments(fromAnotherPiece);
+
+                    // The claim value sets the picture limit per piece. A missing or non-numeric claim
+                    // falls back to 6, so a count of 6 or more disables adding pictures.
+                    var claimMax = _claims?.FirstOrDefault(x => x.ClaimType == "ImageMaxCountPiece")?.ClaimValue;
+                    if (double.TryParse(claimMax, out var max))
+                    {
+                        CanAddPicture = Attachments.Count < max;
+                    }
+                    else
+                    {
+                        CanAddPicture = Attachments.Count < 6;
+                    }
+
+                    SetPropertyChanged(nameof(HasAttachments));
+                    SetPropertyChanged(nameof(HasPhoto));
+                    // Assigning the properties above marks the view model dirty; resetting here keeps
+                    // a plain load from triggering a save when the user leaves the piece.
+                    IsDirty = false;
                 }
-                else
+                finally
                 {
-                    CanAddPicture = Attachments.Count < 6;
+                    _isPopulatingVm = false;
                 }
-
-                SetPropertyChanged(nameof(HasAttachments));
-                SetPropertyChanged(nameof(HasPhoto));
-                // Assigning the properties above marks the view model dirty; resetting here keeps
-                // a plain load from triggering a save when the user leaves the piece.
-                IsDirty = false;
-
-                _isPopulatingVm = false;
             }
 
             // Runs outside the populate flag and without updating the model, so the status flags
