@@ -211,7 +211,7 @@ namespace TALDEVAN.ViewModels.Capture
             try
             {
                 // The check sits inside the try block, so the early return also skips the handler.
-                // If BeginManual throws, IsBusy stays true because the release is never reached.
+                // If BeginManual throws, the handler below clears IsBusy.
                 if (IsBusy)
                 {
                     return;
@@ -225,6 +225,7 @@ namespace TALDEVAN.ViewModels.Capture
             }
             catch (Exception exception)
             {
+                IsBusy = false;
                 AsyncErrorHandler.HandleException(exception);
             }
         }
