@@ -249,6 +249,7 @@ namespace TALDEVAN.ViewModels.ProcessDriven
 
         protected override async void OnBackButtonPressed()
         {
+            CancelTasks();
             await ResumeOrDequeueNextEvent();
             base.OnBackButtonPressed();
         }
