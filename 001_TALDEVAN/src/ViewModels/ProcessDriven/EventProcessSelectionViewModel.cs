@@ -10,6 +10,7 @@ using TALDEVAN.ViewModels.Capture;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace TALDEVAN.ViewModels.ProcessDriven
@@ -31,6 +32,8 @@ namespace TALDEVAN.ViewModels.ProcessDriven
         private List<EventSubmitModel> ScannedItems { get; } = new List<EventSubmitModel>();
 
         private bool _cancelOnScanningCompleted;
+
+        private readonly SemaphoreSlim _scanLock = new SemaphoreSlim(1, 1);
 
         public List<EventProcessCode> EventProcessCodesList
         {
@@ -151,60 +154,68 @@ namespace TALDEVAN.ViewModels.ProcessDriven
             if (eventScanResult?.ScanResult == null || !eventScanResult.IsEventCaptureAllowed)
                 return;
 
-            //seleziona/crea
-            var eventToCapture = ScannedItems.FirstOrDefault(evt => evt.RefNumber == eventScanResult.ScanResult.RefNumber);
-            if (eventToCapture == null)
+            await _scanLock.WaitAsync();
+            try
             {
-                eventToCapture = await EventService.Instance.GetNotSubmittedOrCreateEvent(eventScanResult.ScanResult, eventScanResult.ValidationResult?.EventType, eventScanResult.ValidationResult);
-                // All events of one session share the group id of the first scanned item. The
-                // first item gets a new Guid.
-                eventToCapture.EventsSubmitGroupId = ScannedItems.FirstOrDefault()?.EventsSubmitGroupId ?? Guid.NewGuid();
-                await LocalStoreService.Instance.PutRecord(eventToCapture.GetKey(), eventToCapture);
-                //add on capture viewmodel's EventItems if not already in
-                if (ViewModelLocator.Instance.CaptureEventViewModel.AllEventItems.All(e => e.Id != eventToCapture.Id))
-                    ViewModelLocator.Instance.CaptureEventViewModel.AllEventItems.Add(eventToCapture);
-                IsDirty = true;
-                ScannedItems.Add(eventToCapture);
-
-                //mostra pagina container selection se previsto start condizionato al check container disponibili
-                if (eventScanResult.ValidationResult != null && (eventScanResult.ValidationResult.ProcessCodesList == null && eventScanResult.ValidationResult.ContainerSelection != null && eventScanResult.ValidationResult.ContainerSelection.ForceContainerSelection
-                   || (SelectedEventProcessCode != null && SelectedEventProcessCode.ContainerSelectionRequired && eventScanResult.ValidationResult.IsContainerSelectionEnabled)))
+                //seleziona/crea
+                var eventToCapture = ScannedItems.FirstOrDefault(evt => evt.RefNumber == eventScanResult.ScanResult.RefNumber);
+                if (eventToCapture == null)
                 {
-                    // Without a container selection model, nothing further happens for this scan.
-                    if (eventToCapture.ValidationModel?.ContainerSelection == null)
-                        return;
+                    eventToCapture = await EventService.Instance.GetNotSubmittedOrCreateEvent(eventScanResult.ScanResult, eventScanResult.ValidationResult?.EventType, eventScanResult.ValidationResult);
+                    // All events of one session share the group id of the first scanned item. The
+                    // first item gets a new Guid.
+                    eventToCapture.EventsSubmitGroupId = ScannedItems.FirstOrDefault()?.EventsSubmitGroupId ?? Guid.NewGuid();
+                    await LocalStoreService.Instance.PutRecord(eventToCapture.GetKey(), eventToCapture);
+                    //add on capture viewmodel's EventItems if not already in
+                    if (ViewModelLocator.Instance.CaptureEventViewModel.AllEventItems.All(e => e.Id != eventToCapture.Id))
+                        ViewModelLocator.Instance.CaptureEventViewModel.AllEventItems.Add(eventToCapture);
+                    IsDirty = true;
+                    ScannedItems.Add(eventToCapture);
 
-                    eventToCapture.ValidationModel.ContainerSelection.ForceContainerSelection = SelectedEventProcessCode.ContainerSelectionRequired || (eventScanResult.ValidationResult.ContainerSelection != null && eventScanResult.ValidationResult.ContainerSelection.ForceContainerSelection);
-
-                    //per evitare che OnScanningCompleted venga chiamato anche dopo ContainerSelection
-                    _cancelOnScanningCompleted = true;
-                    // The scanner is stopped so it does not keep running behind the container
-                    // page.
-                    if (ScanManager.Instance.IsRunning)
-                        await ScanManager.Instance.StopScanning();
-                    await NavigationService.Instance.PushAsync(new NavigationItem("EventProcessSelectionPage", "ContainerSelectionPage", eventToCapture), true);
-                }
-                else
-                {
-                    //mustvalidate
-                    if (_inputScanResult != null)
+                    //mostra pagina container selection se previsto start condizionato al check container disponibili
+                    if (eventScanResult.ValidationResult != null && (eventScanResult.ValidationResult.ProcessCodesList == null && eventScanResult.ValidationResult.ContainerSelection != null && eventScanResult.ValidationResult.ContainerSelection.ForceContainerSelection
+                       || (SelectedEventProcessCode != null && SelectedEventProcessCode.ContainerSelectionRequired && eventScanResult.ValidationResult.IsContainerSelectionEnabled)))
                     {
-                        // A pre-scanned input has no scanner to close, so completion is triggered
-                        // directly with that input.
-                        OnScanningCompleted(new List<EventScanResult>() { _inputScanResult });
+                        // Without a container selection model, nothing further happens for this scan.
+                        if (eventToCapture.ValidationModel?.ContainerSelection == null)
+                            return;
+
+                        eventToCapture.ValidationModel.ContainerSelection.ForceContainerSelection = SelectedEventProcessCode.ContainerSelectionRequired || (eventScanResult.ValidationResult.ContainerSelection != null && eventScanResult.ValidationResult.ContainerSelection.ForceContainerSelection);
+
+                        //per evitare che OnScanningCompleted venga chiamato anche dopo ContainerSelection
+                        _cancelOnScanningCompleted = true;
+                        // The scanner is stopped so it does not keep running behind the container
+                        // page.
+                        if (ScanManager.Instance.IsRunning)
+                            await ScanManager.Instance.StopScanning();
+                        await NavigationService.Instance.PushAsync(new NavigationItem("EventProcessSelectionPage", "ContainerSelectionPage", eventToCapture), true);
+                    }
+                    else
+                    {
+                        //mustvalidate
+                        if (_inputScanResult != null)
+                        {
+                            // A pre-scanned input has no scanner to close, so completion is triggered
+                            // directly with that input.
+                            OnScanningCompleted(new List<EventScanResult>() { _inputScanResult });
+                        }
                     }
                 }
-            }
-            //inserimento pezzi
-            else if (eventScanResult.ScanResult as ScanBarcodeSimple is ScanBarcodeSimple scanBarcodeSimple && scanBarcodeSimple.PieceNumber != null)
-            {
-                //evita doppi inserimenti a db
-                if (eventToCapture.Pieces.Any(p => p.PieceNumber == scanBarcodeSimple.PieceNumber))
-                    return;
+                //inserimento pezzi
+                else if (eventScanResult.ScanResult as ScanBarcodeSimple is ScanBarcodeSimple scanBarcodeSimple && scanBarcodeSimple.PieceNumber != null)
+                {
+                    //evita doppi inserimenti a db
+                    if (eventToCapture.Pieces.Any(p => p.PieceNumber == scanBarcodeSimple.PieceNumber))
+                        return;
 
-                //crea il pezzo come grappolo del non-submitted
-                var piece = new EventPieceModel(eventToCapture, scanBarcodeSimple);
-                eventToCapture.Pieces.Add(piece);
+                    //crea il pezzo come grappolo del non-submitted
+                    var piece = new EventPieceModel(eventToCapture, scanBarcodeSimple);
+                    eventToCapture.Pieces.Add(piece);
+                }
+            }
+            finally
+            {
+                _scanLock.Release();
             }
         }
 
