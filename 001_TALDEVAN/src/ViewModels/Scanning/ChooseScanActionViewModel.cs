@@ -51,12 +51,11 @@ namespace TALDEVAN.ViewModels.Scanning
         }
 
         /// <summary>
-        /// False when there is no scan result yet; a result without a ValidationResult is not
-        /// handled here.
+        /// False when there is no scan result yet, or when the result has no ValidationResult.
         /// </summary>
-        public bool AllowEventCapture => _eventScanResult != null && _eventScanResult.ValidationResult.EventCaptureAllowed;
+        public bool AllowEventCapture => _eventScanResult?.ValidationResult != null && _eventScanResult.ValidationResult.EventCaptureAllowed;
 
-        public string LblEventCaptureNotAllowedReason => _eventScanResult?.ValidationResult.Reason;
+        public string LblEventCaptureNotAllowedReason => _eventScanResult?.ValidationResult?.Reason;
 
         public bool IsBtnSelectEventVisible
         {
