@@ -58,9 +58,10 @@ namespace TALDEVAN.ViewModels.Scanning
 
         private async void OnScanError(ScanManager sender, ScanManager.ScanItemError error)
         {
-            // Reset before the early returns, so a rejected or queued error still clears the
-            // invalid-reference flag bound to the page.
-            IsReferenceInvalid = false;
+            // Reset before the early returns while no error is on screen, so a rejected error
+            // still clears the invalid-reference flag bound to the page.
+            if(!_errorsQueue.Any())
+                IsReferenceInvalid = false;
             if(sender.IsManualSearchViewActive)
                 return;
             _errorsQueue.Add(error);
@@ -115,8 +116,8 @@ namespace TALDEVAN.ViewModels.Scanning
 
         protected override void OnBackButtonPressed()
         {
-            // Only the shown error is removed; any others stay queued while scanning resumes.
-            _errorsQueue.Remove(_currentError);
+            // The shown error and any others still queued are dropped while scanning resumes.
+            _errorsQueue.Clear();
             ScanManager.Instance.ResumeScanning();
             base.OnBackButtonPressed();
         }
@@ -154,7 +155,8 @@ namespace TALDEVAN.ViewModels.Scanning
             // Removing the error before forcing its reference keeps it from being shown again.
             _errorsQueue.Remove(_currentError);
             ScanManager.Instance.ForceInvalidReferenceUsage(_currentError.ShipmentValidationModel, _currentError.ScanCodeResult);
-            await NavigationService.Instance.PopModalAsync();
+            if(await CheckNoErrorInQueue())
+                await NavigationService.Instance.PopModalAsync();
         }
     }
 }
