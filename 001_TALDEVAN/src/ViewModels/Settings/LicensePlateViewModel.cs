@@ -108,8 +108,10 @@ namespace TALDEVAN.ViewModels.Settings
 			if (!PlateNumbers.Contains(numberPlate))
 				return;
 
-			// Removing the selected plate leaves SelectedPlateNumber pointing at it.
+			// Removing the selected plate falls back to the first remaining plate, or null if none.
 			PlateNumbers.Remove(numberPlate);
+			if (SelectedPlateNumber == numberPlate)
+				SelectedPlateNumber = PlateNumbers.FirstOrDefault();
 			await Save();
 		}
 
