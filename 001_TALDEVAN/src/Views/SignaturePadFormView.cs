@@ -175,8 +175,10 @@ namespace TALDEVAN.Views
                             {
                                 // Drawn first so the markup lands on top of it. The output surface
                                 // keeps the photo's own pixel size.
-                                var background = SKBitmap.Decode(ImageBackground);
-                                canvas.DrawBitmap(background, SKRect.Create(originalBackgroundWidth, originalBackgroundHeight), paint);
+                                using (var background = SKBitmap.Decode(ImageBackground))
+                                {
+                                    canvas.DrawBitmap(background, SKRect.Create(originalBackgroundWidth, originalBackgroundHeight), paint);
+                                }
 
                                 using (var stream = new MemoryStream(signature))
                                 using (var skStream = new SKManagedStream(stream))
