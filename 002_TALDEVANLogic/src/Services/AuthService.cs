@@ -53,6 +53,8 @@ namespace TALDEVAN.Logic.Services
 
             UserName = signInCreds?.UserName;
             Company = signInCreds?.Company;
+            int.TryParse(signInCreds?.UserId, out var userId);
+            UserId = userId;
 
             return signInCreds != null;
         }
