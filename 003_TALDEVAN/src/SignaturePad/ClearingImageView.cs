@@ -65,7 +65,7 @@ namespace SignaturePad
             // never draws a recycled bitmap.
             base.SetImageBitmap(bm);
 
-            if (imageBitmap != null)
+            if (imageBitmap != null && imageBitmap != bm)
             {
                 imageBitmap.Recycle();
                 imageBitmap.Dispose();
