@@ -124,6 +124,10 @@ namespace Android.Views
         {
         }
 
+        protected virtual void OnAttachedToWindow()
+        {
+        }
+
         protected virtual void OnDetachedFromWindow()
         {
         }

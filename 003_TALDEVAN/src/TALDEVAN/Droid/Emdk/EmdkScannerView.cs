@@ -50,6 +50,8 @@ namespace TALDEVAN.Droid.Emdk
         /// </summary>
         private List<string> _itemsScanned = new List<string>();
 
+        private bool _scanEventsWanted;
+
         public EmdkScannerView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -73,8 +75,8 @@ namespace TALDEVAN.Droid.Emdk
             {
                 _itemsScanned.Clear();
 
-                _wrapper.OnDataScanned += OnDataScanned;
-                Xamarin.Forms.MessagingCenter.Subscribe<ScanManager, CaptureEventManager.EventScanResult>(this, "ScanItemValidated", OnScanItemValidated);
+                _scanEventsWanted = true;
+                SubscribeScanEvents();
 
                 var layout = FindViewById<LinearLayout>(Resource.Id.scanView);
                 var contButtons = layout.FindViewById<LinearLayout>(Resource.Id.emdkScanTypes);
@@ -276,6 +278,32 @@ namespace TALDEVAN.Droid.Emdk
             result.Symbology = symbology;
 
             OnItemScanned?.Invoke(result);
+        }
+
+        private void SubscribeScanEvents()
+        {
+            UnsubscribeScanEvents();
+            _wrapper.OnDataScanned += OnDataScanned;
+            Xamarin.Forms.MessagingCenter.Subscribe<ScanManager, CaptureEventManager.EventScanResult>(this, "ScanItemValidated", OnScanItemValidated);
+        }
+
+        private void UnsubscribeScanEvents()
+        {
+            _wrapper.OnDataScanned -= OnDataScanned;
+            Xamarin.Forms.MessagingCenter.Unsubscribe<ScanManager, CaptureEventManager.EventScanResult>(this, "ScanItemValidated");
+        }
+
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            if (_scanEventsWanted)
+                SubscribeScanEvents();
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            UnsubscribeScanEvents();
+            base.OnDetachedFromWindow();
         }
 
         /// <summary>
