@@ -53,8 +53,15 @@ namespace TALDEVAN.Droid.Emdk
             {
                 _barcodeManager = (BarcodeManager)_emdkManager.GetInstance(EMDKManager.FEATURE_TYPE.Barcode);
                 _scanner = _barcodeManager.GetDevice(BarcodeManager.DeviceIdentifier.Default);
-                _scanner.CancelRead();
-                _scanner.Disable();
+                try
+                {
+                    _scanner.CancelRead();
+                    _scanner.Disable();
+                }
+                catch (ScannerException ex)
+                {
+                    AppCenterManager.Report(ex);
+                }
 
                 _scanner = null;
                 _barcodeManager = null;
