@@ -18,7 +18,7 @@ namespace TALDEVAN.Droid.Helpers
 
 		public Task<bool> Notify(ToastNotificationType type, string title, string description, TimeSpan duration, object context = null)
 		{
-			// This task is never completed here, so awaiting it does not resume.
+			// This task is completed once the toast has been requested.
 			var tcs = new TaskCompletionSource<bool>();
 			Activity activity = (Activity)MainActivity.Instance;
 			// A toast is skipped while the activity is finishing.
@@ -27,6 +27,7 @@ namespace TALDEVAN.Droid.Helpers
 				// The title, type and duration are not used, and the toast is always short.
 				Toast.MakeText(MainActivity.Instance, description, ToastLength.Short).Show();
 			}
+			tcs.TrySetResult(true);
 			return tcs.Task;
 		}
 
