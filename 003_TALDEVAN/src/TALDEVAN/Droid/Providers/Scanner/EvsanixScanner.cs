@@ -385,8 +385,14 @@ namespace TALDEVAN.Droid.Providers.Scanner
             ApplyScanSettings();
 
             // Starts paused exactly when the scan button is shown, matching the visibility set in
-            // ApplyScanSettings.
+            // ApplyScanSettings. Codes already collected are kept across the restart.
+            var keptResult = Result.ToList();
             StartScanning(TALDEVAN.Droid.Renderer.Evsanix_Droid.MultiScan && !Config.ScanContinous);
+            Result.AddRange(keptResult);
+            if (TALDEVAN.Droid.Renderer.Evsanix_Droid.MultiScan && Result.Count > 0)
+            {
+                _lblInfo.Text = string.Format(_countingItemText, Result.Count);
+            }
         }
 
         private void ApplyScanSettings()
