@@ -155,6 +155,10 @@ namespace Android.Media
             DeviceHost.Print($"[tone {toneType} {durationMs} ms]");
             return true;
         }
+
+        public void Release()
+        {
+        }
     }
 }
 

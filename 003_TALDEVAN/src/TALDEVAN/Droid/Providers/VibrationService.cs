@@ -38,6 +38,9 @@ namespace TALDEVAN.Droid.Providers
                 toneGen1.StartTone(Tone.SupError, 750);
 
             vib.Vibrate(VibrationEffect.CreateOneShot(750, 10));
+
+            await Task.Delay(750);
+            toneGen1.Release();
         }
     }
 }
