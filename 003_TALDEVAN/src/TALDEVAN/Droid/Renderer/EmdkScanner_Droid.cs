@@ -144,8 +144,9 @@ namespace TALDEVAN.Droid.Renderer
                     cp.Content = _emdkView.ToView();
                 });
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                AppCenterManager.Report(e);
             }
         }
 
