@@ -79,7 +79,7 @@ namespace TALDEVAN.iOS.Renderer
 			base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
 			// With no height yet there is nothing to size the background to, so this pass is
 			// uncounted and dropped.
-			while (_signatureNative.Height <= 0)
+			while (_signatureNative == null || _signatureNative.Height <= 0)
 			{
 				_newMeasure--;
 				return;
