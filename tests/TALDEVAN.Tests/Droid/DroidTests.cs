@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using Akavache;
 using Android.OS;
 using Android.Runtime;
 using SkiaSharp;
@@ -9,6 +12,8 @@ using TALDEVAN.Managers;
 using TALDEVAN.Managers.EventSync;
 using TALDEVAN.Models;
 using TALDEVAN.Pages;
+using TALDEVAN.Services;
+using TALDEVAN.Tools;
 using TALDEVAN.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -90,6 +95,32 @@ namespace TALDEVAN.Tests.Droid
             Assert.True(item.Done && result.IsSyncSuccessful);
             Assert.Contains($"{i18n.ESPResource.notificationSyncTitle}: {i18n.ESPResource.notificationSyncEventsMsg}", _phone.Output);
             Phone.Until(() => !MainActivity.Instance.IsServiceRunning(MainActivity.Instance, typeof(EventSyncService)));
+        }
+
+        /// <summary>The start's cleanup drops an old sent event, but not the photo a kept draft shares with it.</summary>
+        [Fact]
+        public void CleanupKeepsAPhotoAKeptEventStillUses()
+        {
+            var photo = new AttachmentModel { Type = AttachmentModel.AttachmentType.Photo, BytesArray = new byte[] { 1 } };
+            var sent = new EventSubmitModel { RefType = "HBN", RefNumber = "H-5", Status = EventStatus.Transmited, ChangeDate = DateTimeOffset.Now.AddDays(-6) };
+            var draft = new EventSubmitModel { RefType = "HBN", RefNumber = "H-6" };
+            sent.AttachmentLst.Add(photo.Id);
+            draft.AttachmentLst.Add(photo.Id);
+            var store = LocalStoreService.Instance;
+            store.PutRecord(photo.GetKey(), photo).Wait();
+            store.PutRecord(draft.GetKey(), draft).Wait();
+            // Written as stored days ago: the app's own writes stamp the time of writing.
+            BlobCache.UserAccount.InsertObject(sent.GetKey(), sent).Wait();
+            CaptureEventManager.Instance.CleanDeprecatedEvents().Wait();
+            Assert.DoesNotContain(store.GetAllRecords<EventSubmitModel>().Result, e => e.Id == sent.Id);
+            Assert.Contains(store.GetAllRecords<AttachmentModel>().Result, a => a.Id == photo.Id);
+        }
+
+        /// <summary>Main-thread work that throws is reported, and its caller goes on.</summary>
+        [Fact]
+        public void MainThreadWorkThatThrowsStillReturns()
+        {
+            Assert.True(TaskHelper.RunOnMainThread(() => throw new InvalidOperationException()).Wait(5000));
         }
 
         /// <summary>Resume starts the store again before the app logs to it.</summary>
