@@ -67,7 +67,7 @@ namespace TALDEVAN
             // most one second and then carries on, even if the step has not finished.
             _ = Task.Run(async () =>
             {
-                await LogManager.Instance.TranferLogFilesFromCacheFolderToPersistantFolder();
+                await LogManager.Instance.TransferLogFilesFromCacheFolderToPersistentFolder();
             }).Wait(1000);
 
             Task.Run(async () =>

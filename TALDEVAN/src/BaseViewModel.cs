@@ -157,7 +157,7 @@ namespace TALDEVAN
         /// <summary>
         /// Dismisses the HUD whatever the count is, and leaves ActiveHudCnt unchanged.
         /// </summary>
-        public static void EnsureDissmissed()
+        public static void EnsureDismissed()
         {
             Device.BeginInvokeOnMainThread(() => App.Current.Hud.Dismiss());
         }

@@ -106,7 +106,7 @@ namespace TALDEVAN.Managers
         /// Moves the log files left in the cache folder, which the system may clear, into the
         /// app's data folder.
         /// </summary>
-        public Task TranferLogFilesFromCacheFolderToPersistantFolder()
+        public Task TransferLogFilesFromCacheFolderToPersistentFolder()
         {
             return Task.Run(() =>
             {

@@ -83,7 +83,7 @@ namespace TALDEVAN.Managers
         private bool _isManualOnly = false;
         private bool _onProcessingItemScanned = false;
 
-        public ScanConfig _scanConfig { get; private set; }
+        public ScanConfig CurrentScanConfig { get; private set; }
         /// <summary>
         /// The setter copies a result into CaptureEventManager only when it is a valid reference;
         /// null or invalid results change only this session's value.
@@ -150,7 +150,7 @@ namespace TALDEVAN.Managers
             {
                 VibrateEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingVibrate"),
                 BeepEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingBeep"),
-                ScanContinous = false,
+                ScanContinuous = false,
                 InfoText = ESPResource.barcodeScannerTopLabel,
                 AllowManualEntry = false
             };
@@ -186,7 +186,7 @@ namespace TALDEVAN.Managers
                 
                 var barCodeConfig = new BarcodeScannerConfigModel(barCodeType, scanSelectedScanType)
                 {
-                    ScanContinous = currentContinuousScan,
+                    ScanContinuous = currentContinuousScan,
                     VibrateEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingVibrate"),
                     BeepEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingBeep"),
                     InfoText = !IsContinuousScan || currentContinuousScan
@@ -229,7 +229,7 @@ namespace TALDEVAN.Managers
                 {
                     _isManualOnly = false;
                     IsContinuousScan = continuousScan;
-                    _scanConfig = scanConfig ?? new ScanConfig();
+                    CurrentScanConfig = scanConfig ?? new ScanConfig();
                     IsPaused = false;
                     IsRunning = true;
                     // Session state is reset before the scanner is set up so that reads from a
@@ -272,7 +272,7 @@ namespace TALDEVAN.Managers
                 // it, while StopScanning still runs the completion callback.
                 _isManualOnly = true;
                 IsContinuousScan = false;
-                _scanConfig = new ScanConfig();
+                CurrentScanConfig = new ScanConfig();
                 IsPaused = false;
                 IsRunning = false;
                 SessionLastResult = null;
@@ -384,7 +384,7 @@ namespace TALDEVAN.Managers
         {
             try
             {
-                if (_scanConfig == null)
+                if (CurrentScanConfig == null)
                 {
                     // ExecuteManualSearch needs the event type and check settings from a started
                     // session.
@@ -420,12 +420,12 @@ namespace TALDEVAN.Managers
                     {
                         ScanResult = simpleScanData,
                         ValidationResult = result,
-                        SelectedEventType = _scanConfig.EventTypeCode
+                        SelectedEventType = CurrentScanConfig.EventTypeCode
                     };
 
                     // Items that may not be captured are returned to the caller for display but
                     // are not added to the session.
-                    if (_scanConfig.CheckCaptureAllowed && !result.EventCaptureAllowed)
+                    if (CurrentScanConfig.CheckCaptureAllowed && !result.EventCaptureAllowed)
                     {
                         return resultModel;
                     }
@@ -457,8 +457,8 @@ namespace TALDEVAN.Managers
             {
                 // Drops any scan that arrives while an earlier one is still being validated, and
                 // any scan outside a session started by a BeginScan method or BeginManual, since
-                // only those set _scanConfig.
-                if (_onProcessingItemScanned || _scanConfig == null)
+                // only those set CurrentScanConfig.
+                if (_onProcessingItemScanned || CurrentScanConfig == null)
                 {
                     return;
                 }
@@ -475,7 +475,7 @@ namespace TALDEVAN.Managers
                 {
                     var data = barcodeScannerResult.Data;
                     IScanCodeResult barcode;
-                    if (_scanConfig.ExternReferenceType)
+                    if (CurrentScanConfig.ExternReferenceType)
                     {
                         barcode = new ScanBarcodeSimple { RefType = "EXT", RefNumber = data, BarCodeType = barcodeScannerResult.Symbology };
                     }
@@ -490,7 +490,7 @@ namespace TALDEVAN.Managers
                     }
 
                     ShipmentValidationModel result;
-                    if (_scanConfig.ExternReferenceType)
+                    if (CurrentScanConfig.ExternReferenceType)
                     {
                         result = new ShipmentValidationModel { EventCaptureAllowed = true, ValidReference = true };
                     }
@@ -499,7 +499,7 @@ namespace TALDEVAN.Managers
                         result = await ValidateScanCodeResult(barcode);
                     }
 
-                    if (result == null || !result.ValidReference || (_scanConfig.CheckCaptureAllowed && !result.EventCaptureAllowed))
+                    if (result == null || !result.ValidReference || (CurrentScanConfig.CheckCaptureAllowed && !result.EventCaptureAllowed))
                     {
                         return;
                     }
@@ -508,7 +508,7 @@ namespace TALDEVAN.Managers
                     {
                         ScanResult = barcode,
                         ValidationResult = result,
-                        SelectedEventType = _scanConfig.EventTypeCode,
+                        SelectedEventType = CurrentScanConfig.EventTypeCode,
                         Data = data
                     };
 
@@ -519,7 +519,7 @@ namespace TALDEVAN.Managers
 
                     // The warning is only shown for server-checked references whose capture is
                     // allowed; external references and configs with CheckAirShipment off skip it.
-                    if (!_scanConfig.ExternReferenceType && _scanConfig.CheckAirShipment && result.EventCaptureAllowed)
+                    if (!CurrentScanConfig.ExternReferenceType && CurrentScanConfig.CheckAirShipment && result.EventCaptureAllowed)
                     {
                         if (result.Handling == HandlingCode.Secure || result.Handling == HandlingCode.View)
                         {
@@ -527,7 +527,7 @@ namespace TALDEVAN.Managers
                             {
                                 ScanManagerResult = resultModel,
                                 IsContinuousScan = IsContinuousScan,
-                                EventTypeCode = _scanConfig.EventTypeCode,
+                                EventTypeCode = CurrentScanConfig.EventTypeCode,
                                 PieceRequiredAutoClose = AirPieceList.IsSkip(barcode)
                             };
                             
@@ -558,7 +558,7 @@ namespace TALDEVAN.Managers
 
                     // With AutoResume off, the scanner stays paused after each item until
                     // ResumeScanning is called from outside.
-                    if (_scanConfig.AutoResume)
+                    if (CurrentScanConfig.AutoResume)
                     {
                         ResumeScanning();
                     }
@@ -620,7 +620,7 @@ namespace TALDEVAN.Managers
                 };
             }
 
-            var result = await SingletonBase<CaptureEventManager>.Instance.CheckReference(scanCodeResult, _scanConfig.EventTypeCode ?? _scanConfig.ProcessCode);            
+            var result = await SingletonBase<CaptureEventManager>.Instance.CheckReference(scanCodeResult, CurrentScanConfig.EventTypeCode ?? CurrentScanConfig.ProcessCode);            
             if (result == null || result.IsServerUnavailable)
             {
                 // Server failures are reported to the app and the unchanged result is returned,
@@ -647,16 +647,16 @@ namespace TALDEVAN.Managers
                 }
                 SendScanError(result.Reason, result, scanCodeResult, manualScan);
             }
-            else if (_scanConfig.CheckCaptureAllowed && !result.EventCaptureAllowed)
+            else if (CurrentScanConfig.CheckCaptureAllowed && !result.EventCaptureAllowed)
             {
                 SendScanError(result.Reason, result, scanCodeResult, manualScan);
             }
 
             // The first validated item sets the event type for the rest of the session when none
             // was configured, and later checks use it.
-            if (string.IsNullOrEmpty(_scanConfig.EventTypeCode))
+            if (string.IsNullOrEmpty(CurrentScanConfig.EventTypeCode))
             {
-                _scanConfig.EventTypeCode = result.EventType;
+                CurrentScanConfig.EventTypeCode = result.EventType;
             }
             return result;
         }
@@ -674,7 +674,7 @@ namespace TALDEVAN.Managers
                 {
                     ScanResult = scancodeResult,
                     ValidationResult = shipmentValidationModel,
-                    SelectedEventType = _scanConfig.EventTypeCode
+                    SelectedEventType = CurrentScanConfig.EventTypeCode
                 };
 
                 _scannedItems.Add(resultModel);

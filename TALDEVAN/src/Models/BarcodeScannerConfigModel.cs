@@ -25,7 +25,7 @@ namespace TALDEVAN.Models
         /// Continuous scanning is off by default, and with DuplicateFilter on, repeated reads are
         /// filtered.
         /// </summary>
-        public bool ScanContinous { get; set; } = false;
+        public bool ScanContinuous { get; set; } = false;
         public bool DuplicateFilter { get; set; } = true;
         public string ScanButtonText { get; set; } = ESPResource.btnScan;
         public string DoneButtonText { get; set; } = ESPResource.done;

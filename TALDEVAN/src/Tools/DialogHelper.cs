@@ -20,7 +20,7 @@ namespace TALDEVAN.Tools
             
             await TaskHelper.RunOnMainThread(async () =>
             {
-                Busy.EnsureDissmissed();
+                Busy.EnsureDismissed();
                 result = await activePage.DisplayActionSheet(title, cancel, destruction, buttons);
             });
 
@@ -37,7 +37,7 @@ namespace TALDEVAN.Tools
             
             await TaskHelper.RunOnMainThread(async () =>
             {
-                Busy.EnsureDissmissed();
+                Busy.EnsureDismissed();
                 result = await activePage.DisplayAlert(title, message, accept, cancel);
             });
 
@@ -52,7 +52,7 @@ namespace TALDEVAN.Tools
             
             await TaskHelper.RunOnMainThread(async () =>
             {
-                Busy.EnsureDissmissed();
+                Busy.EnsureDismissed();
                 await activePage.DisplayAlert(title, message, cancel);
             });
         }

@@ -101,7 +101,7 @@ namespace TALDEVAN.ViewModels.Capture
             {
                 // In scanner mode the list narrows to the "EXT" type alone when the config asks
                 // for external references, and otherwise "EXT" is removed.
-                if (ScanManager.Instance._scanConfig.ExternReferenceType)
+                if (ScanManager.Instance.CurrentScanConfig.ExternReferenceType)
                     list.RemoveAll(r => r.Key != "EXT");
                 else
                 {
@@ -149,7 +149,7 @@ namespace TALDEVAN.ViewModels.Capture
                 // The dialog closes only with a result, and only when capture checks are off or
                 // the event allows capture.
                 if (_manualSearchResult != null && 
-                    (!ScanManager.Instance._scanConfig.CheckCaptureAllowed || _manualSearchResult.IsEventCaptureAllowed))
+                    (!ScanManager.Instance.CurrentScanConfig.CheckCaptureAllowed || _manualSearchResult.IsEventCaptureAllowed))
                 {
                     await NavigationService.Instance.PopModalAsync();
 

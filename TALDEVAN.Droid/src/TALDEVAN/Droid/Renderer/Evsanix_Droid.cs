@@ -84,7 +84,7 @@ namespace TALDEVAN.Droid.Renderer
                 thePage.Content = _nativePicker.ToView();
 
                 // Passes true only for multi-scan when the config is not continuous.
-                _nativePicker.StartScanning(MultiScan && !_scanConfig.ScanContinous);
+                _nativePicker.StartScanning(MultiScan && !_scanConfig.ScanContinuous);
             });
         }
 

@@ -108,7 +108,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
 
                 // In multi-scan without continuous mode, each read pauses the picker until the
                 // scan button resumes it.
-                if (!Config.ScanContinous)
+                if (!Config.ScanContinuous)
                 {
                     session.PauseScanning();
                 }
@@ -387,7 +387,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
             // Starts paused exactly when the scan button is shown, matching the visibility set in
             // ApplyScanSettings. Codes already collected are kept across the restart.
             var keptResult = Result.ToList();
-            StartScanning(TALDEVAN.Droid.Renderer.Evsanix_Droid.MultiScan && !Config.ScanContinous);
+            StartScanning(TALDEVAN.Droid.Renderer.Evsanix_Droid.MultiScan && !Config.ScanContinuous);
             Result.AddRange(keptResult);
             if (TALDEVAN.Droid.Renderer.Evsanix_Droid.MultiScan && Result.Count > 0)
             {
@@ -443,7 +443,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
 
             // Only when continuous scanning and duplicate filtering are both on does the picker's
             // duplicate filter get set.
-            if (Config.ScanContinous && Config.DuplicateFilter)
+            if (Config.ScanContinuous && Config.DuplicateFilter)
             {
                 settings.CodeDuplicateFilter = -1;
             }
@@ -475,7 +475,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
 
             // The scan button is shown only in multi-scan without continuous mode, where each read
             // pauses the picker.
-            _btnScan.Visibility = TALDEVAN.Droid.Renderer.Evsanix_Droid.MultiScan && !Config.ScanContinous
+            _btnScan.Visibility = TALDEVAN.Droid.Renderer.Evsanix_Droid.MultiScan && !Config.ScanContinuous
                 ? ViewStates.Visible
                 : ViewStates.Gone;
 
