@@ -52,7 +52,7 @@ namespace TALDEVAN
 
             Connectivity.ConnectivityChanged += async (s, args) =>
             {
-                await Task.Delay(1000);
+                await Task.Delay(Constants.DelayConnectivityChange);
                 // Runs one second after each change event. Zebra hardware is always treated as
                 // online.
                 await ManageConnectivity(IsZebraHardware || args.NetworkAccess == NetworkAccess.Internet);

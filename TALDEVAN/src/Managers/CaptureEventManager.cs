@@ -162,7 +162,7 @@ namespace TALDEVAN.Managers
                     // Only submitted, error or processing events older than 5 days by ChangeDate
                     // are removed. Unsubmitted drafts are kept however old they are.
                     var evtsToDelete = events.Where(x =>
-                            x.ChangeDate.AddDays(5) <= DateTimeOffset.Now &&
+                            x.ChangeDate.AddDays(Constants.HistoryCleanErrorAfterXDays) <= DateTimeOffset.Now &&
                             (x.IsSubmitted || x.IsError || x.IsProcessing)).ToList();
 
                     foreach (var e in evtsToDelete)
@@ -181,13 +181,13 @@ namespace TALDEVAN.Managers
                         // Only submitted or completed events synced at least 4 hours ago count,
                         // ordered oldest sync first. Everything beyond the newest 100 is removed;
                         // for example, 130 matches delete the 30 oldest.
-                        var evtsToCheck = events.Where(x => (x.IsSubmitted || x.IsCompleted) && x.SyncTimeStampOffset != null && x.SyncTimeStampOffset.Value.AddHours(4) <= DateTimeOffset.Now)
+                        var evtsToCheck = events.Where(x => (x.IsSubmitted || x.IsCompleted) && x.SyncTimeStampOffset != null && x.SyncTimeStampOffset.Value.AddHours(Constants.HistoryClearSubmittedAfterXHours) <= DateTimeOffset.Now)
                             .OrderBy(x => x.SyncTimeStampOffset).ToList();
 
                         // If over 100 Events then clean oldest ones
-                        if (evtsToCheck.Count - 100 > 0)
+                        if (evtsToCheck.Count - Constants.HistoryMaxDeprecatedSubmitted > 0)
                         {
-                            foreach (var e in evtsToCheck.Take(evtsToCheck.Count - 100))
+                            foreach (var e in evtsToCheck.Take(evtsToCheck.Count - Constants.HistoryMaxDeprecatedSubmitted))
                             {
                                 // Delete everything that has already been signaled as completed and has been submitted for more than 100 EVENTS to prevent storage overload
                                 await DeleteEvent(e, events, attachments);
@@ -921,11 +921,11 @@ namespace TALDEVAN.Managers
                 if (items == null)
                 {
                     var evts = await LocalStoreService.Instance.GetAllRecords<EventSubmitModel>();
-                    var evtsToDelete = evts.ToList();
+                    var allEvents = evts.ToList();
                     // Only incomplete or unsubmitted events changed in the last 24 hours are
-                    // retried. The variable name aside, nothing is deleted here.
-                    var pendingEvts = evtsToDelete.Where(x => (!x.IsSubmitted || !x.IsCompleted) &&
-                                                               x.ChangeDate >= DateTimeOffset.Now.AddHours(-24))
+                    // retried.
+                    var pendingEvts = allEvents.Where(x => (!x.IsSubmitted || !x.IsCompleted) &&
+                                                               x.ChangeDate >= DateTimeOffset.Now.AddHours(-Constants.SyncRetryFailedForXHours))
                                                                .ToList();
 
                     // Failed events, and processing events the upload manager is not handling, are
@@ -1010,9 +1010,9 @@ namespace TALDEVAN.Managers
 
             // The pending count leaves out submitted, error and container-selection-pending
             // events.
-            var pendeEvtCount = evts.Count(a => !a.IsSubmitted && !a.IsError && a.Status != EventStatus.ContainerSelectionPending);
+            var pendingEventCount = evts.Count(a => !a.IsSubmitted && !a.IsError && a.Status != EventStatus.ContainerSelectionPending);
             
-            MessagingCenter.Send(new object(), "UpdateBadge", pendeEvtCount);
+            MessagingCenter.Send(new object(), "UpdateBadge", pendingEventCount);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace TALDEVAN.Managers
 {
     public class EventFieldsManager : SingletonBase<EventFieldsManager>, ISingletonManageable
     {
-        private EventMandatoryFieldsMatrix _mandatoryFieldsFieldsMatrix;
+        private EventMandatoryFieldsMatrix _mandatoryFieldsMatrix;
         private ClaimListModel _claims => AuthenticationService.Instance.Claims;
 
         public void Start()
@@ -29,7 +29,7 @@ namespace TALDEVAN.Managers
         /// </summary>
         private async void OnEventListsLoaded(object obj = null)
         {
-            _mandatoryFieldsFieldsMatrix = await EventListService.Instance.GetEventMandatoryFields();
+            _mandatoryFieldsMatrix = await EventListService.Instance.GetEventMandatoryFields();
         }
 
         public List<MandatoryField> GetAllMandatoryFields(EventSubmitModel evtModel, Level? level = null)
@@ -39,7 +39,7 @@ namespace TALDEVAN.Managers
             if (evtModel == null || string.IsNullOrEmpty(evtModel.RefType) || string.IsNullOrEmpty(evtModel.EventType) || evtModel.ValidationModel == null)
                 throw new NotSupportedException();
 
-            return _mandatoryFieldsFieldsMatrix.GetMandatoryFieldsFor(evtModel, level);
+            return _mandatoryFieldsMatrix.GetMandatoryFieldsFor(evtModel, level);
         }
 
         public MandatoryFieldsStatus CheckAllMandatories(EventSubmitModel evtModel)
@@ -90,7 +90,7 @@ namespace TALDEVAN.Managers
                 return null;
 
             // SingleOrDefault throws if the matrix lists the same field name twice for this event.
-            return _mandatoryFieldsFieldsMatrix.GetMandatoryFieldsFor(evtModel)
+            return _mandatoryFieldsMatrix.GetMandatoryFieldsFor(evtModel)
                                                .SingleOrDefault(f => f.FieldName == mandatoryFieldName);
         }
 
@@ -181,7 +181,7 @@ namespace TALDEVAN.Managers
             {
                 if (evtModel.ValidationModel != null)
                 {
-                    var mandatoryField = _mandatoryFieldsFieldsMatrix.GetMandatoryFieldsFor(evtModel)
+                    var mandatoryField = _mandatoryFieldsMatrix.GetMandatoryFieldsFor(evtModel)
                                                                      .Any(m => m.FieldName == fieldName);
                     if (mandatoryField)
                         return true;

@@ -93,7 +93,7 @@ namespace TALDEVAN.Managers
                 QueuedItemsCounter++;
                 // Uploads in batches: with the counter starting at zero, the 51st queued entry
                 // triggers a push.
-                if (QueuedItemsCounter > 50 && _isPushingLog == false)
+                if (QueuedItemsCounter > Constants.LogMaxQueueSize && _isPushingLog == false)
                     await ProcessQueue();
             }
             catch (System.Exception)

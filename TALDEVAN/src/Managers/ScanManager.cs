@@ -145,8 +145,7 @@ namespace TALDEVAN.Managers
             };
 
             var scanSelectedScanType = await LocalStoreService.Instance.GetRecord<ScanType>("ScanSelectedScanType");
-            var barCodeType = barcodeType;
-            var barCodeConfig = new BarcodeScannerConfigModel(barCodeType, scanSelectedScanType)
+            var barCodeConfig = new BarcodeScannerConfigModel(barcodeType, scanSelectedScanType)
             {
                 VibrateEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingVibrate"),
                 BeepEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingBeep"),
@@ -179,17 +178,16 @@ namespace TALDEVAN.Managers
                 }
 
                 var configContinuousScan = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingContinuos");
-                var currentContinuousScan = configContinuousScan;
 
                 var barCodeType = AuthenticationService.Instance.Claims.GetAuthorizedBarCodeTypes();
                 var scanSelectedScanType = await LocalStoreService.Instance.GetRecord<ScanType>("ScanSelectedScanType");
                 
                 var barCodeConfig = new BarcodeScannerConfigModel(barCodeType, scanSelectedScanType)
                 {
-                    ScanContinuous = currentContinuousScan,
+                    ScanContinuous = configContinuousScan,
                     VibrateEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingVibrate"),
                     BeepEnabled = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingBeep"),
-                    InfoText = !IsContinuousScan || currentContinuousScan
+                    InfoText = !IsContinuousScan || configContinuousScan
                         ? ESPResource.barcodeScannerTopLabel
                         : ESPResource.barcodeScannerMultiInstruction,
                     AllowManualEntry = allowManual
@@ -710,17 +708,17 @@ namespace TALDEVAN.Managers
                     {
                         // Address parts are joined with spaces, and each platform gets the
                         // encoding its maps URI scheme expects.
-                        var adress = qrcode.Adress.Street + " " + qrcode.Adress.City + " " + qrcode.Adress.Country;
+                        var address = qrcode.Adress.Street + " " + qrcode.Adress.City + " " + qrcode.Adress.Country;
                         switch (Device.RuntimePlatform)
                         {
                             case Device.Android:
-                                await Launcher.TryOpenAsync("geo:0,0?q=" + WebUtility.UrlEncode(adress));
+                                await Launcher.TryOpenAsync("geo:0,0?q=" + WebUtility.UrlEncode(address));
                                 break;
                             case Device.UWP:
-                                await Launcher.TryOpenAsync(new Uri("bingmaps:?where=" + Uri.EscapeDataString(adress)));
+                                await Launcher.TryOpenAsync(new Uri("bingmaps:?where=" + Uri.EscapeDataString(address)));
                                 break;
                             case Device.iOS:
-                                await Launcher.TryOpenAsync(new Uri("http://maps.apple.com/?q=" + WebUtility.UrlEncode(adress)));
+                                await Launcher.TryOpenAsync(new Uri("http://maps.apple.com/?q=" + WebUtility.UrlEncode(address)));
                                 break;
                         }
                     }

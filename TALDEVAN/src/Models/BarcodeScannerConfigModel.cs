@@ -49,7 +49,7 @@ namespace TALDEVAN.Models
         {
             this.AllowedBarCodeTypes = allowedBarCodes;
 
-            var allowdScanType = this.GetAllowedScanType();
+            var allowedScanType = this.GetAllowedScanType();
 
             // Enum.IsDefined rejects combined flag values that have no named member, so those also
             // fall back.
@@ -58,18 +58,18 @@ namespace TALDEVAN.Models
                 
                 // HasFlag passes whenever every bit of selectedType is present, so Both allows any
                 // subset.
-                if(allowdScanType.HasFlag(selectedType))
+                if(allowedScanType.HasFlag(selectedType))
                 {
                     this.SelectedScanType = selectedType;
                 }
                 else
                 {
-                    this.SelectedScanType = allowdScanType;
+                    this.SelectedScanType = allowedScanType;
                 }
             }
             else
             {
-                this.SelectedScanType = allowdScanType;
+                this.SelectedScanType = allowedScanType;
             }                
         }
 

@@ -196,7 +196,7 @@ namespace TALDEVAN.Models
             public bool IsProcessing => !(IsError || IsSubmitted || Status == EventStatus.ContainerSelectionPending || Status == EventStatus.None);
             public bool IsAttachmentUploadCandidate => Status == EventStatus.ReadyForAttachmentsUpload || Status == EventStatus.AttachmentsInUpload || Status == EventStatus.AttachmentsUploadFailed;
             public bool IsCompleted { get; set; } = true;
-            public string Version { get; set; } = "2.2.96";
+            public string Version { get; set; } = Constants.Version;
             public EventStatus Status { get; set; }
             public DeviceStatus DeviceStatus { get; set; }
             public List<Guid> AttachmentLst { get; set; } = new List<Guid>();

@@ -231,7 +231,7 @@ namespace TALDEVAN.Services
                 {
                     // The change date is stamped before insertion so the stored copy carries the
                     // write time; this mutates the caller's object.
-                    if (data is IBaseModel dataa) dataa.ChangeDate = DateTimeOffset.Now;
+                    if (data is IBaseModel model) model.ChangeDate = DateTimeOffset.Now;
                     await _cache.InsertObject(sKey, data,
                         expires);
                 }

@@ -215,14 +215,14 @@ namespace TALDEVAN.Tools
                                 {
                                     if (address.Typ == addressType)
                                     {
-                                        var adressItem = new ScanBarcodeQR.Address
+                                        var addressItem = new ScanBarcodeQR.Address
                                         {
                                             Street = address.St,
                                             ZIP = address.ZIP,
                                             City = address.City,
                                             Country = address.Cntry
                                         };
-                                        eventModel.Adress = adressItem;
+                                        eventModel.Adress = addressItem;
                                     }
                                 }
                             }

@@ -21,16 +21,16 @@ namespace TALDEVAN.Tools
 
             for (var i = 0; i < 10; i++)
             {
-                var tmp = containerCode.Substring(i, 1);
-                var nom = tmp == "?" ? -1 : CharCode.IndexOf(tmp, StringComparison.Ordinal);
+                var character = containerCode.Substring(i, 1);
+                var charValue = character == "?" ? -1 : CharCode.IndexOf(character, StringComparison.Ordinal);
 
-                if (nom < 0)
+                if (charValue < 0)
                     return false;
 
                 // Each position is weighted by 2^i, for i from 0 to 9.
-                nom = nom * (int)(Math.Pow(2, i));
+                charValue = charValue * (int)(Math.Pow(2, i));
 
-                sum = sum + nom;
+                sum = sum + charValue;
             }
 
             sum = sum % 11;

@@ -23,17 +23,16 @@ namespace TALDEVAN.Tools
                 if (watermark == null)
                     watermark = "";
 
-                var width2 = width;
                 float textWidth = 0;
                 float x = 0;
                 float y = 0;
                 var margin = 0.0f;
                 float extraMargin = fontSize / 2;
-                var degreeNumbersTIlted = height / (fontSize + (int)(extraMargin * MULTIPLIER));
+                var rowCount = height / (fontSize + (int)(extraMargin * MULTIPLIER));
                 var offsetX = 0.0f;
                 for (y = fontSize; y < height; y += fontSize + (int)(extraMargin * MULTIPLIER))
                 {
-                    for (x = offsetX; x < width2; x += textWidth + margin)
+                    for (x = offsetX; x < width; x += textWidth + margin)
                     {
 
                         using (var paint = new SKPaint())
@@ -53,7 +52,7 @@ namespace TALDEVAN.Tools
                             break;
                     }
 
-                    offsetX -= textWidth / (degreeNumbersTIlted / 2);
+                    offsetX -= textWidth / (rowCount / 2);
                     if (offsetX + textWidth <= 0)
                     {
                         offsetX = 0;

@@ -64,7 +64,7 @@ namespace TALDEVAN.Managers.EventSync
         /// Event ids currently being processed, shared by all workers so the same event is never
         /// handled by two workers at once.
         /// </summary>
-        private readonly List<EventSyncItem> _processingEventIds = new List<EventSyncItem>();
+        private readonly List<EventSyncItem> _processingSyncItems = new List<EventSyncItem>();
         private const int RunningTasksCount = 5;
 
         /// <summary>
@@ -108,23 +108,23 @@ namespace TALDEVAN.Managers.EventSync
             try
             {
                 // take sync item message and add it to processing list in one step
-                while (TryTakeMessage(out var syncTask))
+                while (TryTakeMessage(out var syncMessage))
                 {
                     try
                     {
                         // process sync events messages
-                        List<EventSyncItem> processingEventIds;
-                        lock (_processingEventIds)
+                        List<EventSyncItem> claimedSyncItems;
+                        lock (_processingSyncItems)
                         {
                             // Skips events another worker already holds; the check and the add sit
                             // under one lock so two workers cannot claim the same event.
-                            processingEventIds = syncTask.SyncItems.Where(i => _processingEventIds.All(p => p != null && p.EventId != i.EventId)).ToList();
+                            claimedSyncItems = syncMessage.SyncItems.Where(i => _processingSyncItems.All(p => p != null && p.EventId != i.EventId)).ToList();
                             // When every event is already in progress nothing is claimed here, but
                             // the message still counts toward group completion below.
-                            if (processingEventIds.Count != 0) _processingEventIds.AddRange(processingEventIds);
+                            if (claimedSyncItems.Count != 0) _processingSyncItems.AddRange(claimedSyncItems);
                         }
 
-                        foreach (var syncItem in processingEventIds)
+                        foreach (var syncItem in claimedSyncItems)
                         {
                             var eventItem = syncItem.EventSubmitModel;
                             try
@@ -217,9 +217,9 @@ namespace TALDEVAN.Managers.EventSync
                                 // Always releases the event id, even on skip or error, so later
                                 // messages for the same event can run.
                                 syncItem.Done = true;
-                                lock (_processingEventIds)
+                                lock (_processingSyncItems)
                                 {
-                                    _processingEventIds.Remove(syncItem);
+                                    _processingSyncItems.Remove(syncItem);
                                 }
                                 SingletonBase<CaptureEventManager>.Instance.UpdateSyncCountingBadge();
                             }
@@ -228,32 +228,32 @@ namespace TALDEVAN.Managers.EventSync
                         int leftMessages = 0;
                         lock (_processingSyncMessages)
                         {
-                            _processingSyncMessages.Remove(syncTask);
+                            _processingSyncMessages.Remove(syncMessage);
                             // Group completion counts siblings still processing plus siblings
                             // still queued; zero left means this worker finished the last one of
                             // the batch.
-                            leftMessages += _processingSyncMessages.Count(m => m != null && m.SyncGroupId == syncTask.SyncGroupId);
+                            leftMessages += _processingSyncMessages.Count(m => m != null && m.SyncGroupId == syncMessage.SyncGroupId);
                             // The queue count is taken under the same lock as taking a message, so
                             // only one worker can see zero for a group.
-                            leftMessages += _messageQueue.Count(m => m != null && m.SyncGroupId == syncTask.SyncGroupId);
+                            leftMessages += _messageQueue.Count(m => m != null && m.SyncGroupId == syncMessage.SyncGroupId);
                         }
 
                         if (leftMessages == 0)
                         {
-                            SingletonBase<LogManager>.Instance.TrackEvent(nameof(EventSyncTaskManager), $"Sync group {syncTask.SyncGroupId} completed. ", syncTask.SyncGroupId, LogLevel.Info);
-                            MessagingCenter.Send(syncTask, "EventSyncTaskCompleted");
+                            SingletonBase<LogManager>.Instance.TrackEvent(nameof(EventSyncTaskManager), $"Sync group {syncMessage.SyncGroupId} completed. ", syncMessage.SyncGroupId, LogLevel.Info);
+                            MessagingCenter.Send(syncMessage, "EventSyncTaskCompleted");
                             // Uploads start only after a whole sync group is done.
                             MessagingCenter.Send(UploadTaskManager.Instance, "UploadTaskStart");
                         }
                         else
                         {
-                            SingletonBase<LogManager>.Instance.TrackEvent(nameof(EventSyncTaskManager), $"Sync group {syncTask.SyncGroupId} remaining items: {leftMessages}", syncTask.SyncGroupId, LogLevel.Info);
+                            SingletonBase<LogManager>.Instance.TrackEvent(nameof(EventSyncTaskManager), $"Sync group {syncMessage.SyncGroupId} remaining items: {leftMessages}", syncMessage.SyncGroupId, LogLevel.Info);
                         }
 
                     }
                     catch (Exception ex)
                     {
-                        syncTask.SetException(ex);
+                        syncMessage.SetException(ex);
                     }
                 }
             }
@@ -264,12 +264,12 @@ namespace TALDEVAN.Managers.EventSync
             }
         }
 
-        private bool TryTakeMessage(out EventSyncTaskMessage syncTask)
+        private bool TryTakeMessage(out EventSyncTaskMessage syncMessage)
         {
             lock (_processingSyncMessages)
             {
-                if (!_messageQueue.TryTake(out syncTask)) return false;
-                _processingSyncMessages.Add(syncTask);
+                if (!_messageQueue.TryTake(out syncMessage)) return false;
+                _processingSyncMessages.Add(syncMessage);
                 return true;
             }
         }

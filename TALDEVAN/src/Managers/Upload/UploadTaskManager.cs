@@ -193,7 +193,7 @@ namespace TALDEVAN.Managers.Upload
                             x.ClaimType == (isOnWifiNetwork ? "imageMaxPixelsWifi" : "ImageMaxPixelsMobile"))?.ClaimValue;
                         int maxResolution;
                         if (string.IsNullOrEmpty(resolutionValue) || !int.TryParse(resolutionValue, out maxResolution))
-                            maxResolution = isOnWifiNetwork ? 2048 : 1024;
+                            maxResolution = isOnWifiNetwork ? Constants.DefaultImageMaxPixelsWifi : Constants.DefaultImageMaxPixelsMobile;
 
                         // Upload attachment
                         var withoutWatermarkAttachment = attachment.BytesArray;
@@ -213,8 +213,8 @@ namespace TALDEVAN.Managers.Upload
                                             piece.AttachmentsWatermarkText))
                                     using (var skData = skBitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 100))
                                     using (var stream = skData.AsStream())
-                                    using (var output = await _photoHelper.CompressImageAsync(stream, 0.50f,
-                                        maxResolution, 1.5f))
+                                    using (var output = await _photoHelper.CompressImageAsync(stream, Constants.AttachmentQuality,
+                                        maxResolution, Constants.MaxAttachmentMbSize))
                                     {
                                         attachment.BytesArray = output.ToArray();
                                     }
@@ -240,8 +240,8 @@ namespace TALDEVAN.Managers.Upload
                                             attachmentEvents.First().AttachmentsWatermarkText))
                                     using (var skData = skBitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 100))
                                     using (var stream = skData.AsStream())
-                                    using (var output = await _photoHelper.CompressImageAsync(stream, 0.50f,
-                                        maxResolution, 1.5f))
+                                    using (var output = await _photoHelper.CompressImageAsync(stream, Constants.AttachmentQuality,
+                                        maxResolution, Constants.MaxAttachmentMbSize))
                                     { attachment.BytesArray = output.ToArray(); }
                                 }
                                 catch (System.Exception watermarkException)

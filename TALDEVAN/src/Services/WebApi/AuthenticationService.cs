@@ -82,13 +82,13 @@ namespace TALDEVAN.Services.WebApi
                 SingletonBase<LogManager>.Instance.LogLevel = string.IsNullOrEmpty(_logLevel) ? LogLevel.None : (LogLevel)int.Parse(_logLevel);
         }
 
-        public async Task InitDeviceSettings(bool alreadyAuthentified)
+        public async Task InitDeviceSettings(bool alreadyAuthenticated)
         {
             try
             {
                 var deviceInfo = DependencyService.Get<IDeviceInfo>();
 
-                if (alreadyAuthentified && Device.RuntimePlatform == Device.Android)
+                if (alreadyAuthenticated && Device.RuntimePlatform == Device.Android)
                     deviceInfo.OldDeviceIdFormat = true;
 
                 var bearerToken = _commService.BearerToken;
@@ -106,7 +106,7 @@ namespace TALDEVAN.Services.WebApi
 
                 AppVersion = deviceInfo.AppRelease;
 
-                if (!alreadyAuthentified)
+                if (!alreadyAuthenticated)
                 {
                     Claims = new ClaimListModel();
 
@@ -141,15 +141,14 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                var _svc = _commService;
                 var _token = await _storeService.GetRecord<TokenResponseModel>("Token");
-                _svc.BearerToken = _token;
+                _commService.BearerToken = _token;
 
-                bool alreadyAuthenticated = (_svc.BearerToken?.access_token != null && !string.IsNullOrWhiteSpace(_svc.BearerToken?.access_token));
+                bool alreadyAuthenticated = (_commService.BearerToken?.access_token != null && !string.IsNullOrWhiteSpace(_commService.BearerToken?.access_token));
                 await InitDeviceSettings(alreadyAuthenticated);
                 ActivatedModules = await LocalStoreService.Instance.GetRecord<AppModules>("ActivatedModules");
                 if (alreadyAuthenticated)
-                    AuthenticationStatus = _svc.BearerToken.expires < DateTime.Now.AddHours(1) ? LoginStatus.Expired : LoginStatus.Current;
+                    AuthenticationStatus = _commService.BearerToken.expires < DateTime.Now.AddHours(1) ? LoginStatus.Expired : LoginStatus.Current;
                 else
                 {
                     AuthenticationStatus = ActivatedModules.HasFlag(AppModules.EspCapture) ? LoginStatus.Expired : LoginStatus.Never;
@@ -253,11 +252,11 @@ namespace TALDEVAN.Services.WebApi
 
                 AuthenticationProgress = ESPResource.authClaimsStart;
 
-                var getClaimsTask = _commService.Request("Account/ResetPassword", JsonHelper.SerializeObjectSafe(localReg), true);
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
+                var requestTask = _commService.Request("Account/ResetPassword", JsonHelper.SerializeObjectSafe(localReg), true);
+                await TaskHelper.RunSafeNet(requestTask, true);
 
-                if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result != null)
-                    return getClaimsTask.Result;
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result != null)
+                    return requestTask.Result;
                 else
                     return ESPResource.ForgotError1;
             }
@@ -280,11 +279,11 @@ namespace TALDEVAN.Services.WebApi
                     AccessToken = accessToken,
                     PhoneNumber = phoneNumber
                 };
-                string datastring3 = JsonHelper.SerializeObjectSafe(localReg);
-                var getClaimsTask = _commService.RequestV2<string>("Account/Register", datastring3, true);
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
+                string requestJson = JsonHelper.SerializeObjectSafe(localReg);
+                var requestTask = _commService.RequestV2<string>("Account/Register", requestJson, true);
+                await TaskHelper.RunSafeNet(requestTask, true);
 
-                return getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result != null && getClaimsTask.Result.IsSuccessStatus;
+                return requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result != null && requestTask.Result.IsSuccessStatus;
             }
             catch (Exception e)
             {
@@ -303,13 +302,13 @@ namespace TALDEVAN.Services.WebApi
                 localReg.OldPassword = password_old;
                 localReg.NewPassword = password_new;
 
-                string datastring3 = JsonHelper.SerializeObjectSafe(localReg);
-                var getClaimsTask = _commService.Request("Account/ChangePassword", datastring3, false, true);
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
+                string requestJson = JsonHelper.SerializeObjectSafe(localReg);
+                var requestTask = _commService.Request("Account/ChangePassword", requestJson, false, true);
+                await TaskHelper.RunSafeNet(requestTask, true);
 
-                if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted)
+                if (requestTask.IsCompleted && !requestTask.IsFaulted)
                 {
-                    var msg = getClaimsTask.Result;
+                    var msg = requestTask.Result;
                     var messaggioDiRitorno = "";
                     if (msg == "")
                     {
@@ -340,23 +339,23 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                string datastring3 = JsonHelper.SerializeObjectSafe(new ResetBindingModel() { DeviceId = UserName });
-                var getClaimsTask = _commService.Request("Account/ResetPasswordNew", datastring3, false, true);
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
-                if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result != null)
+                string requestJson = JsonHelper.SerializeObjectSafe(new ResetBindingModel() { DeviceId = UserName });
+                var requestTask = _commService.Request("Account/ResetPasswordNew", requestJson, false, true);
+                await TaskHelper.RunSafeNet(requestTask, true);
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result != null)
                 {
                     try
                     {
-                        var result = JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(getClaimsTask.Result);
+                        var result = JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(requestTask.Result);
                         return result;
                     }
                     catch
                     {
-                        throw new Exception(getClaimsTask.Result.Replace("\"", ""));
+                        throw new Exception(requestTask.Result.Replace("\"", ""));
                     }
                 }
                 else
-                    throw new Exception(getClaimsTask.Exception?.Message?.Replace("\"", ""));
+                    throw new Exception(requestTask.Exception?.Message?.Replace("\"", ""));
             }
             catch (Exception e)
             {
@@ -368,16 +367,16 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                string datastring3 = JsonHelper.SerializeObjectSafe(new ResetBindingModel() { DeviceId = UserName, Receiver = new KeyValuePair<string, string>("Email", email) });
-                var getClaimsTask = _commService.Request("Account/ResetPasswordNew", datastring3, false, true);
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
-                if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result != null)
+                string requestJson = JsonHelper.SerializeObjectSafe(new ResetBindingModel() { DeviceId = UserName, Receiver = new KeyValuePair<string, string>("Email", email) });
+                var requestTask = _commService.Request("Account/ResetPasswordNew", requestJson, false, true);
+                await TaskHelper.RunSafeNet(requestTask, true);
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result != null)
                 {
                     await CaptureLogout();
-                    return getClaimsTask.Result;
+                    return requestTask.Result;
                 }
                 else
-                    throw new Exception(getClaimsTask.Exception?.Message?.Replace("\"", ""));
+                    throw new Exception(requestTask.Exception?.Message?.Replace("\"", ""));
             }
             catch (Exception e)
             {
@@ -389,26 +388,26 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                ResetBindingModel resetCod = new ResetBindingModel() { DeviceId = UserName, Receiver = new KeyValuePair<string, string>("SMS", phoneNumber) };
-                string datastring3 = JsonHelper.SerializeObjectSafe(resetCod);
-                var getClaimsTask = _commService.Request("Account/ResetPasswordNew", datastring3, false, true);
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
-                if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result != null)
+                ResetBindingModel resetModel = new ResetBindingModel() { DeviceId = UserName, Receiver = new KeyValuePair<string, string>("SMS", phoneNumber) };
+                string requestJson = JsonHelper.SerializeObjectSafe(resetModel);
+                var requestTask = _commService.Request("Account/ResetPasswordNew", requestJson, false, true);
+                await TaskHelper.RunSafeNet(requestTask, true);
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result != null)
                 {
                     try
                     {
-                        var result = JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(getClaimsTask.Result);
-                        resetCod.SmsCodeValidation = result.FirstOrDefault(p => p.Key == "Code").Value;
-                        resetCod.Token = result.FirstOrDefault(p => p.Key == "Token").Value;
-                        return resetCod;
+                        var result = JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(requestTask.Result);
+                        resetModel.SmsCodeValidation = result.FirstOrDefault(p => p.Key == "Code").Value;
+                        resetModel.Token = result.FirstOrDefault(p => p.Key == "Token").Value;
+                        return resetModel;
                     }
                     catch
                     {
-                        throw new Exception(getClaimsTask.Result);
+                        throw new Exception(requestTask.Result);
                     }
                 }
                 else
-                    throw new Exception(getClaimsTask.Exception?.Message?.Replace("\"", ""));
+                    throw new Exception(requestTask.Exception?.Message?.Replace("\"", ""));
             }
             catch (Exception e)
             {
@@ -421,16 +420,16 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                string datastring3 = JsonHelper.SerializeObjectSafe(newPassword);
-                var getClaimsTask = _commService.Request("Account/ResetPasswordNew", datastring3, false, true);
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
-                if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result != null)
+                string requestJson = JsonHelper.SerializeObjectSafe(newPassword);
+                var requestTask = _commService.Request("Account/ResetPasswordNew", requestJson, false, true);
+                await TaskHelper.RunSafeNet(requestTask, true);
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result != null)
                 {
                     await CaptureLogout();
-                    return getClaimsTask.Result;
+                    return requestTask.Result;
                 }
                 else
-                    throw new Exception(getClaimsTask.Exception?.Message?.Replace("\"", ""));
+                    throw new Exception(requestTask.Exception?.Message?.Replace("\"", ""));
             }
             catch (Exception e)
             {
@@ -442,13 +441,13 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                var getClaimsTask = _commService.RequestV2<ValidMessageResponse>("Account/MoveAccount");
-                await TaskHelper.RunSafeNet(getClaimsTask, true);
+                var requestTask = _commService.RequestV2<ValidMessageResponse>("Account/MoveAccount");
+                await TaskHelper.RunSafeNet(requestTask, true);
 
-                if (getClaimsTask.IsCompleted && !getClaimsTask.IsFaulted && getClaimsTask.Result.IsSuccessStatus && getClaimsTask.Result.IsValidResponse)
-                    return getClaimsTask.Result.Response;
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result.IsSuccessStatus && requestTask.Result.IsValidResponse)
+                    return requestTask.Result.Response;
                 else
-                    return new ValidMessageResponse() { isValid = false, Message = (getClaimsTask.Status == TaskStatus.RanToCompletion ? getClaimsTask.Result?.Exception?.Message : getClaimsTask.Exception?.Message) ?? "Unknown error" };
+                    return new ValidMessageResponse() { isValid = false, Message = (requestTask.Status == TaskStatus.RanToCompletion ? requestTask.Result?.Exception?.Message : requestTask.Exception?.Message) ?? "Unknown error" };
             }
             catch (Exception e)
             {
@@ -507,12 +506,12 @@ namespace TALDEVAN.Services.WebApi
             try
             {
                 var request = new ActivationCode() { code = activationCode };
-                var payload = _commService.Request("ESPvalidate/Activate", JsonConvert.SerializeObject(request), withoutToken: true);
-                await TaskHelper.RunSafeNet(payload, true);
+                var requestTask = _commService.Request("ESPvalidate/Activate", JsonConvert.SerializeObject(request), withoutToken: true);
+                await TaskHelper.RunSafeNet(requestTask, true);
 
-                if (payload.IsCompleted && !payload.IsFaulted && payload.Result != null)
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && requestTask.Result != null)
                 {
-                    var resp = JsonConvert.DeserializeObject<ValidMessageResponse>(payload.Result);
+                    var resp = JsonConvert.DeserializeObject<ValidMessageResponse>(requestTask.Result);
                     
                     if (resp.isValid)
                         await SetModulesActivation(AppModules.EspValidate);
@@ -523,7 +522,7 @@ namespace TALDEVAN.Services.WebApi
                     return resp;
                 }
                 else
-                    return new ValidMessageResponse() { isValid = false, Message = (payload.Status == TaskStatus.RanToCompletion ? payload.Result : null) ?? payload.Exception?.ToString() };
+                    return new ValidMessageResponse() { isValid = false, Message = (requestTask.Status == TaskStatus.RanToCompletion ? requestTask.Result : null) ?? requestTask.Exception?.ToString() };
             }
             catch (Exception e)
             {

@@ -61,9 +61,7 @@ namespace TALDEVAN.Services.WebApi
 
 		public async Task<string> GetBaseUri()
 		{
-			var uriBase = "https://" + await GetRemote();
-
-			return uriBase;
+			return "https://" + await GetRemote();
 		}
 
 		private async Task<HttpClient> GetHttpClient()
@@ -105,19 +103,19 @@ namespace TALDEVAN.Services.WebApi
 						// The keepalive URL is rebuilt each pass so that, after a redirect has
 						// been stored, the next attempt goes to the redirect host instead of the
 						// stored or default one.
-						var srl = $"{await GetBaseUri()}/mobile/keepalive";
-						var ret = await httpClient.GetAsync(srl);
+						var keepaliveUrl = $"{await GetBaseUri()}/mobile/keepalive";
+						var response = await httpClient.GetAsync(keepaliveUrl);
 
 						// Only the first 302 is followed; once _uriRedirect is set, a second 302
 						// is not a success status, so the loop ends and returns false.
 						if (_uriRedirect == null
-						    && ret.StatusCode == HttpStatusCode.Found)
+						    && response.StatusCode == HttpStatusCode.Found)
 						{
-							_uriRedirect = ret.Headers.Location;
+							_uriRedirect = response.Headers.Location;
 							continue;
 						}
 
-						return ret.IsSuccessStatusCode;
+						return response.IsSuccessStatusCode;
 					}
 				} while (true);
 			}
@@ -145,7 +143,7 @@ namespace TALDEVAN.Services.WebApi
 					{
 						// Uploads get 15 minutes. Other requests keep HttpClient's default
 						// timeout.
-						httpClient.Timeout = TimeSpan.FromMinutes(15);
+						httpClient.Timeout = TimeSpan.FromMinutes(Constants.ClientBinaryUploadTimeoutMinutes);
 					}
 
 					// Headers are added to a new client on every request, so they never stack up
@@ -166,42 +164,42 @@ namespace TALDEVAN.Services.WebApi
 						}
 					}
 
-					HttpResponseMessage wearesponseMessage;
+					HttpResponseMessage responseMessage;
 
 					if (jsonPost == null)
 					{
-						wearesponseMessage = await httpClient.GetAsync(fullUri);
+						responseMessage = await httpClient.GetAsync(fullUri);
 					}
 					else
 					{
-						wearesponseMessage = await httpClient.PostAsync(fullUri,
+						responseMessage = await httpClient.PostAsync(fullUri,
 							new StringContent(jsonPost, System.Text.Encoding.UTF8, "application/json"));
 					}
 
-					if (wearesponseMessage == null) throw new Exception("HttpClient Response was null");
+					if (responseMessage == null) throw new Exception("HttpClient Response was null");
 
 					// ReadResponse is called only on wrappers made from a message. A wrapper made
 					// from an exception has no HttpResponseMessage, and ReadResponse would throw.
-					var wrapper = new HttpResponse<T>(wearesponseMessage);
+					var wrapper = new HttpResponse<T>(responseMessage);
 
 					await wrapper.ReadResponse();
 
 					// The wrapper is returned even after a 401/403, so callers still get the
 					// status and raw content.
-					if (wearesponseMessage.StatusCode == HttpStatusCode.Unauthorized
-					    || wearesponseMessage.StatusCode == HttpStatusCode.Forbidden)
+					if (responseMessage.StatusCode == HttpStatusCode.Unauthorized
+					    || responseMessage.StatusCode == HttpStatusCode.Forbidden)
 					{
 						GotoLoginPage();
 					}
 
 					// Server errors are reported, but the wrapper is still returned to the caller
 					// unchanged.
-					if ((int) wearesponseMessage.StatusCode >= 500)
+					if ((int) responseMessage.StatusCode >= 500)
 					{
 						AppCenterManager.Report(
-							new Exception($@"Request failed for {fullUri} \n Internal server error ({wearesponseMessage
+							new Exception($@"Request failed for {fullUri} \n Internal server error ({responseMessage
 								.StatusCode})\n
-                            Response content: {wearesponseMessage.Content}"),
+                            Response content: {responseMessage.Content}"),
 							AppCenterManager.Severity.Error);
 					}
 
@@ -219,7 +217,7 @@ namespace TALDEVAN.Services.WebApi
 			catch (Exception x)
 			{
 				return new HttpResponse<T>(new InvalidOperationException(
-					$"Exception occured for {route}\nApp version: 2.2.96\nMessage: {x.Message} - Inner: {x.InnerException}",
+					$"Exception occured for {route}\nApp version: {Constants.Version}\nMessage: {x.Message} - Inner: {x.InnerException}",
 					x));
 			}
 		}
@@ -241,7 +239,7 @@ namespace TALDEVAN.Services.WebApi
 					{
 						if (isBinaryUpload)
 						{
-							httpClient.Timeout = TimeSpan.FromMinutes(15);
+							httpClient.Timeout = TimeSpan.FromMinutes(Constants.ClientBinaryUploadTimeoutMinutes);
 						}
 
 						httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -260,36 +258,36 @@ namespace TALDEVAN.Services.WebApi
 							}
 						}
 
-						HttpResponseMessage wearesponseMessage;
+						HttpResponseMessage responseMessage;
 
 						if (jsonLoad == null)
 						{
-							wearesponseMessage = await httpClient.GetAsync(fullUri);
+							responseMessage = await httpClient.GetAsync(fullUri);
 						}
 						else
 						{
-							wearesponseMessage = await httpClient.PostAsync(fullUri,
+							responseMessage = await httpClient.PostAsync(fullUri,
 								new StringContent(jsonLoad, System.Text.Encoding.UTF8, "application/json"));
 						}
 
-						if (wearesponseMessage == null) throw new Exception("HttpClient Response was null");
+						if (responseMessage == null) throw new Exception("HttpClient Response was null");
 
-						var wstream = await wearesponseMessage.Content.ReadAsStreamAsync();
+						var responseStream = await responseMessage.Content.ReadAsStreamAsync();
 
-						string wrawcontent;
-						using (wstream)
+						string rawContent;
+						using (responseStream)
 						{
-							wrawcontent = new StreamReader(wstream).ReadToEnd();
+							rawContent = new StreamReader(responseStream).ReadToEnd();
 						}
 
 						// 1 => Successful requests:
-						if (wearesponseMessage.IsSuccessStatusCode)
+						if (responseMessage.IsSuccessStatusCode)
 						{
-							return wrawcontent;
+							return rawContent;
 						}
 
-						if (wearesponseMessage.StatusCode == HttpStatusCode.Unauthorized
-						    || wearesponseMessage.StatusCode == HttpStatusCode.Forbidden)
+						if (responseMessage.StatusCode == HttpStatusCode.Unauthorized
+						    || responseMessage.StatusCode == HttpStatusCode.Forbidden)
 						{
 							// The login notice is sent, and the 401/403 then also throws
 							// ServerException below, so callers still see a failure.
@@ -298,10 +296,10 @@ namespace TALDEVAN.Services.WebApi
 
 						// 2 => Unsuccessful requests:
 						// Let's try to close the url fault hole
-						if (_uriRedirect == null && (int) wearesponseMessage.StatusCode >= 300 &&
-						    (int) wearesponseMessage.StatusCode <= 308)
+						if (_uriRedirect == null && (int) responseMessage.StatusCode >= 300 &&
+						    (int) responseMessage.StatusCode <= 308)
 						{
-							_uriRedirect = wearesponseMessage.Headers.Location;
+							_uriRedirect = responseMessage.Headers.Location;
 							// The loop builds the URI again from the new host and resends the same
 							// request.
 							continue;
@@ -309,18 +307,18 @@ namespace TALDEVAN.Services.WebApi
 
 						// 3 => Unsuccessful requests:
 						// exception in the app that must be reported (a 400 goes on to a caller that asked for the error message)
-						if ((int) wearesponseMessage.StatusCode >= 400 && !(returnErrorMessage && wearesponseMessage.StatusCode == HttpStatusCode.BadRequest))
+						if ((int) responseMessage.StatusCode >= 400 && !(returnErrorMessage && responseMessage.StatusCode == HttpStatusCode.BadRequest))
 						{
 							throw new ServerException($"Exception occured for " +
 							                          $"{route}" +
-							                          $"\nApp version: 2.2.96" +
-							                          $"\nMessage: {wrawcontent}", wearesponseMessage.StatusCode);
+							                          $"\nApp version: {Constants.Version}" +
+							                          $"\nMessage: {rawContent}", responseMessage.StatusCode);
 						}
 
 						// 4 => Unsuccessful requests (not critical)
 						if (returnErrorMessage)
 						{
-							return wrawcontent;
+							return rawContent;
 						}
 
 						return null;
@@ -352,7 +350,7 @@ namespace TALDEVAN.Services.WebApi
 			catch (Exception x)
 			{
 				throw new InvalidOperationException(
-					$"Exception occured for {route}\nApp version: 2.2.96\nMessage: {x.Message} - Inner: {x.InnerException}",
+					$"Exception occured for {route}\nApp version: {Constants.Version}\nMessage: {x.Message} - Inner: {x.InnerException}",
 					x);
 			}
 		}
@@ -403,17 +401,17 @@ namespace TALDEVAN.Services.WebApi
 							{"password", password},
 						});
 
-						var wearesponseMessage = await httpClient.PostAsync(fullUri, content);
+						var responseMessage = await httpClient.PostAsync(fullUri, content);
 
-						var wstream = await wearesponseMessage.Content.ReadAsStreamAsync();
+						var responseStream = await responseMessage.Content.ReadAsStreamAsync();
 
-						string wrawcontent;
-						using (wstream)
+						string rawContent;
+						using (responseStream)
 						{
-							wrawcontent = new StreamReader(wstream).ReadToEnd();
+							rawContent = new StreamReader(responseStream).ReadToEnd();
 						}
 
-						if (wearesponseMessage.IsSuccessStatusCode)
+						if (responseMessage.IsSuccessStatusCode)
 						{
 							var settings = new JsonSerializerSettings();
 
@@ -425,7 +423,7 @@ namespace TALDEVAN.Services.WebApi
 								DateTimeStyles = System.Globalization.DateTimeStyles.AdjustToUniversal
 							});
 
-							var tokenResponse = JsonHelper.DeserializeObjectSafe<TokenResponseModel>(wrawcontent);
+							var tokenResponse = JsonHelper.DeserializeObjectSafe<TokenResponseModel>(rawContent);
 							BearerToken = tokenResponse;
 
 							// The token is also saved to the local store under "Token" with the
@@ -437,7 +435,7 @@ namespace TALDEVAN.Services.WebApi
 						}
 
 						ApiError =
-							JsonHelper.DeserializeObjectSafe<WebApiError>(wrawcontent);
+							JsonHelper.DeserializeObjectSafe<WebApiError>(rawContent);
 
 						return;
 					}
@@ -456,7 +454,7 @@ namespace TALDEVAN.Services.WebApi
 			}
 
 			throw new InvalidOperationException(
-				$"Token request failed\nApp version: 2.2.96\nMessage: {lastError?.Message}", lastError);
+				$"Token request failed\nApp version: {Constants.Version}\nMessage: {lastError?.Message}", lastError);
 		}
 
 		/// <summary>
@@ -490,11 +488,11 @@ namespace TALDEVAN.Services.WebApi
 
 			public async Task ReadResponse()
 			{
-				var wstream = await HttpResponseMessage.Content.ReadAsStreamAsync();
+				var responseStream = await HttpResponseMessage.Content.ReadAsStreamAsync();
 
-				using (wstream)
+				using (responseStream)
 				{
-					RawContent = new StreamReader(wstream).ReadToEnd();
+					RawContent = new StreamReader(responseStream).ReadToEnd();
 				}
 
 				// The body is read before this check so that RawContent also holds the body of

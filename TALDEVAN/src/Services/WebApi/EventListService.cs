@@ -413,16 +413,14 @@ namespace TALDEVAN.Services.WebApi
         {
             try
             {
-                // The variable name does not match its contents; this holds the mandatory field
-                // matrix, refreshed when missing or empty.
-                var damageList = await LocalStoreService.Instance.GetRecord<EventMandatoryFieldsMatrix>("EventMandatoryFields");
+                var mandatoryFieldsMatrix = await LocalStoreService.Instance.GetRecord<EventMandatoryFieldsMatrix>("EventMandatoryFields");
 
-                if (damageList == null || damageList.Count == 0)
+                if (mandatoryFieldsMatrix == null || mandatoryFieldsMatrix.Count == 0)
                 {
                     await UpdateEventMandatoryFields();
-                    damageList = await LocalStoreService.Instance.GetRecord<EventMandatoryFieldsMatrix>("EventMandatoryFields");
+                    mandatoryFieldsMatrix = await LocalStoreService.Instance.GetRecord<EventMandatoryFieldsMatrix>("EventMandatoryFields");
                 }
-                return damageList;
+                return mandatoryFieldsMatrix;
             }
             catch (Exception ex)
             {

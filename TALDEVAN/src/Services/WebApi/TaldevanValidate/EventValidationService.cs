@@ -29,20 +29,20 @@ namespace TALDEVAN.Services.WebApi.TaldevanValidate
             {
 
                 // Call the communications service to send the submission to the server
-                var returnValue = _commService.Request("ESPvalidate/UploadFiles",
+                var requestTask = _commService.Request("ESPvalidate/UploadFiles",
                                  JsonConvert.SerializeObject(validateUpload),
                                   true);
 
                 // RunSafeNet is awaited only to let the request finish. Its state is checked
                 // below, so Result is only read on a completed, non-faulted task with a non-empty
                 // body.
-                await TaskHelper.RunSafeNet(returnValue);
+                await TaskHelper.RunSafeNet(requestTask);
 
-                if (returnValue.IsCompleted && !returnValue.IsFaulted && !string.IsNullOrEmpty(returnValue.Result))
+                if (requestTask.IsCompleted && !requestTask.IsFaulted && !string.IsNullOrEmpty(requestTask.Result))
                 {
                     // The server's JSON is trusted to match ValidMessageResponse. A valid reply
                     // with an empty message is returned as is.
-                    var res = JsonConvert.DeserializeObject<ValidMessageResponse>(returnValue.Result);
+                    var res = JsonConvert.DeserializeObject<ValidMessageResponse>(requestTask.Result);
 
                     // Make sure we always have a message
                     if (!res.isValid && string.IsNullOrEmpty(res.Message))
