@@ -31,23 +31,23 @@ namespace TALDEVAN.Pages
                         Height = GridLength.Auto
                     });
 
-                    var lblEventTypeLblCheck = new Label
+                    var eventTypeLabel = new Label
                     {
                         Text = checkEventType.Value,
                     };
-                    Grid.SetRow(lblEventTypeLblCheck, rowIndex);
-                    Grid.SetColumn(lblEventTypeLblCheck, 0);
+                    Grid.SetRow(eventTypeLabel, rowIndex);
+                    Grid.SetColumn(eventTypeLabel, 0);
 
-                    CheckEventTypeGrid.Children.Add(lblEventTypeLblCheck);
+                    CheckEventTypeGrid.Children.Add(eventTypeLabel);
 
-                    var evtSwt = new Switch();
-                    Grid.SetRow(evtSwt, rowIndex);
-                    Grid.SetColumn(evtSwt, 1);
+                    var eventTypeSwitch = new Switch();
+                    Grid.SetRow(eventTypeSwitch, rowIndex);
+                    Grid.SetColumn(eventTypeSwitch, 1);
                     // The handler is attached before the switch is turned on, so setting IsToggled
                     // to true below fires Select for every type and all types start selected.
-                    evtSwt.Toggled += (o, e) =>
+                    eventTypeSwitch.Toggled += (o, e) =>
                     {
-                        if (evtSwt.IsToggled)
+                        if (eventTypeSwitch.IsToggled)
                         {
                             ViewModel.SelectEventTypeCommand.Execute(checkEventType);
                         }
@@ -59,12 +59,12 @@ namespace TALDEVAN.Pages
 
                     await TaskHelper.RunOnMainThread(() =>
                     {
-                        CheckEventTypeGrid.Children.Add(evtSwt);
+                        CheckEventTypeGrid.Children.Add(eventTypeSwitch);
                     });
 
                     await TaskHelper.RunOnMainThread(() =>
                    {
-                       evtSwt.IsToggled = true;
+                       eventTypeSwitch.IsToggled = true;
                    });
 
                     rowIndex++;

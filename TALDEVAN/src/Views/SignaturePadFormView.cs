@@ -151,21 +151,21 @@ namespace TALDEVAN.Views
                 }
                 else
                 {
-                    var tempView = await _photoHelper.GetImageSizeAsync(signature);
+                    var signatureSize = await _photoHelper.GetImageSizeAsync(signature);
                     SKImage skImage;
 
                     if (CurrentMode == Mode.Signature)
                     {
-                        skImage = SkiaSharpHelper.AddWatermarkBackground(signature, tempView, Watermark);
+                        skImage = SkiaSharpHelper.AddWatermarkBackground(signature, signatureSize, Watermark);
                     }
                     else
                     {
-                        var tempWidth = (int)tempView.Width;
-                        var tempHeight = (int)tempView.Height;
+                        var signatureWidth = (int)signatureSize.Width;
+                        var signatureHeight = (int)signatureSize.Height;
 
-                        var originalBackground = await _photoHelper.GetImageSizeAsync(ImageBackground);
-                        var originalBackgroundWidth = (int)originalBackground.Width;
-                        var originalBackgroundHeight = (int)originalBackground.Height;
+                        var backgroundSize = await _photoHelper.GetImageSizeAsync(ImageBackground);
+                        var originalBackgroundWidth = (int)backgroundSize.Width;
+                        var originalBackgroundHeight = (int)backgroundSize.Height;
 
                         using (var surface = SKSurface.Create(new SKImageInfo(originalBackgroundWidth, originalBackgroundHeight, SKImageInfo.PlatformColorType, SKAlphaType.Premul)))
                         {
@@ -191,11 +191,11 @@ namespace TALDEVAN.Views
                                     // gives ratio 0.625, newWidth 1250 and source x -125.
                                     if (originalBackgroundWidth > originalBackgroundHeight)
                                     {
-                                        var ratio = tempHeight / (float)originalBackgroundHeight;
+                                        var ratio = signatureHeight / (float)originalBackgroundHeight;
                                         var newWidth = originalBackgroundWidth * ratio;
                                         canvas.DrawBitmap(
                                             signatureBitmap,
-                                            SKRect.Create((tempWidth - newWidth) / 2, 0, newWidth, tempHeight),
+                                            SKRect.Create((signatureWidth - newWidth) / 2, 0, newWidth, signatureHeight),
                                             SKRect.Create(0, 0, originalBackgroundWidth, originalBackgroundHeight),
                                             paint);
                                     }
@@ -205,11 +205,11 @@ namespace TALDEVAN.Views
                                         // width and centered vertically. Example: a 500x1000 pad
                                         // with an 800x2000 photo gives ratio 0.625, newHeight 1250
                                         // and source y -125.
-                                        var ratio = tempWidth / (float)originalBackgroundWidth;
+                                        var ratio = signatureWidth / (float)originalBackgroundWidth;
                                         var newHeight = originalBackgroundHeight * ratio;
                                         canvas.DrawBitmap(
                                             signatureBitmap,
-                                            SKRect.Create(0, (tempHeight - newHeight) / 2, tempWidth, newHeight),
+                                            SKRect.Create(0, (signatureHeight - newHeight) / 2, signatureWidth, newHeight),
                                             SKRect.Create(0, 0, originalBackgroundWidth, originalBackgroundHeight),
                                             paint);
                                     }

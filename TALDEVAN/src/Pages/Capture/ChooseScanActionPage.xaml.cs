@@ -65,7 +65,7 @@ namespace TALDEVAN.Pages.Capture
         /// Runs only when a scan result is stored; otherwise the click is ignored and IsBusy is
         /// left unchanged.
         /// </summary>
-        private async void OnActionClicked(ActionType captureEvent)
+        private async void OnActionClicked(ActionType actionType)
         {
             if (_lastScanResult == null)
                 return;
@@ -78,7 +78,7 @@ namespace TALDEVAN.Pages.Capture
 
             IsBusy = true;
 
-            switch (captureEvent)
+            switch (actionType)
             {
                 case ActionType.ShowShipment:
                     await Navigation.PushAsync(new ShipmentDetails());

@@ -67,8 +67,8 @@ namespace TALDEVAN.Pages.Capture
 
             (sender as ListView).SelectedItem = null;
 
-            var piece = e.SelectedItem as EventPieceItemViewModel;
-            await ViewModel.PieceSelected(piece.Piece);
+            var pieceItem = e.SelectedItem as EventPieceItemViewModel;
+            await ViewModel.PieceSelected(pieceItem.Piece);
         }
 
         private void OnDamageTapped(object sender, EventArgs e)
@@ -118,9 +118,9 @@ namespace TALDEVAN.Pages.Capture
         {
             var menuItem = ((MenuItem)sender);
             // Only items bound to a piece view model are deleted; any other context is ignored.
-            if (menuItem?.BindingContext is EventPieceItemViewModel cargo)
+            if (menuItem?.BindingContext is EventPieceItemViewModel pieceItem)
             {
-                ViewModel.DeletePieceCommand.Execute(cargo.Piece);
+                ViewModel.DeletePieceCommand.Execute(pieceItem.Piece);
             }
         }
 

@@ -35,7 +35,7 @@ namespace TALDEVAN.Pages.Settings
         /// </summary>
         private void CheckPassword(object sender, TextChangedEventArgs e)
         {
-            bool bp1s = AuthenticationService.Instance.PasswordPolicyCheck(InputPassword1.Text);
+            bool isPasswordValid = AuthenticationService.Instance.PasswordPolicyCheck(InputPassword1.Text);
 
             // Two empty or two null entries count as matching here; the policy check alone has to
             // reject them.
@@ -49,7 +49,7 @@ namespace TALDEVAN.Pages.Settings
                 lblError2.IsVisible = false;
             }
 
-            if (!bp1s)
+            if (!isPasswordValid)
             {
                 ViewModel.Password1Status = ESPResource.registerPageErrorPassword2;
                 lblError1.IsVisible = true;
@@ -59,7 +59,7 @@ namespace TALDEVAN.Pages.Settings
                 lblError1.IsVisible = false;
             }
 
-            if (InputPassword1.Text == InputPassword2.Text && bp1s)
+            if (InputPassword1.Text == InputPassword2.Text && isPasswordValid)
             {
                 if (ViewModel.IsResetingPassword)
                 {

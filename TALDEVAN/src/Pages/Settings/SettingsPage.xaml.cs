@@ -80,7 +80,7 @@ namespace TALDEVAN.Pages.Settings
             // programmatic changes so loading values does not write them straight back to the
             // store.
             _lockToggleEvent = true;
-            swScanContinous.IsToggled = ViewModel.OnScanContinous;
+            swScanContinuous.IsToggled = ViewModel.OnScanContinuous;
             swScanBeep.IsToggled = ViewModel.OnScanBeep;
             swScanVibrate.IsToggled = ViewModel.OnScanVibrate;
             _lockToggleEvent = false;
@@ -163,10 +163,10 @@ namespace TALDEVAN.Pages.Settings
                 ViewModel.OnScanBeep = e.Value;
                 await LocalStoreService.Instance.PutRecord("ScanSettingBeep", ViewModel.OnScanBeep, ExpireDate.CacheInfinite);
             }
-            else if (sender == swScanContinous)
+            else if (sender == swScanContinuous)
             {
-                ViewModel.OnScanContinous = e.Value;
-                await LocalStoreService.Instance.PutRecord("ScanSettingContinuos", ViewModel.OnScanContinous, ExpireDate.CacheInfinite);
+                ViewModel.OnScanContinuous = e.Value;
+                await LocalStoreService.Instance.PutRecord("ScanSettingContinuos", ViewModel.OnScanContinuous, ExpireDate.CacheInfinite);
             }
         }
 

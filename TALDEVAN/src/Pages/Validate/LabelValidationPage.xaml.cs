@@ -113,7 +113,7 @@ namespace TALDEVAN.Pages.Validate
                 // last result, and the button handler is wired only in this branch.
                 _scanResult = result;
                 BtnShowShipment.Clicked += (s, e) => OnActionClicked(ActionType.ShowShipment);
-                BuidMiniature();
+                BuildMiniature();
             }
             else
             {
@@ -126,7 +126,7 @@ namespace TALDEVAN.Pages.Validate
         {
             if (e.PropertyName == nameof(ViewModel.PhotoMiniature))
             {
-                BuidMiniature();
+                BuildMiniature();
             }
         }
 
@@ -134,20 +134,20 @@ namespace TALDEVAN.Pages.Validate
         /// This runs on every PhotoMiniature change. A null value means there is no photo yet, so
         /// the image is left as it is.
         /// </summary>
-        private async void BuidMiniature()
+        private async void BuildMiniature()
         {
             if (ViewModel.PhotoMiniature == null)
                 return;
 
             var maxSize = Device.RuntimePlatform == "Android" ? 80 : 200;
-            var thumnailaImage = await _photoHelper.LoadThumbnailBitmapAsync(ViewModel.PhotoMiniature, maxSize);
+            var thumbnailImage = await _photoHelper.LoadThumbnailBitmapAsync(ViewModel.PhotoMiniature, maxSize);
             var thumbnailBuffer = new MemoryStream();
-            thumnailaImage.Stream.CopyTo(thumbnailBuffer);
+            thumbnailImage.Stream.CopyTo(thumbnailBuffer);
             var thumbnailBytes = thumbnailBuffer.ToArray();
             ImgPhotoMiniature.Source = ImageSource.FromStream(() => new MemoryStream(thumbnailBytes));
             // The width is scaled so the thumbnail keeps its aspect ratio at a height of 80. With
             // integer math, 4000x3000 gives 80*4000/3000 = 106.
-            WidthRequest = 80 * thumnailaImage.Width / thumnailaImage.Height;
+            WidthRequest = 80 * thumbnailImage.Width / thumbnailImage.Height;
         }
 
         /// <summary>
@@ -167,12 +167,12 @@ namespace TALDEVAN.Pages.Validate
             }
         }
 
-        private void OnActionClicked(ActionType captureEvent)
+        private void OnActionClicked(ActionType actionType)
         {
             if (_scanResult == null)
                 return;
 
-            if (captureEvent == ActionType.ShowShipment)
+            if (actionType == ActionType.ShowShipment)
             {
                 Navigation.PushAsync(new ShipmentDetails());
             }

@@ -35,12 +35,12 @@ namespace TALDEVAN.Pages.Validate
             base.OnDisappearing();
         }
 
-        private void OnItemChangedOccurred(App arg1, int arg2)
+        private void OnItemChangedOccurred(App app, int pendingCount)
         {
             // A zero count yields an empty string, which the bound converter turns into a hidden
             // label.
-            if (arg2 > 0)
-                ViewModel.Items2Submit = "Items pending for upload: " + arg2;
+            if (pendingCount > 0)
+                ViewModel.Items2Submit = "Items pending for upload: " + pendingCount;
             else
                 ViewModel.Items2Submit = "";
         }

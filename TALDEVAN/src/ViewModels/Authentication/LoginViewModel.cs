@@ -31,7 +31,7 @@ namespace TALDEVAN.ViewModels.Authentication
 
         #region Properties
         private AuthenticationService _authService { get; set; }
-        private EventListService _eventService { get; set; }
+        private EventListService _eventListService { get; set; }
         public string Title => TALDEVANResource.loginPageTitle;
         public string LblButton
         {
@@ -97,7 +97,7 @@ namespace TALDEVAN.ViewModels.Authentication
         {
             this._lblButton = TALDEVANResource.loginPagebtnAuthenticateLabel1;
             this._authService = AuthenticationService.Instance;
-            this._eventService = EventListService.Instance;
+            this._eventListService = EventListService.Instance;
 
             ScanQrCodeCommand = new Command(OnScanQrCommandExecuted);
             AuthenticateCommand = new Command(OnAuthenticateExecuted);
@@ -242,18 +242,18 @@ namespace TALDEVAN.ViewModels.Authentication
             IsScanButtonEnabled = IsOnline && !string.IsNullOrEmpty(Password);
         }
 
-        private async void Scanner_OnItemScanned(BarcodeScannerResultModel eventScanResult)
+        private async void Scanner_OnItemScanned(BarcodeScannerResultModel scanResult)
         {
             try
             {
                 using (new Busy(this))
                 {
-                    if (eventScanResult != null)
+                    if (scanResult != null)
                     {
                         using (new Busy(this))
                         {
                             // The scanned QR payload is used directly as the device id.
-                            var deviceId = eventScanResult.Data;
+                            var deviceId = scanResult.Data;
                             var registered = await AuthenticationService.Instance.RegisterDeviceForCapture(this.Password, deviceId);
                             if (registered)
                             {

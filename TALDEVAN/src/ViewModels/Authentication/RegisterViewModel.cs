@@ -268,7 +268,7 @@ namespace TALDEVAN.ViewModels.Authentication
         /// <summary>
         /// The scanned payload is used as the access token for registration.
         /// </summary>
-        private async void Scanner_OnItemScanned(BarcodeScannerResultModel eventScanResult)
+        private async void Scanner_OnItemScanned(BarcodeScannerResultModel scanResult)
         {
             try
             {
@@ -277,9 +277,9 @@ namespace TALDEVAN.ViewModels.Authentication
 
                 using (new Busy(this))
                 {
-                    if (eventScanResult != null)
+                    if (scanResult != null)
                     {
-                        AccessToken = eventScanResult.Data;
+                        AccessToken = scanResult.Data;
                         await Register();
                     }
                 }

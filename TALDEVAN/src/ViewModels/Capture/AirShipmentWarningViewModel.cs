@@ -23,7 +23,7 @@ namespace TALDEVAN.ViewModels.Capture
         private int? _selectedPieceNumber;
         private EventSubmitModel _currentEvent;
         private bool _isNewEvent;
-        private int _isViewActive;
+        private int _activeViewCount;
         private int _resumeDelay;
 
         #region data binding
@@ -216,7 +216,7 @@ namespace TALDEVAN.ViewModels.Capture
                     // The modal is popped only while the page is showing; OnDisappearing lowers
                     // this counter, so a countdown that ends after the user has already left does
                     // not pop a different modal.
-                    if (_isViewActive > 0)
+                    if (_activeViewCount > 0)
                     {
                         await SingletonBase<NavigationService>.Instance.PopModalAsync(true);
                     }
@@ -265,7 +265,7 @@ namespace TALDEVAN.ViewModels.Capture
             base.OnAppearing();
             // A counter rather than a flag, so OnPropertyChanged and Resume treat the view as
             // active only while appearances exceed disappearances.
-            _isViewActive++;
+            _activeViewCount++;
 
             if (_currentNavigationItem?.ShipmentValidation == null)
             {
@@ -303,7 +303,7 @@ namespace TALDEVAN.ViewModels.Capture
 
         protected override void OnDisappearing()
         {
-            _isViewActive--;
+            _activeViewCount--;
             PropertyChanged -= OnPropertyChanged;
             base.OnDisappearing();
         }
@@ -312,7 +312,7 @@ namespace TALDEVAN.ViewModels.Capture
         {
             // Ignores selection changes while the page is hidden, so the event is not reloaded or
             // the labels rebuilt in the background.
-            if (_isViewActive <= 0)
+            if (_activeViewCount <= 0)
             {
                 return;
             }
@@ -530,10 +530,10 @@ namespace TALDEVAN.ViewModels.Capture
                         var toShowPieceInformationHeader = new List<string>();
                         // The number of required photos comes from the "Picture" mandatory field;
                         // 0 when there is no such field, and then no photo entry is shown.
-                        int piceInformationCount = SingletonBase<EventFieldsManager>.Instance.GetMandatoryFieldOrNull(_currentEvent, "Picture")?.Amount ?? 0;
-                        if (piceInformationCount > 0)
+                        int requiredPictureCount = SingletonBase<EventFieldsManager>.Instance.GetMandatoryFieldOrNull(_currentEvent, "Picture")?.Amount ?? 0;
+                        if (requiredPictureCount > 0)
                         {
-                            toShowPieceInformationHeader.Add(string.Format(ESPResource.airViewOrSecureWarningPageXPhoto, piceInformationCount));
+                            toShowPieceInformationHeader.Add(string.Format(ESPResource.airViewOrSecureWarningPageXPhoto, requiredPictureCount));
                         }
                         if (mandatories.Any(m => m.FieldName == nameof(EventPieceModel.Weight)))
                         {

@@ -403,7 +403,7 @@ namespace TALDEVAN.ViewModels.Capture
 
             DeleteReferenceCommand = new Command<EventSubmitModel>(DeleteReferenceExecuted);
             OnOpenPiecesCommand = new Command<EventSubmitModel>(OnOpenPiecesCommandExecuted);
-            AddOtherBarcodesCommand = new Command(OnAddOtherBarcodesExectued);
+            AddOtherBarcodesCommand = new Command(OnAddOtherBarcodesExecuted);
 
             PropertyChanged += ViewModel_PropertyChanged;
         }
@@ -695,7 +695,7 @@ namespace TALDEVAN.ViewModels.Capture
             _isViewActive = false;
         }
 
-        public void OnAddOtherBarcodesExectued()
+        public void OnAddOtherBarcodesExecuted()
         {
             if (IsBusy)
                 return;
@@ -795,15 +795,15 @@ namespace TALDEVAN.ViewModels.Capture
         }
 
         /// <summary>
-        /// With deferate, repeated calls within 500 ms collapse into one: each call cancels the
+        /// With defer, repeated calls within 500 ms collapse into one: each call cancels the
         /// previous wait, so only the last one validates.
         /// </summary>
-        public async Task CheckMandatoryFields(bool deferate = false)
+        public async Task CheckMandatoryFields(bool defer = false)
         {
             if (_isPopulatingVm)
                 return;
 
-            if (deferate)
+            if (defer)
             {
                 try
                 {
@@ -850,7 +850,7 @@ namespace TALDEVAN.ViewModels.Capture
             SignatureAttachmentMandatoryStatus = EventFieldsManager.Instance.CheckMandatory(events, "Signature");
             IsSignatureAttachmentRequiredVisible = (SignatureAttachmentMandatoryStatus & MandatoryFieldsStatus.MissingSoftAndHardMandatories) != 0;
 
-            GetGpsMandatoryStatus(events);
+            UpdateGpsMandatoryStatus(events);
 
             DriverPictureMandatoryStatus = EventFieldsManager.Instance.CheckMandatory(events, "Driver");
             IsDriverPictureRequiredVisible = (DriverPictureMandatoryStatus & MandatoryFieldsStatus.MissingSoftAndHardMandatories) != 0;
@@ -863,7 +863,7 @@ namespace TALDEVAN.ViewModels.Capture
             }
         }
 
-        private void GetGpsMandatoryStatus(List<EventSubmitModel> events)
+        private void UpdateGpsMandatoryStatus(List<EventSubmitModel> events)
         {
             // As with signature, a mandatory GPS field forces GPS on regardless of the hide claim.
             IsGpsAllowed |= EventFieldsManager.Instance.IsMandatoryField(events, "GPS");
@@ -947,7 +947,7 @@ namespace TALDEVAN.ViewModels.Capture
             // s for it to finish.
             if (_processingGpsUpdate)
             {
-                GetGpsMandatoryStatus(events);
+                UpdateGpsMandatoryStatus(events);
                 if (IsGpsDataRequiredVisible || IsGpsMustBeActivatedErrorVisible)
                 {
                     LogManager.Instance.TrackEvent("Capture Event Form", "GPS mandatory, waiting for GPS signal for EventsSubmitGroupId " + FirstEventOrDefault?.EventsSubmitGroupId);
@@ -1083,7 +1083,7 @@ namespace TALDEVAN.ViewModels.Capture
             }
             else
             {
-                CanAddDriverPicture = Attachments.Count(a => a.Type == AttachmentModel.AttachmentType.Person) < 2;
+                CanAddDriverPicture = Attachments.Count(a => a.Type == AttachmentModel.AttachmentType.Person) < Constants.MaxPerson;
             }
 
             // Runs immediately, not deferred, so warnings reflect the new attachment counts at

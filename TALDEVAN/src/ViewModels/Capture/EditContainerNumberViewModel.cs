@@ -69,9 +69,9 @@ namespace TALDEVAN.ViewModels.Capture
 
             // A container that already has a type keeps it read-only; the empty-number error shows
             // only for such containers.
-            var isEditable = !string.IsNullOrEmpty(containerItemVm.Container.ContainerType);
-            IsTypeReadonly = isEditable;
-            IsErrorVisible = isEditable && String.IsNullOrEmpty(containerItemVm.Container.Number);
+            var hasContainerType = !string.IsNullOrEmpty(containerItemVm.Container.ContainerType);
+            IsTypeReadonly = hasContainerType;
+            IsErrorVisible = hasContainerType && String.IsNullOrEmpty(containerItemVm.Container.Number);
         }
 
         private async void OnValidateExecuted(object obj)
@@ -89,15 +89,15 @@ namespace TALDEVAN.ViewModels.Capture
             var list = SingletonBase<ViewModelLocator>.Instance.ContainerSelectionViewModel.ContainersList;
             // Remove and re-insert at the same index raises CollectionChanged so the list row and
             // the Done command refresh; an item not yet in the list is appended.
-            var existing = list.IndexOf(_containerItemVm);
-            if (existing == -1)
+            var existingIndex = list.IndexOf(_containerItemVm);
+            if (existingIndex == -1)
             {
                 list.Add(_containerItemVm);
             }
             else
             {
                 list.Remove(_containerItemVm);
-                list.Insert(existing, _containerItemVm);
+                list.Insert(existingIndex, _containerItemVm);
             }
 
             await SingletonBase<NavigationService>.Instance.PopModalAsync();

@@ -406,7 +406,7 @@ namespace TALDEVAN.ViewModels.Capture
                     }
                     else
                     {
-                        CanAddPicture = Attachments.Count < 6;
+                        CanAddPicture = Attachments.Count < Constants.MaxPictures;
                     }
 
                     SetPropertyChanged(nameof(HasAttachments));
@@ -612,16 +612,16 @@ namespace TALDEVAN.ViewModels.Capture
 
         private void OnAddCustomReferenceCommandExecuted(object obj)
         {
-            var cusRefToAdd = CustomReferenceToAdd;
+            var referenceToAdd = CustomReferenceToAdd;
             // The input is cleared even when the value is rejected, so an empty or duplicate
             // reference simply disappears from the entry field.
             CustomReferenceToAdd = null;
 
             // If we already have string
-            if (string.IsNullOrEmpty(cusRefToAdd) || CustomReferences.Contains(cusRefToAdd))
+            if (string.IsNullOrEmpty(referenceToAdd) || CustomReferences.Contains(referenceToAdd))
                 return;
 
-            CustomReferences.Add(cusRefToAdd);
+            CustomReferences.Add(referenceToAdd);
             IsDirty = true;
 
             // Notified that piece has changed
@@ -694,7 +694,7 @@ namespace TALDEVAN.ViewModels.Capture
                 var @event = _currentNavigation.SelectedEvent;
 
                 // Required fields
-                piece.PieceNumber = int.TryParse(PieceNumber, out var pcsNb) ? pcsNb : (int?)null;
+                piece.PieceNumber = int.TryParse(PieceNumber, out var pieceNumber) ? pieceNumber : (int?)null;
                 piece.Weight = double.TryParse(Weight, out var weight) ? weight : (double?)null;
                 piece.WeightUnit = WeightUnit;
                 piece.CustomReferences = CustomReferences.ToList();
@@ -802,7 +802,7 @@ namespace TALDEVAN.ViewModels.Capture
             }
             else
             {
-                CanAddPicture = Attachments.Count < 6;
+                CanAddPicture = Attachments.Count < Constants.MaxPictures;
             }
 
             // Runs after every attachment change, so the picture-required and damage-photo markers

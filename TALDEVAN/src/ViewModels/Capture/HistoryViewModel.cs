@@ -231,7 +231,7 @@ namespace TALDEVAN.ViewModels.Capture
                             // stay visible only while the sync stamp plus 4 hours is at or after
                             // now. For example, synced at 10:00 means shown until 14:00. Every
                             // other record is always shown.
-                            return x.SyncTimeStampOffset.Value.AddHours(4) >= DateTimeOffset.Now;
+                            return x.SyncTimeStampOffset.Value.AddHours(Constants.HistoryClearSubmittedAfterXHours) >= DateTimeOffset.Now;
                         }
                         return true;
                     })
@@ -255,7 +255,7 @@ namespace TALDEVAN.ViewModels.Capture
                             // A record is purged once it is submitted or completed and its sync
                             // stamp plus 4 hours is at or before now. Without a stamp the lifted
                             // comparison yields false, so the record is kept.
-                            return x.SyncTimeStampOffset?.AddHours(4) <= DateTimeOffset.Now;
+                            return x.SyncTimeStampOffset?.AddHours(Constants.HistoryClearSubmittedAfterXHours) <= DateTimeOffset.Now;
                         }
                         return false;
                     });

@@ -206,7 +206,7 @@ namespace TALDEVAN.ViewModels.Capture
                     IsPiecesDirty = false;
                     // Sets the initial limit of six photos; RefreshAttachmentsRights can replace
                     // it with the ImageMaxCountReference claim.
-                    CanAddPhoto = Attachments.Count(a => a.Type == Attachment.AttachmentType.Photo) < 6;
+                    CanAddPhoto = Attachments.Count(a => a.Type == Attachment.AttachmentType.Photo) < Constants.MaxPictures;
                 }
             }
             catch (Exception ex)
@@ -266,8 +266,7 @@ namespace TALDEVAN.ViewModels.Capture
                             // to null, and reused on later reloads.
                             if (Damages == null)
                             {
-                                var dmgs = await EventListService.Instance.GetDamages();
-                                Damages = dmgs;
+                                Damages = await EventListService.Instance.GetDamages();
                             }
 
                             SelectedDamage = Damages.FirstOrDefault(d => d.Key == SelectedEvent.DamageKey);
@@ -565,7 +564,7 @@ namespace TALDEVAN.ViewModels.Capture
             }
             else
             {
-                CanAddPhoto = Attachments.Count(a => a.Type == Attachment.AttachmentType.Photo) < 6;
+                CanAddPhoto = Attachments.Count(a => a.Type == Attachment.AttachmentType.Photo) < Constants.MaxPictures;
             }
 
             IsDamagePhotoRequiredVisible = HasDamage && !HasPhoto;

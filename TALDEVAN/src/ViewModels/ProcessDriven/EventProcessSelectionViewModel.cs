@@ -202,7 +202,7 @@ namespace TALDEVAN.ViewModels.ProcessDriven
                     }
                 }
                 //inserimento pezzi
-                else if (eventScanResult.ScanResult as ScanBarcodeSimple is ScanBarcodeSimple scanBarcodeSimple && scanBarcodeSimple.PieceNumber != null)
+                else if (eventScanResult.ScanResult is ScanBarcodeSimple scanBarcodeSimple && scanBarcodeSimple.PieceNumber != null)
                 {
                     //evita doppi inserimenti a db
                     if (eventToCapture.Pieces.Any(p => p.PieceNumber == scanBarcodeSimple.PieceNumber))

@@ -77,9 +77,8 @@ namespace TALDEVAN.ViewModels.Scanning
             var scanResult = _eventScanResult.ScanResult;
             ReferenceNumber = scanResult.RefType + " / " + scanResult.RefNumber;
 
-            var scanQR = scanResult as ScanBarcodeQR;
             // Direction is shown only for QR scans that carry an address.
-            ShowDirection = scanResult is ScanBarcodeQR && scanQR.Adress != null;
+            ShowDirection = scanResult is ScanBarcodeQR scanQR && scanQR.Adress != null;
 
             var validation = _eventScanResult.ValidationResult;
             if (validation == null)

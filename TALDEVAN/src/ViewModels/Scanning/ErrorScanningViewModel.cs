@@ -102,8 +102,7 @@ namespace TALDEVAN.ViewModels.Scanning
             {
                 // When more errors are queued this shows the next one and returns false, and
                 // scanning stays paused.
-                bool noError = await CheckNoErrorInQueue();
-                if(!noError)
+                if(!await CheckNoErrorInQueue())
                     return;
                 await NavigationService.Instance.PopModalAsync();
                 ScanManager.Instance.ResumeScanning();

@@ -11,7 +11,7 @@ namespace TALDEVAN.ViewModels.Scanning
         /// <summary>
         /// Height of one status row in layout units; StatusRowcount multiplies by it.
         /// </summary>
-        public const double EventRowHeigh = 50.0;
+        public const double EventRowHeight = 50.0;
 
         private ShipmentDetailModel _shipment;
         private int _statusRowcount;
@@ -31,7 +31,7 @@ namespace TALDEVAN.ViewModels.Scanning
         public int StatusRowcount
         {
             // Returns a height rather than a count: for example, 3 statuses give 3 * 50 = 150.
-            get => _statusRowcount * (int) EventRowHeigh;
+            get => _statusRowcount * (int) EventRowHeight;
             set => SetPropertyChanged(ref _statusRowcount, value);
         }
         

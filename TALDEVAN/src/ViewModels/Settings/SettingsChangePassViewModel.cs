@@ -120,9 +120,7 @@ namespace TALDEVAN.ViewModels.Settings
             {
                 _resetPasswordModel.Password = Password1;
 
-                var result = await AuthenticationService.Instance.ResetPasswordFromSmsCode(_resetPasswordModel);
-
-                return result;
+                return await AuthenticationService.Instance.ResetPasswordFromSmsCode(_resetPasswordModel);
             }
             catch (Exception ex)
             {

@@ -29,7 +29,7 @@ namespace TALDEVAN.ViewModels.Settings
         private KeyValue _selectedItem;
         private bool _onScanVibrate, _onScanBeep;
         private bool _isScanContinuousVisible = false;
-        private bool _onScanContinuos;
+        private bool _onScanContinuous;
         private string _language;
         private bool _isRemoteVisible;
         private string _remote;
@@ -100,10 +100,10 @@ namespace TALDEVAN.ViewModels.Settings
             set { SetPropertyChanged(ref _isScanContinuousVisible, value); }
         }
 
-        public bool OnScanContinous
+        public bool OnScanContinuous
         {
-            get { return _onScanContinuos; }
-            set { SetPropertyChanged(ref _onScanContinuos, value); }
+            get { return _onScanContinuous; }
+            set { SetPropertyChanged(ref _onScanContinuous, value); }
         }
 
         public string DeviceID => AuthenticationService.Instance.UserName;
@@ -175,7 +175,7 @@ namespace TALDEVAN.ViewModels.Settings
             // starts with vibrate, beep and continuous scan off.
             OnScanVibrate = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingVibrate");
             OnScanBeep = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingBeep");
-            OnScanContinous = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingContinuos");
+            OnScanContinuous = await LocalStoreService.Instance.GetRecord<bool>("ScanSettingContinuos");
             RefreshTranslation();
             _language = await LanguageService.Instance.GetLanguage();
             if (_language != null)
@@ -225,13 +225,13 @@ namespace TALDEVAN.ViewModels.Settings
             var dictionary = new Dictionary<string, string>();
             // Every public static property of ESPResource becomes a label keyed by its property
             // name; properties that throw on read are left out.
-            var propertis = typeof(ESPResource).GetProperties(BindingFlags.Public | BindingFlags.Static);
-            foreach (var pp in propertis)
+            var properties = typeof(ESPResource).GetProperties(BindingFlags.Public | BindingFlags.Static);
+            foreach (var property in properties)
             {
                 try
                 {
-                    var f = pp.GetValue(null, null)?.ToString();
-                    dictionary.Add(pp.Name, f);
+                    var f = property.GetValue(null, null)?.ToString();
+                    dictionary.Add(property.Name, f);
                 }
                 catch
                 {

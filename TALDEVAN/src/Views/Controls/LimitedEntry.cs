@@ -10,7 +10,7 @@ namespace TALDEVAN.Views.Controls {
         /// Number of changes still waiting out the pause; only the change that brings it back to
         /// zero goes on.
         /// </summary>
-        private int _isTypingCount;
+        private int _pendingChangeCount;
 
         public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(LimitedEntry), -1, BindingMode.OneWay, null, null, null, null, null);
         public int MaxLength {
@@ -50,10 +50,10 @@ namespace TALDEVAN.Views.Controls {
             // Each change waits 1.5 s, and only the last pending one continues. Reference fields
             // skip the wait and are cleaned at once.
             if (!IsReference) {
-                _isTypingCount++;
+                _pendingChangeCount++;
                 await Task.Delay(1500);
-                _isTypingCount--;
-                if (_isTypingCount > 0)
+                _pendingChangeCount--;
+                if (_pendingChangeCount > 0)
                     return;
             }
 
