@@ -13,9 +13,7 @@ namespace TALDEVAN.Logic.Helpers
         {
             try
             {
-                var result = await SecureStorage.GetAsync(resource);
-
-                return result;
+                return await SecureStorage.GetAsync(resource);
             }
             catch (Exception)
             {
@@ -29,11 +27,11 @@ namespace TALDEVAN.Logic.Helpers
             SecureStorage.Remove(resource);
         }
 
-        public static async Task WriteCredentials(string resource, string password)
+        public static async Task WriteCredentials(string resource, string value)
         {
             try
             {
-                await SecureStorage.SetAsync(resource, password);
+                await SecureStorage.SetAsync(resource, value);
             }
             catch (Exception)
             {

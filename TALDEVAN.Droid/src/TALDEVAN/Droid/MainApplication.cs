@@ -24,7 +24,7 @@ namespace TALDEVAN.Droid
         /// <summary>
         /// Xamarin.Android needs this JNI constructor to create the Application from Java.
         /// </summary>
-        public MainApplication(IntPtr handle, JniHandleOwnership transer) : base(handle, transer)
+        public MainApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
             InitThaiCalendarCrashFix();
         }
@@ -134,8 +134,8 @@ namespace TALDEVAN.Droid
 
         static void InitThaiCalendarCrashFix()
         {
-            var currentUiCulture = Locale.Default.ToString();
-            if (currentUiCulture == "th_TH")
+            var defaultLocale = Locale.Default.ToString();
+            if (defaultLocale == "th_TH")
             {
                 var t = new System.Globalization.ThaiBuddhistCalendar();
             }

@@ -113,23 +113,23 @@ namespace TALDEVAN.Droid.Emdk
                 
                 
                 //bottom buttons
-                var btn1 = contbuttonContainer.FindViewById<TextView>(Resource.Id.btnDone);
-                btn1.SetBackgroundColor(ExportedColors.CopyPrimary.ToAndroid());
-                btn1.Text = _wrapper.Config.CrossConfig.DoneButtonText.ToUpper();
+                var btnDone = contbuttonContainer.FindViewById<TextView>(Resource.Id.btnDone);
+                btnDone.SetBackgroundColor(ExportedColors.CopyPrimary.ToAndroid());
+                btnDone.Text = _wrapper.Config.CrossConfig.DoneButtonText.ToUpper();
                 
-                btn1.Click += ((s, e) =>
+                btnDone.Click += ((s, e) =>
                 {
                     OnDoneTapped?.Invoke();
                 });
-                var btn2 = contbuttonContainer.FindViewById<TextView>(Resource.Id.btnManual);
-                btn2.SetBackgroundColor(ExportedColors.CopyPrimary.ToAndroid());
-                btn2.Text = ESPResource.getShipmentPageToggleManual.ToUpper();
+                var btnManual = contbuttonContainer.FindViewById<TextView>(Resource.Id.btnManual);
+                btnManual.SetBackgroundColor(ExportedColors.CopyPrimary.ToAndroid());
+                btnManual.Text = ESPResource.getShipmentPageToggleManual.ToUpper();
                 
-                btn2.Click += ((s, e) =>
+                btnManual.Click += ((s, e) =>
                 {
                     OnManualSearch?.Invoke();
                 });
-                btn2.Visibility = _wrapper.Config.CrossConfig.AllowManualEntry ? ViewStates.Visible : ViewStates.Invisible;
+                btnManual.Visibility = _wrapper.Config.CrossConfig.AllowManualEntry ? ViewStates.Visible : ViewStates.Invisible;
 
                 // Runs last because it needs the four 1D/2D text views assigned above.
                 Apply1D2DStyles();
@@ -144,7 +144,7 @@ namespace TALDEVAN.Droid.Emdk
         /// Results without a ScanResult are ignored. The label is changed on the main thread
         /// because Android views may only be touched there.
         /// </summary>
-        private async void OnScanItemValidated(ScanManager arg1, CaptureEventManager.EventScanResult scanResult)
+        private async void OnScanItemValidated(ScanManager scanManager, CaptureEventManager.EventScanResult scanResult)
         {
             if (scanResult?.ScanResult == null)
             {

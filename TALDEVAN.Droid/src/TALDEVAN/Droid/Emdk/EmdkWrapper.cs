@@ -185,36 +185,35 @@ namespace TALDEVAN.Droid.Emdk
             {
                 using (var rdr = XmlReader.Create(new StringReader(profileResults.StatusString)))
                 {
-                    var sb = "Status:\n\n";
+                    var status = "Status:\n\n";
                     while (rdr.Read())
                     {
-                        var nType = rdr.NodeType;
-                        if (nType == XmlNodeType.Element)
+                        if (rdr.NodeType == XmlNodeType.Element)
                         {
                             switch (rdr.Name)
                             {
                                 case "parm-error":
-                                    sb += "Parm Error:\n";
-                                    sb += rdr.GetAttribute("name") + " - ";
-                                    sb += rdr.GetAttribute("desc") + "\n\n";
+                                    status += "Parm Error:\n";
+                                    status += rdr.GetAttribute("name") + " - ";
+                                    status += rdr.GetAttribute("desc") + "\n\n";
                                     break;
 
                                 case "characteristic-error":
-                                    sb += "characteristic Error:\n";
-                                    sb += rdr.GetAttribute("type") + " - ";
-                                    sb += rdr.GetAttribute("desc") + "\n\n";
+                                    status += "characteristic Error:\n";
+                                    status += rdr.GetAttribute("type") + " - ";
+                                    status += rdr.GetAttribute("desc") + "\n\n";
                                     break;
                             }
                         }
                     }
                     // No parm-error or characteristic-error element was found, so nothing is
                     // reported.
-                    if (sb == "Status:\n\n")
+                    if (status == "Status:\n\n")
                     {
                         return;
                     }
 
-                    AppCenterManager.Report(new Exception("Applying profile failed with " + sb));
+                    AppCenterManager.Report(new Exception("Applying profile failed with " + status));
                 }
             }
             else
@@ -367,8 +366,7 @@ namespace TALDEVAN.Droid.Emdk
             // its own event.
             if (scanDataCollection != null && scanDataCollection.Result == ScannerResults.Success)
             {
-                var scanData = scanDataCollection.GetScanData();
-                foreach (var data in scanData)
+                foreach (var data in scanDataCollection.GetScanData())
                 {
 					OnDataScanned?.Invoke(data);
                 }

@@ -23,26 +23,26 @@ namespace TALDEVAN.Droid.Providers
         /// </summary>
         public string GenerateAppId(bool usingPhoneId = false, string prefix = null, string suffix = null)
         {
-            string val = "";
+            string appId = "";
                 
             if(!string.IsNullOrEmpty(prefix))
             {
-                val += prefix;
+                appId += prefix;
             }
 
-            val += Guid.NewGuid().ToString();
+            appId += Guid.NewGuid().ToString();
 
             if(usingPhoneId)
             {
-                val += Id;
+                appId += Id;
             }
 
             if (!string.IsNullOrEmpty(suffix))
             {
-                val += suffix;
+                appId += suffix;
             }
 
-            return val;
+            return appId;
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace TALDEVAN.Droid.Providers
         {
             TaskHelper.RunOnMainThread(() =>
             {
-                var activity = MainActivity.Instance as MainActivity;
+                var activity = MainActivity.Instance;
 
                 if (activity.IsFinishing)
                 {
@@ -35,7 +35,7 @@ namespace TALDEVAN.Droid.Providers
         {
             TaskHelper.RunOnMainThread(() =>
             {
-                var activity = MainActivity.Instance as MainActivity;
+                var activity = MainActivity.Instance;
 
                 if (activity.IsFinishing)
                 {
@@ -51,7 +51,7 @@ namespace TALDEVAN.Droid.Providers
         {
             TaskHelper.RunOnMainThread(() =>
             {
-                var activity = MainActivity.Instance as MainActivity;
+                var activity = MainActivity.Instance;
 
                 if (activity.IsFinishing)
                 {
@@ -66,7 +66,7 @@ namespace TALDEVAN.Droid.Providers
         {
             TaskHelper.RunOnMainThread(() =>
             {
-                var activity = MainActivity.Instance as MainActivity;
+                var activity = MainActivity.Instance;
 
                 if (activity.IsFinishing)
                 {

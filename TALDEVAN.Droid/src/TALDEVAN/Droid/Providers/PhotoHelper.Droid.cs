@@ -80,8 +80,8 @@ namespace TALDEVAN.Droid.Providers
                 options.InSampleSize = CalculateInSampleSize(options, miniatureSize);
                 // Reported size is the decoded size, for example 4000x3000 with sample 4 gives
                 // 1000x750.
-                result.Width = (int)options.OutWidth / options.InSampleSize;
-                result.Height = (int)options.OutHeight / options.InSampleSize;
+                result.Width = options.OutWidth / options.InSampleSize;
+                result.Height = options.OutHeight / options.InSampleSize;
 
                 options.InJustDecodeBounds = false;
 

@@ -23,11 +23,11 @@ namespace TALDEVAN.Droid.Providers
             if (!enableBeep && !hasVibration)
                 return;
 
-            ToneGenerator toneGen1 = new Android.Media.ToneGenerator(Android.Media.Stream.Music, 100);
+            ToneGenerator toneGenerator = new Android.Media.ToneGenerator(Android.Media.Stream.Music, 100);
 
             //Turn on beep if enabled in settings
             if (enableBeep)
-                toneGen1.StartTone(Tone.SupError, 300);
+                toneGenerator.StartTone(Tone.SupError, 300);
                 
             //Turn on vibration if enabled on device
             vib.Vibrate(VibrationEffect.CreateOneShot(300, 10));
@@ -35,12 +35,12 @@ namespace TALDEVAN.Droid.Providers
             await Task.Delay(500);
 
             if (enableBeep)
-                toneGen1.StartTone(Tone.SupError, 750);
+                toneGenerator.StartTone(Tone.SupError, 750);
 
             vib.Vibrate(VibrationEffect.CreateOneShot(750, 10));
 
             await Task.Delay(750);
-            toneGen1.Release();
+            toneGenerator.Release();
         }
     }
 }

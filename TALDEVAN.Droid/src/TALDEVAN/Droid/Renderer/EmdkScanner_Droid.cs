@@ -125,8 +125,8 @@ namespace TALDEVAN.Droid.Renderer
                 _wrapper.OnResume();
                 _wrapper.InitScanner(_config);
 
-                var inflator = LayoutInflater.From(MainActivity.Instance);
-                _emdkView = (EmdkScannerView)inflator.Inflate(Resource.Layout.emdk_barcode, null);
+                var inflater = LayoutInflater.From(MainActivity.Instance);
+                _emdkView = (EmdkScannerView)inflater.Inflate(Resource.Layout.emdk_barcode, null);
                 _emdkView.Initialize();
 
                 // Handlers are copied from the events at this moment; subscribers added to this
@@ -185,7 +185,6 @@ namespace TALDEVAN.Droid.Renderer
 
         private Symbol.XamarinEMDK.Barcode.ScanDataCollection.LabelType GetLabelType(BarCodeType barcodeType)
         {
-            Symbol.XamarinEMDK.Barcode.ScanDataCollection.LabelType retLabelType = Symbol.XamarinEMDK.Barcode.ScanDataCollection.LabelType.Undefined;
             string searchItem = System.Enum.GetName(typeof(BarCodeType), barcodeType)?.ToLower();
             
             foreach (LabelType labelTypeToTest in Symbol.XamarinEMDK.Barcode.ScanDataCollection.LabelType.Values())
@@ -198,7 +197,7 @@ namespace TALDEVAN.Droid.Renderer
                     return labelTypeToTest;
                 }
             }
-            return retLabelType;
+            return LabelType.Undefined;
         }
 
         public void Dispose()

@@ -68,8 +68,6 @@ namespace TALDEVAN.Droid.Renderer
         {
             MultiScan = multiScan;
 
-            var thePage = (ContentPage)cp;
-
             TaskHelper.RunOnMainThread(() =>
             {
                 _nativePicker = new EvsanixScanner(MainActivity.Instance, _scanConfig);
@@ -81,7 +79,7 @@ namespace TALDEVAN.Droid.Renderer
                 _nativePicker.OnItemScanned += OnItemScanned;
                 _nativePicker.OnManualSearch += OnOpenManualSearch;
 
-                thePage.Content = _nativePicker.ToView();
+                cp.Content = _nativePicker.ToView();
 
                 // Passes true only for multi-scan when the config is not continuous.
                 _nativePicker.StartScanning(MultiScan && !_scanConfig.ScanContinuous);

@@ -38,8 +38,8 @@ namespace TALDEVAN.Droid.Renderer
             // the first layout and its handlers.
             if (Control == null && e.NewElement != null)
             {
-                var inflator = Android.Views.LayoutInflater.From(Context);
-                var rootLayout = (RelativeLayout)inflator.Inflate(Resource.Layout.signature, null);
+                var inflater = Android.Views.LayoutInflater.From(Context);
+                var rootLayout = (RelativeLayout)inflater.Inflate(Resource.Layout.signature, null);
                 _signaturePadView = rootLayout.FindViewById<SignaturePad.SignaturePadView>(Resource.Id.signaturePadView);
                 // The pad keeps its own reference to the form view.
                 _signaturePadView._signatureCrossView = e.NewElement;
@@ -56,7 +56,7 @@ namespace TALDEVAN.Droid.Renderer
         {
 
 
-            View _signatureLine = rootLayout.FindViewById<View>(Resource.Id.imgSignLine);
+            View signatureLine = rootLayout.FindViewById<View>(Resource.Id.imgSignLine);
 
             // Redlining drops the caption and its bottom padding; signing shows the label text
             // 16sp black with 25px below it.
@@ -67,7 +67,7 @@ namespace TALDEVAN.Droid.Renderer
             else
             {
                 _signaturePadView.Caption.Text = _signatureCrossView.SignatureLabelText;
-                _signaturePadView.Caption.SetTextSize(ComplexUnitType.Sp, (int)16);
+                _signaturePadView.Caption.SetTextSize(ComplexUnitType.Sp, 16);
                 _signaturePadView.Caption.SetTextColor(Android.Graphics.Color.Black);
                 _signaturePadView.Caption.SetPadding(0, 0, 0, 25);
             }
@@ -82,10 +82,10 @@ namespace TALDEVAN.Droid.Renderer
             _signaturePadView.DeleteLabel.Visibility = (_signatureCrossView.CurrentMode == SignaturePadFormView.Mode.Redlining ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Invisible);
 
             // The separator view is painted the same as the background, so it blends into the pad.
-            _signatureLine.SetBackgroundColor(currentBackGround);
+            signatureLine.SetBackgroundColor(currentBackGround);
             _signaturePadView.SignaturePrompt.Visibility = Android.Views.ViewStates.Invisible;
             _signaturePadView.ClearLabel.SetTextColor(Android.Graphics.Color.Black);
-            _signaturePadView.ClearLabel.SetTextSize(ComplexUnitType.Sp, (int)16);
+            _signaturePadView.ClearLabel.SetTextSize(ComplexUnitType.Sp, 16);
 
             _signaturePadView.BackgroundColor = currentBackGround;
             _signaturePadView.StrokeColor = (_signatureCrossView.CurrentMode == SignaturePadFormView.Mode.Redlining ? Android.Graphics.Color.DarkRed : Android.Graphics.Color.Black);

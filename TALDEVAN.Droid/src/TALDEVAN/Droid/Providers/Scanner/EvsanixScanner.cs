@@ -155,7 +155,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
         private string _countingItemText;
 
         private Button _btnScan;
-        private Button _bntManualSearch;
+        private Button _btnManualSearch;
 
         /// <summary>
         /// Shows the reference once the scan manager confirms it; readings that are missing or
@@ -246,10 +246,10 @@ namespace TALDEVAN.Droid.Providers.Scanner
             // views exist but are never added to the overlay.
             if (_allow1dAnd2d)
             {
-                var _btnlayout1_1d = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
-                _btnlayout1_1d.AddRule(LayoutRules.AlignParentRight);
-                _btnlayout1_1d.TopMargin = (int)(Resources.DisplayMetrics.Density * 11);
-                _btnlayout1_1d.RightMargin = (int)(Resources.DisplayMetrics.Density * 4);
+                var circle1dLayout = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
+                circle1dLayout.AddRule(LayoutRules.AlignParentRight);
+                circle1dLayout.TopMargin = (int)(Resources.DisplayMetrics.Density * 11);
+                circle1dLayout.RightMargin = (int)(Resources.DisplayMetrics.Density * 4);
                 // The circle and icon glyphs come from this bundled icon font; the icon sits on
                 // top of its circle, shifted 7 dp left and 2 dp up.
                 var font = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "fontawesome-webfont.ttf");
@@ -262,12 +262,12 @@ namespace TALDEVAN.Droid.Providers.Scanner
                 {
                     Activate1d2d(true);
                 };
-                OverlayView.AddView(_btn1dCircle, _btnlayout1_1d);
+                OverlayView.AddView(_btn1dCircle, circle1dLayout);
 
-                var _layout1_1d = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
-                _layout1_1d.AddRule(LayoutRules.AlignParentRight);
-                _layout1_1d.TopMargin = (int)(Resources.DisplayMetrics.Density * 9);
-                _layout1_1d.RightMargin = _btnlayout1_1d.RightMargin + (int)(Resources.DisplayMetrics.Density * 7);
+                var icon1dLayout = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
+                icon1dLayout.AddRule(LayoutRules.AlignParentRight);
+                icon1dLayout.TopMargin = (int)(Resources.DisplayMetrics.Density * 9);
+                icon1dLayout.RightMargin = circle1dLayout.RightMargin + (int)(Resources.DisplayMetrics.Density * 7);
                 _btn1dIcon.SetTypeface(font, TypefaceStyle.Normal);
                 _btn1dIcon.SetTextSize(ComplexUnitType.Dip, 27);
                 _btn1dIcon.SetBackgroundColor(Color.Transparent);
@@ -277,15 +277,15 @@ namespace TALDEVAN.Droid.Providers.Scanner
                 {
                     Activate1d2d(true);
                 };
-                OverlayView.AddView(_btn1dIcon, _layout1_1d);
+                OverlayView.AddView(_btn1dIcon, icon1dLayout);
 
 
 
-                var _btnlayout2_2d = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
-                _btnlayout2_2d.AddRule(LayoutRules.AlignParentRight);
-                _btnlayout2_2d.TopMargin = (int)(Resources.DisplayMetrics.Density * 11);
+                var circle2dLayout = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
+                circle2dLayout.AddRule(LayoutRules.AlignParentRight);
+                circle2dLayout.TopMargin = (int)(Resources.DisplayMetrics.Density * 11);
                 // The 2D circle sits one row plus a 4 dp gap left of the 1D circle.
-                _btnlayout2_2d.RightMargin = (int)(Resources.DisplayMetrics.Density * 4) * 2 + rowHeight;
+                circle2dLayout.RightMargin = (int)(Resources.DisplayMetrics.Density * 4) * 2 + rowHeight;
                 _btn2dCircle.SetTypeface(font, TypefaceStyle.Normal);
                 _btn2dCircle.SetTextSize(ComplexUnitType.Dip, 47);
                 _btn2dCircle.SetBackgroundColor(Color.Transparent);
@@ -295,12 +295,12 @@ namespace TALDEVAN.Droid.Providers.Scanner
                 {
                     Activate1d2d(false);
                 };
-                OverlayView.AddView(_btn2dCircle, _btnlayout2_2d);
+                OverlayView.AddView(_btn2dCircle, circle2dLayout);
 
-                var _layout2_2d = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
-                _layout2_2d.AddRule(LayoutRules.AlignParentRight);
-                _layout2_2d.TopMargin = (int)(Resources.DisplayMetrics.Density * 9);
-                _layout2_2d.RightMargin = _btnlayout2_2d.RightMargin + (int)(Resources.DisplayMetrics.Density * 7);
+                var icon2dLayout = new RelativeLayout.LayoutParams(rowHeight, rowHeight);
+                icon2dLayout.AddRule(LayoutRules.AlignParentRight);
+                icon2dLayout.TopMargin = (int)(Resources.DisplayMetrics.Density * 9);
+                icon2dLayout.RightMargin = circle2dLayout.RightMargin + (int)(Resources.DisplayMetrics.Density * 7);
                 _btn2dIcon.SetTypeface(font, TypefaceStyle.Normal);
                 _btn2dIcon.SetTextSize(ComplexUnitType.Dip, 27);
                 _btn2dIcon.SetBackgroundColor(Color.Transparent);
@@ -310,7 +310,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
                 {
                     Activate1d2d(false);
                 };
-                OverlayView.AddView(_btn2dIcon, _layout2_2d);
+                OverlayView.AddView(_btn2dIcon, icon2dLayout);
             }
 
             // Done button
@@ -333,24 +333,24 @@ namespace TALDEVAN.Droid.Providers.Scanner
             };
 
             // Manual search button
-            _bntManualSearch = new Button(Context)
+            _btnManualSearch = new Button(Context)
             {
                 Text = i18n.TALDEVANResource.getShipmentPageToggleManual.ToUpper()
             };
 
-            _bntManualSearch.SetBackgroundColor(ExportedColors.CopyPrimary.ToAndroid());
-            _bntManualSearch.SetTextColor(Android.Graphics.Color.White);
+            _btnManualSearch.SetBackgroundColor(ExportedColors.CopyPrimary.ToAndroid());
+            _btnManualSearch.SetTextColor(Android.Graphics.Color.White);
 
-            var _layoutManualSearch = new RelativeLayout.LayoutParams(Resources.DisplayMetrics.WidthPixels, rowHeight);
-            _layoutManualSearch.AddRule(LayoutRules.AlignParentBottom);
-            _layoutManualSearch.BottomMargin = rowHeight + 30;
+            var manualSearchLayout = new RelativeLayout.LayoutParams(Resources.DisplayMetrics.WidthPixels, rowHeight);
+            manualSearchLayout.AddRule(LayoutRules.AlignParentBottom);
+            manualSearchLayout.BottomMargin = rowHeight + 30;
 
-            _bntManualSearch.Click += (o, e) =>
+            _btnManualSearch.Click += (o, e) =>
             {
                 SearchManual();
             };
 
-            OverlayView.AddView(_bntManualSearch, _layoutManualSearch);
+            OverlayView.AddView(_btnManualSearch, manualSearchLayout);
 
         }
 
@@ -479,7 +479,7 @@ namespace TALDEVAN.Droid.Providers.Scanner
                 ? ViewStates.Visible
                 : ViewStates.Gone;
 
-            _bntManualSearch.Visibility = (Config.AllowManualEntry)
+            _btnManualSearch.Visibility = (Config.AllowManualEntry)
                 ? ViewStates.Visible
                 : ViewStates.Gone;
         }
