@@ -155,11 +155,11 @@ public class Menu : MonoBehaviour
     /// <summary>
     /// The 20-pixel indent matches DrawSubColorOption, so sub-options line up.
     /// </summary>
-    private void IndentedToggle(ConfigEntry<bool> config, string text)
+    private void IndentedToggle(ConfigEntry<bool> toggle, string text)
     {
         GUILayout.BeginHorizontal();
         GUILayout.Space(20);
-        config.Value = GUILayout.Toggle(config.Value, text);
+        toggle.Value = GUILayout.Toggle(toggle.Value, text);
         GUILayout.EndHorizontal();
     }
 
@@ -198,7 +198,7 @@ public class Menu : MonoBehaviour
 
         _colorToEdit.Value = current;
 
-        // Clearing the selection stops line 27 from drawing the picker on the next frame.
+        // Clearing the selection stops DrawMenu from drawing the picker on the next frame.
         if (GUILayout.Button("Close"))
             _colorToEdit = null;
     }
@@ -246,7 +246,7 @@ public class Menu : MonoBehaviour
     {
         // The background colour is saved here and restored below, so only this swatch takes the
         // entry's colour.
-        var current = GUI.backgroundColor;
+        var previousBackground = GUI.backgroundColor;
 
         GUI.backgroundColor = color.Value;
         // An empty 40x18 button serves as the colour swatch.
@@ -262,6 +262,6 @@ public class Menu : MonoBehaviour
                 _colorPickerTitle = title + " Color";
             }
         }
-        GUI.backgroundColor = current;
+        GUI.backgroundColor = previousBackground;
     }
 }
