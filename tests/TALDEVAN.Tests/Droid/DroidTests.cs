@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading.Tasks;
 using Akavache;
 using Android.OS;
 using Android.Runtime;
@@ -99,7 +100,7 @@ namespace TALDEVAN.Tests.Droid
 
         /// <summary>The start's cleanup drops an old sent event, but not the photo a kept draft shares with it.</summary>
         [Fact]
-        public void CleanupKeepsAPhotoAKeptEventStillUses()
+        public async Task CleanupKeepsAPhotoAKeptEventStillUses()
         {
             var photo = new AttachmentModel { Type = AttachmentModel.AttachmentType.Photo, BytesArray = new byte[] { 1 } };
             var sent = new EventSubmitModel { RefType = "HBN", RefNumber = "H-5", Status = EventStatus.Transmited, ChangeDate = DateTimeOffset.Now.AddDays(-6) };
@@ -107,20 +108,21 @@ namespace TALDEVAN.Tests.Droid
             sent.AttachmentLst.Add(photo.Id);
             draft.AttachmentLst.Add(photo.Id);
             var store = LocalStoreService.Instance;
-            store.PutRecord(photo.GetKey(), photo).Wait();
-            store.PutRecord(draft.GetKey(), draft).Wait();
+            await store.PutRecord(photo.GetKey(), photo);
+            await store.PutRecord(draft.GetKey(), draft);
             // Written as stored days ago: the app's own writes stamp the time of writing.
-            BlobCache.UserAccount.InsertObject(sent.GetKey(), sent).Wait();
-            CaptureEventManager.Instance.CleanDeprecatedEvents().Wait();
-            Assert.DoesNotContain(store.GetAllRecords<EventSubmitModel>().Result, e => e.Id == sent.Id);
-            Assert.Contains(store.GetAllRecords<AttachmentModel>().Result, a => a.Id == photo.Id);
+            await BlobCache.UserAccount.InsertObject(sent.GetKey(), sent);
+            await CaptureEventManager.Instance.CleanDeprecatedEvents();
+            Assert.DoesNotContain(await store.GetAllRecords<EventSubmitModel>(), e => e.Id == sent.Id);
+            Assert.Contains(await store.GetAllRecords<AttachmentModel>(), a => a.Id == photo.Id);
         }
 
         /// <summary>Main-thread work that throws is reported, and its caller goes on.</summary>
         [Fact]
-        public void MainThreadWorkThatThrowsStillReturns()
+        public async Task MainThreadWorkThatThrowsStillReturns()
         {
-            Assert.True(TaskHelper.RunOnMainThread(() => throw new InvalidOperationException()).Wait(5000));
+            var work = TaskHelper.RunOnMainThread(() => throw new InvalidOperationException());
+            Assert.Same(work, await Task.WhenAny(work, Task.Delay(5000)));
         }
 
         /// <summary>Resume starts the store again before the app logs to it.</summary>
