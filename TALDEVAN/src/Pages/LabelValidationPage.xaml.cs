@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using TALDEVAN.i18n;
 using TALDEVAN.Interfaces;
@@ -149,7 +150,7 @@ namespace TALDEVAN.Pages
 			int size= Device.OS == TargetPlatform.Android ? 80 : 200;
 
 			Thumbnail thumbnail = await _photoHelper.LoadThumbnailBitmapAsync (ViewModel.PhotoMiniature, size, size);
-			ImgPhotoMiniature.Source = ImageSource.FromStream(() => thumbnail.Stream);
+			ImgPhotoMiniature.Source = ImageSource.FromStream(() => new MemoryStream(thumbnail.Stream.ToArray()));
 
 			// Scales the width from the thumbnail aspect ratio; 160x120 gives 106 (integer
 			// division). A zero height would throw.

@@ -198,8 +198,10 @@ namespace TALDEVAN.Views.Controls
                             canvas.Clear(SKColors.Transparent);
                             using (var paint = new SKPaint())
                             {
-                                SKBitmap backgroundBitmap = SKBitmap.Decode(ImageBackground);
-                                canvas.DrawBitmap(backgroundBitmap, SKRect.Create(redliningWidth, redliningHeight), paint);
+                                using (SKBitmap backgroundBitmap = SKBitmap.Decode(ImageBackground))
+                                {
+                                    canvas.DrawBitmap(backgroundBitmap, SKRect.Create(redliningWidth, redliningHeight), paint);
+                                }
 
 
                                 using (var stream = new MemoryStream(signature))
