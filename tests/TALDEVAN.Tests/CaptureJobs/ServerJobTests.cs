@@ -307,6 +307,23 @@ namespace TALDEVAN.Tests.CaptureJobs
         }
 
         [Fact]
+        public async Task ContainerLeftBlankAndCancelledStaysAsItWas()
+        {
+            await Home();
+            Scan("GOA70551208");
+            Tap("button: Capture an Event");
+            Tap("button: Yes");
+            Tap("tappable: [f044]");
+            _phone.Type($"type {_phone.Number("entry \"\": MSCU4829172")} ");
+            Phone.Until(() => DeviceHost.ScreenText.Contains("label: is required."));
+            Tap("button: Validate");
+            Tap("button: Cancel");
+            Phone.Until(() => DeviceHost.ScreenText.StartsWith("== Select Containers =="));
+            var container = ViewModelLocator.Instance.ContainerSelectionViewModel.ContainersList.First();
+            Assert.Equal((false, "MSCU4829172"), (container.IsSelected, container.Container.Number));
+        }
+
+        [Fact]
         public async Task ShipmentDetailsShowTheShipment()
         {
             await Home();

@@ -76,15 +76,16 @@ namespace TALDEVAN.ViewModels.Capture
 
         private async void OnValidateExecuted(object obj)
         {
-            // Values are written to the item before validation, so a blank number still ends up on
-            // the item even when the page stays open.
-            _containerItemVm.IsSelected = true;
-            _containerItemVm.Container.ContainerType = ContainerType;
-            _containerItemVm.Container.Number = ContainerNumber;
+            // Values are written to the item only once the number is valid, so a blank number
+            // never ends up on the item and Cancel leaves it as it was.
             IsErrorVisible = string.IsNullOrWhiteSpace(ContainerNumber);
 
             if (IsErrorVisible)
                 return;
+
+            _containerItemVm.IsSelected = true;
+            _containerItemVm.Container.ContainerType = ContainerType;
+            _containerItemVm.Container.Number = ContainerNumber;
 
             var list = SingletonBase<ViewModelLocator>.Instance.ContainerSelectionViewModel.ContainersList;
             // Remove and re-insert at the same index raises CollectionChanged so the list row and
