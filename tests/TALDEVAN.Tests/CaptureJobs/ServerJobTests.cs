@@ -140,6 +140,15 @@ namespace TALDEVAN.Tests.CaptureJobs
             Phone.Until(() => DeviceHost.ScreenText.StartsWith("== Create Account =="));
             if (DeviceHost.ScreenText.Contains("[f0c8] | I Agree"))
                 Tap("I Agree");
+            var register = ViewModelLocator.Instance.RegisterViewModel;
+            Fill("label: Phone number", "+393471234567", "+39 347 123 4567");
+            Phone.Until(() => !register.IsInvalidPhoneNumberVisible);
+            // A change within half a second of the last one restarts the wait, so the number is checked only after it.
+            _phone.OnMain(() => register.PhoneNumber = "+39");
+            await Task.Delay(400);
+            _phone.OnMain(() => register.PhoneNumber = "+39347123");
+            await Task.Delay(250);
+            Assert.False(register.IsInvalidPhoneNumberVisible);
             Fill("label: Phone number", "+393471234567", "+39 347 123 4567");
             // Each warning shows its own text: the policy under the password, the mismatch under the confirmation.
             Fill("label: Password", "weak", "\": ***");

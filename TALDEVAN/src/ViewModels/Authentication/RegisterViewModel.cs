@@ -168,7 +168,6 @@ namespace TALDEVAN.ViewModels.Authentication
                 // nested call return at once.
                 if(_checkingPhoneNumber)
                     return;
-                _checkingPhoneNumber = true;
 
                 if (_cancellationTokenSource != null && _cancellationTokenSource.Token.CanBeCanceled)
                     _cancellationTokenSource.Cancel();
@@ -216,6 +215,7 @@ namespace TALDEVAN.ViewModels.Authentication
                 {
                     // Runs on every path, so a number that is invalid or cannot be parsed is still
                     // stored with its '+' prefix.
+                    _checkingPhoneNumber = true;
                     PhoneNumber = number;
                 }
             }
