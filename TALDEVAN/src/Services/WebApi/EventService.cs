@@ -192,7 +192,8 @@ namespace TALDEVAN.Services.WebApi
 
                 if (task.IsCompleted && !task.IsFaulted && task.Result != null)
                 {
-                    validation = JsonHelper.DeserializeObjectSafe<ValidMessageResponse>(task.Result);
+                    validation = JsonHelper.DeserializeObjectSafe<ValidMessageResponse>(task.Result)
+                        ?? new ValidMessageResponse { Message = "ValidMessageResponse deserialization failed" };
 
                     // Only a valid answer moves the event on to ReadyForAttachmentsUpload. The
                     // attachment uploads depend on that status.
