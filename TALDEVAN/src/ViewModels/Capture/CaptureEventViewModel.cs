@@ -342,19 +342,18 @@ namespace TALDEVAN.ViewModels.Capture
                 {
                     await Task.Delay(100);
                 }
+                _isProcessingSendEventUpdated = true;
 
                 // Ignore updates once the capture page has left the navigation stack, so a stale
                 // view model does not reload attachments.
                 if (!await NavigationService.Instance.IsInNavigationStack(nameof(CaptureEventPage)))
                 {
+                    _isProcessingSendEventUpdated = false;
                     return;
                 }
 
                 try
                 {
-                    _isProcessingSendEventUpdated = true;
-
-
                     // Match on PreviousId too, because a saved or synced event can come back under
                     // a new Id and must still replace its old entry.
                     var origEvt = AllEventItems?.FirstOrDefault(i => i.Id == e.Id || i.Id == e.PreviousId);
