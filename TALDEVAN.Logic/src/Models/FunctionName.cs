@@ -7,6 +7,6 @@ namespace TALDEVAN.Logic.Models
         public int FunctionNameId { get; set; }
 
         [JsonProperty(PropertyName = "ResDesc")]
-        public int Desctiption { get; set; }
+        public string Desctiption { get; set; }
     }
 }
