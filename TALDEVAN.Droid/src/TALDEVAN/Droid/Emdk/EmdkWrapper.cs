@@ -240,7 +240,7 @@ namespace TALDEVAN.Droid.Emdk
                 _scannerConfig.ScanParams.DecodeAudioFeedbackUri = null;
 
             //Turn off vibrate
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.ScanParams.DecodeHapticFeedback)}"))
+            if (_scannerConfig.IsParamSupported("config.scanParams.decodeHapticFeedback"))
                 _scannerConfig.ScanParams.DecodeHapticFeedback = config.CrossConfig.VibrateEnabled;
 
             //Determines if custom scan type has been selected
@@ -250,51 +250,51 @@ namespace TALDEVAN.Droid.Emdk
             #region 1D
 
             //Enable CODE39
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Code39.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.code39.enabled"))
                 _scannerConfig.DecoderParams.Code39.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Code39);
 
             //Enable CODE128
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Code128.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.code128.enabled"))
                 _scannerConfig.DecoderParams.Code128.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Code128);
 
             //Enable EAN13
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Ean13.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.ean13.enabled"))
                 _scannerConfig.DecoderParams.Ean13.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Ean13);
 
             //Enable EAN8
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Ean8.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.ean8.enabled"))
                 _scannerConfig.DecoderParams.Ean8.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Ean8);
 
             //Enable UPCA
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Upca.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.upca.enabled"))
                 _scannerConfig.DecoderParams.Upca.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Upca);
 
             //Enable UPCE0
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Upce0.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.upce0.enabled"))
                 _scannerConfig.DecoderParams.Upce0.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Upce0);
 
             //Enable UPCE1
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Upce1.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.upce1.enabled"))
                 _scannerConfig.DecoderParams.Upce1.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Upce1);
 
             //Enable GS1Databar
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Gs1Databar.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.gs1Databar.enabled"))
                 _scannerConfig.DecoderParams.Gs1Databar.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Gs1Databar);
 
             //Enable GS1DatabarExp
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Gs1DatabarExp.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.gs1DatabarExp.enabled"))
                 _scannerConfig.DecoderParams.Gs1DatabarExp.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Gs1DatabarExp);
 
             //Enable GS1DatabarLim
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Gs1DatabarLim.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.gs1DatabarLim.enabled"))
                 _scannerConfig.DecoderParams.Gs1DatabarLim.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Gs1DatabarLim);
 
             //Enable CODE93
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Code93.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.code93.enabled"))
                 _scannerConfig.DecoderParams.Code93.Enabled = enable1D && config.AllowedLabelTypes.Contains(LabelType.Code93);
 
             //Enable CODABAR
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.CodaBar.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.codaBar.enabled"))
                 _scannerConfig.DecoderParams.CodaBar.Enabled = config.CrossConfig.SelectedScanType.HasFlag(ScanType.Code1D) && config.AllowedLabelTypes.Contains(LabelType.Codabar);
 
             #endregion
@@ -302,31 +302,31 @@ namespace TALDEVAN.Droid.Emdk
             #region 2D
 
             //Enable MicroQR
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.MicroQR.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.microQR.enabled"))
                 _scannerConfig.DecoderParams.MicroQR.Enabled = enable2D && config.AllowedLabelTypes.Contains(LabelType.Microqr);
 
             //Enable QRCODE
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.QrCode.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.qrCode.enabled"))
                 _scannerConfig.DecoderParams.QrCode.Enabled = enable2D && config.AllowedLabelTypes.Contains(LabelType.Qrcode);
 
             //Enable DATAMATRIX
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.DataMatrix.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.dataMatrix.enabled"))
                 _scannerConfig.DecoderParams.DataMatrix.Enabled = enable2D && config.AllowedLabelTypes.Contains(LabelType.Datamatrix);
 
             //Enable PDF417
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Pdf417.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.pdf417.enabled"))
                 _scannerConfig.DecoderParams.Pdf417.Enabled = enable2D && config.AllowedLabelTypes.Contains(LabelType.Pdf417);
 
             //Enable MicroPDF
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.MicroPDF.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.microPDF.enabled"))
                 _scannerConfig.DecoderParams.MicroPDF.Enabled = enable2D && config.AllowedLabelTypes.Contains(LabelType.Micropdf);
 
             //Enable AZTEC
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.Aztec.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.aztec.enabled"))
                 _scannerConfig.DecoderParams.Aztec.Enabled = enable2D && config.AllowedLabelTypes.Contains(LabelType.Aztec);
 
             //Enable MAXICODE
-            if (_scannerConfig.IsParamSupported($"{nameof(_scannerConfig.DecoderParams.MaxiCode.Enabled)}"))
+            if (_scannerConfig.IsParamSupported("config.decoderParams.maxiCode.enabled"))
                 _scannerConfig.DecoderParams.MaxiCode.Enabled = enable2D && config.AllowedLabelTypes.Contains(LabelType.Maxicode);
 
             #endregion
