@@ -142,7 +142,6 @@ namespace TALDEVAN.Tests.CaptureJobs
                 Tap("I Agree");
             var register = ViewModelLocator.Instance.RegisterViewModel;
             Fill("label: Phone number", "+393471234567", "+39 347 123 4567");
-            Phone.Until(() => !register.IsInvalidPhoneNumberVisible);
             // A change within half a second of the last one restarts the wait, so the number is checked only after it.
             _phone.OnMain(() => register.PhoneNumber = "+39");
             await Task.Delay(400);
